@@ -1,0 +1,817 @@
+using App.Documents;
+using App.FlowLists;
+using App.PictureConversion;
+using DocumentBorders;
+using DocumentBorders2;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Wordprocessing;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Windows;
+using System.Windows.Documents;
+using Table = System.Windows.Documents.Table;
+using TableCell = System.Windows.Documents.TableCell;
+using TableRow = System.Windows.Documents.TableRow;
+using TextAlignment = System.Windows.TextAlignment;
+using WordStyle = DocumentFormat.OpenXml.Wordprocessing.Style;
+using WordTable = DocumentFormat.OpenXml.Wordprocessing.Table;
+using WordTableRow = DocumentFormat.OpenXml.Wordprocessing.TableRow;
+
+namespace App.Shapes
+{
+    [SuppressMessage("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification = "Impossible to reduce the number of types to which it is coupled.")]
+    internal sealed class TableConverter
+    {
+        /// <summary>
+        /// Shared by every instance. ResetState clears it together with the table list.
+        /// </summary>
+        private static string currentStyleName;
+        private bool mergeVerticalCells;
+        private List<Table> tables = new List<Table>();
+
+        public TableConverter()
+        {
+        }
+
+        public static string GetCurrentStyleName()
+        {
+            return currentStyleName;
+        }
+
+        public static void SetCurrentStyleName(string styleName)
+        {
+            TableConverter.currentStyleName = styleName;
+        }
+
+        public bool GetMergeVerticalCells()
+        {
+            return mergeVerticalCells;
+        }
+
+        public void SetMergeVerticalCells(bool value)
+        {
+            mergeVerticalCells = value;
+        }
+
+        public List<Table> GetTables()
+        {
+            return tables;
+        }
+
+        public static ResolvedStyle BuildTableStyle(StyleTableProperties properties, DocxDocumentLoader loader)
+        {
+            ResolvedStyle class2 = new ResolvedStyle(properties);
+            FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+            if (properties.Shading != null)
+            {
+                class2.ApplyShading(properties.Shading, loader);
+            }
+            if (properties.TableBorders != null)
+            {
+                class2.ApplyTableBorders(properties.TableBorders, flowDirection, loader);
+            }
+            if (properties.TableCellMarginDefault != null)
+            {
+                ApplyCellMargins(class2, properties.TableCellMarginDefault, flowDirection);
+            }
+            if (properties.TableCellSpacing != null)
+            {
+                ApplyCellSpacing(class2, properties.TableCellSpacing);
+            }
+            if (properties.TableIndentation != null)
+            {
+                ApplyTableIndentation(class2, properties.TableIndentation, flowDirection);
+            }
+            if (properties.TableJustification != null)
+            {
+                ApplyTableJustification(class2, properties.TableJustification);
+            }
+            return class2;
+        }
+
+        public static ResolvedStyle BuildDirectTableStyle(TableProperties properties, out ushort look, DocxDocumentLoader loader)
+        {
+            ResolvedStyle class2 = new ResolvedStyle(properties);
+            class2.StyleType2(StyleValues.Table);
+            FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+            look = 0;
+            if (properties.Shading != null)
+            {
+                class2.ApplyShading(properties.Shading, loader);
+            }
+            if (properties.TableBorders != null)
+            {
+                class2.ApplyTableBorders(properties.TableBorders, flowDirection, loader);
+            }
+            if (properties.TableCellMarginDefault != null)
+            {
+                ApplyCellMargins(class2, properties.TableCellMarginDefault, flowDirection);
+            }
+            if (properties.TableCellSpacing != null)
+            {
+                ApplyCellSpacing(class2, properties.TableCellSpacing);
+            }
+            if (properties.TableIndentation != null)
+            {
+                ApplyTableIndentation(class2, properties.TableIndentation, flowDirection);
+            }
+            if (properties.TableJustification != null)
+            {
+                ApplyTableJustification(class2, properties.TableJustification);
+            }
+            if (properties.TableLook != null)
+            {
+                look = ParseTableLook(properties.TableLook);
+            }
+            // A table style reference is resolved only if the loader knows the style. Unknown
+            // style ids are ignored, and the direct properties keep their own type.
+            if (properties.TableStyle != null && properties.TableStyle.Val != null)
+            {
+                ResolvedStyle baseStyle = loader.GetStyle(properties.TableStyle.Val.Value);
+                if (baseStyle != null)
+                {
+                    class2.StyleId2(properties.TableStyle.Val.Value);
+                    class2.StyleType2(baseStyle.StyleType2());
+                    class2.BasedOn = baseStyle;
+                }
+            }
+            return class2;
+        }
+
+        [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Impossible to reduce the complexity, this code is easy to understand.")]
+        public static ResolvedStyle BuildConditionalStyle(ConditionalFormatStyle conditionalFormat, string styleName, TableStyleOptions options, ConditionalFormatFlags tableFlags, DocxDocumentLoader loader)
+        {
+            // Returns null when the named style or its source element cannot be found. In that
+            // case the caller gets no conditional formatting at all.
+            ResolvedStyle namedStyle = loader.GetStyle(styleName);
+            if (namedStyle == null || namedStyle.Element2() == null)
+            {
+                return null;
+            }
+            WordStyle style = namedStyle.Element2().Parent as WordStyle;
+            if (style == null)
+            {
+                return null;
+            }
+
+            ResolvedStyle class2 = null;
+            ConditionalFormatFlags flags = new ConditionalFormatFlags(conditionalFormat);
+
+            // Overrides are merged in a fixed order: rows, columns, vertical bands, horizontal
+            // bands, then corner cells. Corner cells come last so they win over everything else.
+            if (flags.HasFirstRow() && options.IsFirstRowApplied())
+            {
+                class2 = GetTableStyleOverride(style, TableStyleOverrideValues.FirstRow, loader);
+            }
+            if (flags.HasLastRow() && options.IsLastRowApplied())
+            {
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.LastRow, loader), loader);
+            }
+            if (flags.HasFirstColumn() && options.IsFirstColumnApplied())
+            {
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.FirstColumn, loader), loader);
+            }
+            if (flags.HasLastColumn() && options.IsLastColumnApplied())
+            {
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.LastColumn, loader), loader);
+            }
+            if (flags.HasOddVerticalBand() && !options.IsColumnBandingSkipped())
+            {
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.FirstVerticalBand, loader), loader);
+                // When row banding is off, a column band that carries left or right borders gets
+                // its banding adjusted along the vertical axis. The horizontal-band branches
+                // mirror this, using top and bottom borders when column banding is off.
+                if (class2.CellBorderRules2() != null && options.IsRowBandingSkipped()
+                    && (class2.CellBorderRules2().GetLeftBorder() != null || class2.CellBorderRules2().GetRightBorder() != null))
+                {
+                    class2.CellBorderRules2().ApplyBanding(false, class2);
+                }
+            }
+            if (flags.HasEvenVerticalBand() && !options.IsColumnBandingSkipped())
+            {
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.SecondVerticalBand, loader), loader);
+                if (class2.CellBorderRules2() != null && options.IsRowBandingSkipped()
+                    && (class2.CellBorderRules2().GetLeftBorder() != null || class2.CellBorderRules2().GetRightBorder() != null))
+                {
+                    class2.CellBorderRules2().ApplyBanding(false, class2);
+                }
+            }
+            if (flags.HasOddHorizontalBand() && !options.IsRowBandingSkipped())
+            {
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.FirstHorizontalBand, loader), loader);
+                if (class2.CellBorderRules2() != null && options.IsColumnBandingSkipped()
+                    && (class2.CellBorderRules2().GetTopBorder() != null || class2.CellBorderRules2().GetBottomBorder() != null))
+                {
+                    class2.CellBorderRules2().ApplyBanding(true, class2);
+                }
+            }
+            if (flags.HasEvenHorizontalBand() && !options.IsRowBandingSkipped())
+            {
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.SecondHorizontalBand, loader), loader);
+                if (class2.CellBorderRules2() != null && options.IsColumnBandingSkipped()
+                    && (class2.CellBorderRules2().GetTopBorder() != null || class2.CellBorderRules2().GetBottomBorder() != null))
+                {
+                    class2.CellBorderRules2().ApplyBanding(true, class2);
+                }
+            }
+            if (flags.HasFirstRowLastColumn())
+            {
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.NorthEastCell, loader), loader);
+            }
+            if (flags.HasFirstRowFirstColumn())
+            {
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.NorthWestCell, loader), loader);
+            }
+            if (flags.HasLastRowLastColumn())
+            {
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.SouthEastCell, loader), loader);
+            }
+            if (flags.HasLastRowFirstColumn())
+            {
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.SouthWestCell, loader), loader);
+            }
+
+            // The table-level first or last row and column flags get the same border banding
+            // treatment as the bands. This happens only when one kind of banding is switched off.
+            if (tableFlags != null && class2.CellBorderRules2() != null)
+            {
+                if (options.IsColumnBandingSkipped() && (tableFlags.HasFirstRow() || tableFlags.HasLastRow())
+                    && (class2.CellBorderRules2().GetTopBorder() != null || class2.CellBorderRules2().GetBottomBorder() != null))
+                {
+                    class2.CellBorderRules2().ApplyBanding(true, class2);
+                }
+                if (options.IsRowBandingSkipped() && (tableFlags.HasFirstColumn() || tableFlags.HasLastColumn())
+                    && (class2.CellBorderRules2().GetLeftBorder() != null || class2.CellBorderRules2().GetRightBorder() != null))
+                {
+                    class2.CellBorderRules2().ApplyBanding(false, class2);
+                }
+            }
+
+            // class2 is dereferenced here with no null check. The caller must ensure that the
+            // flags select at least one override that exists in the style.
+            class2.NumberingRules2(flags);
+            return class2;
+        }
+
+        public static void ApplyCellSpacing(ResolvedStyle style, TableCellSpacing spacing)
+        {
+            if (spacing.Width == null || !spacing.Width.HasValue)
+            {
+                return;
+            }
+            if (spacing.Type != null && spacing.Type.Value != TableWidthUnitValues.Dxa)
+            {
+                return;
+            }
+            // Widths are in twentieths of a point (dxa). For example, 100 dxa is 5 points, which
+            // is then scaled by the point factor to screen units. Zero or negative spacing adds no
+            // setter, so the table keeps CellSpacing 0.
+            double width = ColorHelper.ParseDouble((string)spacing.Width) / 20.0 * ColorHelper.GetPointFactor();
+            if (width > 0.0)
+            {
+                style.Setters.Add(ElementSetter.Create<Table, TableCellSpacing>(Table.CellSpacingProperty, width));
+            }
+        }
+
+        [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Impossible to reduce the complexity, this code is easy to understand.")]
+        public static void ApplyCellMargins(ResolvedStyle style, TableCellMarginDefault margins, FlowDirection flowDirection)
+        {
+            int num = 0;
+            Thickness margin = new Thickness(0);
+
+            TableCellLeftMargin leftMargin = margins.TableCellLeftMargin;
+            if (leftMargin != null && leftMargin.Width != null && leftMargin.Width.HasValue
+                && (leftMargin.Type == null || leftMargin.Type.Value == TableWidthValues.Dxa))
+            {
+                // Both the left and right margins pass through a short cast and an integer
+                // division by 20, so fractions are truncated. For example, 115 dxa gives 5, not
+                // 5.75.
+                margin.Left = (short)leftMargin.Width / 20 * ColorHelper.GetPointFactor();
+                num++;
+            }
+
+            // Start and end margins depend on direction. In right-to-left flow, start maps to the
+            // right side and end maps to the left side. A start or end margin read later overrides
+            // a left or right margin read earlier for the same side.
+            StartMargin startMargin = margins.StartMargin;
+            if (startMargin != null && startMargin.Width != null && startMargin.Width.HasValue
+                && (startMargin.Type == null || startMargin.Type.Value == TableWidthUnitValues.Dxa))
+            {
+                double width = ColorHelper.ParseDouble((string)startMargin.Width) / 20.0 * ColorHelper.GetPointFactor();
+                if (flowDirection != FlowDirection.LeftToRight)
+                {
+                    margin.Right = width;
+                }
+                else
+                {
+                    margin.Left = width;
+                }
+                num++;
+            }
+
+            TopMargin topMargin = margins.TopMargin;
+            if (topMargin != null && topMargin.Width != null && topMargin.Width.HasValue
+                && (topMargin.Type == null || topMargin.Type.Value == TableWidthUnitValues.Dxa))
+            {
+                margin.Top = ColorHelper.ParseDouble((string)topMargin.Width) / 20.0 * ColorHelper.GetPointFactor();
+                num++;
+            }
+
+            TableCellRightMargin rightMargin = margins.TableCellRightMargin;
+            if (rightMargin != null && rightMargin.Width != null && rightMargin.Width.HasValue
+                && (rightMargin.Type == null || rightMargin.Type.Value == TableWidthValues.Dxa))
+            {
+                margin.Right = (short)rightMargin.Width / 20 * ColorHelper.GetPointFactor();
+                num++;
+            }
+
+            EndMargin endMargin = margins.EndMargin;
+            if (endMargin != null && endMargin.Width != null && endMargin.Width.HasValue
+                && (endMargin.Type == null || endMargin.Type.Value == TableWidthUnitValues.Dxa))
+            {
+                double width = ColorHelper.ParseDouble((string)endMargin.Width) / 20.0 * ColorHelper.GetPointFactor();
+                if (flowDirection != FlowDirection.LeftToRight)
+                {
+                    margin.Left = width;
+                }
+                else
+                {
+                    margin.Right = width;
+                }
+                num++;
+            }
+
+            BottomMargin bottomMargin = margins.BottomMargin;
+            if (bottomMargin != null && bottomMargin.Width != null && bottomMargin.Width.HasValue
+                && (bottomMargin.Type == null || bottomMargin.Type.Value == TableWidthUnitValues.Dxa))
+            {
+                margin.Bottom = ColorHelper.ParseDouble((string)bottomMargin.Width) / 20.0 * ColorHelper.GetPointFactor();
+                num++;
+            }
+
+            // The setter is added only if at least one side was read. Otherwise the cell keeps its
+            // inherited margin and does not get a zero margin.
+            if (num != 0)
+            {
+                style.Setters.Add(ElementSetter.Create<TableCell, TableCellMarginDefault>(Block.MarginProperty, margin));
+            }
+        }
+
+        public static void ApplyTableJustification(ResolvedStyle style, TableJustification justification)
+        {
+            if (justification.Val == null)
+            {
+                return;
+            }
+            // Any justification other than Center or Right is shown as left-aligned.
+            TextAlignment horizontalAlignment = TextAlignment.Left;
+            switch (justification.Val.Value)
+            {
+                case TableRowAlignmentValues.Center:
+                    horizontalAlignment = TextAlignment.Center;
+                    break;
+
+                case TableRowAlignmentValues.Right:
+                    horizontalAlignment = TextAlignment.Right;
+                    break;
+            }
+            style.Setters.Add(ElementSetter.Create<Table>(Block.TextAlignmentProperty, horizontalAlignment));
+        }
+
+        public static void ApplyTableIndentation(ResolvedStyle style, TableIndentation indentation, FlowDirection flowDirection)
+        {
+            if (indentation.Width == null || !indentation.Width.HasValue)
+            {
+                return;
+            }
+            if (indentation.Type != null && indentation.Type.Value != TableWidthUnitValues.Dxa)
+            {
+                return;
+            }
+            // Negative indents are ignored rather than turned into negative margins.
+            if ((int)indentation.Width < 0)
+            {
+                return;
+            }
+
+            Thickness margin = new Thickness(0);
+            switch (flowDirection)
+            {
+                case FlowDirection.LeftToRight:
+                    margin.Left = (int)indentation.Width / 20 * ColorHelper.GetPointFactor();
+                    break;
+
+                case FlowDirection.RightToLeft:
+                    margin.Right = (int)indentation.Width / 20 * ColorHelper.GetPointFactor();
+                    break;
+
+                // Any flow direction other than the two handled here leaves the style unchanged.
+                default:
+                    return;
+            }
+
+            ElementSetter setter = style.FindSetter<Table>(Block.MarginProperty);
+            if (setter == null)
+            {
+                style.Setters.Add(ElementSetter.Create<Table, TableIndentation>(Block.MarginProperty, margin));
+                return;
+            }
+
+            // A Margin setter that came from some other source is combined as shared. A setter
+            // that came from a previous indentation is combined as its own. A sealed setter cannot
+            // be changed in place, so it is replaced by a new one that holds the combined
+            // thickness.
+            bool isShared = setter.ValueType() != typeof(TableIndentation);
+            if (setter.IsSealed)
+            {
+                style.Setters.Remove(setter);
+                style.Setters.Add(setter.AddThickness(margin, isShared));
+            }
+            else
+            {
+                setter.AddThickness(margin, isShared);
+            }
+        }
+
+        public static void AlignCellContent(Table table, DocxDocumentLoader loader)
+        {
+            // Only the first row group is read. ConvertTable builds tables with a single row
+            // group.
+            foreach (TableRow tableRow in table.RowGroups[0].Rows)
+            {
+                ResolvedStyle rowStyle = tableRow.Style as ResolvedStyle;
+                if (rowStyle == null)
+                {
+                    continue;
+                }
+                double? rowHeight = rowStyle.NumberingInfo2().GetRowHeight();
+                if (!rowHeight.HasValue)
+                {
+                    continue;
+                }
+
+                // Measures the row as it is laid out now. The row is padded only when its natural
+                // height is below the fixed row height.
+                ListHelpers.Pair<Rect, Rect> bounds = loader.GetLayoutEngine().MeasureElement(null, tableRow, false);
+                double val = bounds.GetWidth().Height;
+                if (val >= rowStyle.NumberingInfo2().GetRowHeight().Value)
+                {
+                    continue;
+                }
+
+                // The shortfall is spread by the cell's vertical alignment. For example, a
+                // 30-point row whose content measures 18 has val = 12. Top alignment adds 12 below
+                // the content, bottom alignment adds 12 above it, and centre adds 6 on each side.
+                // Border thicknesses are also added so that the borders do not eat into the gap.
+                val = rowStyle.NumberingInfo2().GetRowHeight().Value - val;
+                double num = val / 2.0;
+                // Cells with no vertical alignment of their own fall back to the document-wide
+                // value. That value is cast straight to the Open XML enumeration, so both must
+                // share the same numbering.
+                TableVerticalAlignmentValues defaultAlignment = (TableVerticalAlignmentValues)loader.GetDocumentContext().GetVerticalAlignment();
+
+                foreach (TableCell cell in tableRow.Cells)
+                {
+                    TableVerticalAlignmentValues tableVerticalAlignmentValues = defaultAlignment;
+                    ResolvedStyle class2 = cell.Style as ResolvedStyle;
+                    if (class2 != null && class2.NumberingInfo2().GetVerticalAlignment() != null)
+                    {
+                        tableVerticalAlignmentValues = class2.NumberingInfo2().GetVerticalAlignment().Value;
+                    }
+
+                    Thickness padding = cell.Padding;
+                    Thickness borderThickness = cell.BorderThickness;
+                    switch (tableVerticalAlignmentValues)
+                    {
+                        case TableVerticalAlignmentValues.Top:
+                            cell.Padding = new Thickness(padding.Left, padding.Top, padding.Right, padding.Bottom + val + borderThickness.Top + borderThickness.Bottom);
+                            break;
+
+                        case TableVerticalAlignmentValues.Bottom:
+                            cell.Padding = new Thickness(padding.Left, padding.Top + val + borderThickness.Top + borderThickness.Bottom, padding.Right, padding.Bottom);
+                            break;
+
+                        default:
+                            cell.Padding = new Thickness(padding.Left, padding.Top + num + borderThickness.Top, padding.Right, padding.Bottom + num + borderThickness.Bottom);
+                            break;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Parses the table look bitmask. A hex Val takes precedence over the separate attributes.
+        /// An unparsable or out-of-range hex string leaves the result at 0. The flags map as
+        /// follows: first row 0x20, last row 0x40, first column 0x80, last column 0x100, no
+        /// horizontal band 0x200, no vertical band 0x400.
+        /// </summary>
+        public static ushort ParseTableLook(TableLook tableLook)
+        {
+            ushort num = 0;
+            if (tableLook.Val != null && ((OpenXmlSimpleType)tableLook.Val).HasValue)
+            {
+                try
+                {
+                    num = Convert.ToUInt16(tableLook.Val.Value, 16);
+                }
+                catch (ArgumentException)
+                {
+                }
+                catch (FormatException)
+                {
+                }
+                catch (OverflowException)
+                {
+                }
+            }
+            else
+            {
+                if (tableLook.FirstRow != null && tableLook.FirstRow.Value)
+                {
+                    num |= 32;
+                }
+                if (tableLook.LastRow != null && tableLook.LastRow.Value)
+                {
+                    num |= 64;
+                }
+                if (tableLook.FirstColumn != null && tableLook.FirstColumn.Value)
+                {
+                    num |= 128;
+                }
+                if (tableLook.LastColumn != null && tableLook.LastColumn.Value)
+                {
+                    num |= 256;
+                }
+                if (tableLook.NoHorizontalBand != null && tableLook.NoHorizontalBand.Value)
+                {
+                    num |= 512;
+                }
+                if (tableLook.NoVerticalBand != null && tableLook.NoVerticalBand.Value)
+                {
+                    num |= 1024;
+                }
+            }
+            return num;
+        }
+
+        public void ResetState()
+        {
+            SetCurrentStyleName(null);
+            tables.Clear();
+        }
+
+        public void ConvertTable(WordTable source, BlockCollection blocks, ResolvedStyle parentStyle, DocxDocumentLoader loader)
+        {
+            // The current style name acts as the base. A parent style merges beneath it, and the
+            // table's own properties merge on top of both.
+            ResolvedStyle context = loader.GetStyle(GetCurrentStyleName());
+            if (parentStyle != null)
+            {
+                context = ResolvedStyle.MergeStyles(parentStyle, context, loader);
+            }
+            Table table = new Table();
+            // Spacing starts at 0 so that a style with no cell spacing does not fall back to the
+            // WPF default gap.
+            table.CellSpacing = 0;
+            table.RowGroups.Add(new TableRowGroup());
+            TableRow tableRow = null;
+            TableStyleOptions options = null;
+            foreach (OpenXmlElement openXmlElement in source.Elements())
+            {
+                TableProperties tableProperties = openXmlElement as TableProperties;
+                if (tableProperties != null)
+                {
+                    ushort look = 0;
+                    context = ResolvedStyle.MergeStyles(context, BuildDirectTableStyle(tableProperties, out look, loader), loader);
+                    // Table options come from the table properties. Rows that come before the
+                    // table properties get null options.
+                    options = new TableStyleOptions(look);
+                    continue;
+                }
+
+                TableGrid tableGrid = openXmlElement as TableGrid;
+                if (tableGrid != null)
+                {
+                    AddGridColumns(tableGrid, table);
+                    continue;
+                }
+
+                WordTableRow tableRow2 = openXmlElement as WordTableRow;
+                if (tableRow2 != null)
+                {
+                    // The previous converted row is passed in so that the row converter can link
+                    // consecutive rows.
+                    tableRow = TableRowConverter.ConvertRow(tableRow2, tableRow, table.RowGroups[0].Rows, (context != null) ? context.FindAncestorOfType<Table>(true) : null, context, options, loader);
+                }
+            }
+
+            if (context != null)
+            {
+                table.Style = (System.Windows.Style)context.FindAncestorOfType<TableCell>(false).FindAncestorOfType<FrameworkContentElement>(false);
+            }
+            if (GetMergeVerticalCells())
+            {
+                MergeVerticalCells(table);
+            }
+
+            // A zero bottom border is replaced by a minimal tolerance thickness rather than left
+            // at zero.
+            Thickness borderThickness = table.BorderThickness;
+            if (borderThickness.Bottom == 0.0)
+            {
+                table.BorderThickness = new Thickness(borderThickness.Left, borderThickness.Top, borderThickness.Right, BorderSpec.Tolerance());
+            }
+
+            tables.Add(table);
+            blocks.Add(table);
+        }
+
+        /// <summary>
+        /// Grid columns with no width are still added, so the column count matches the grid. Their
+        /// widths are left automatic.
+        /// </summary>
+        private static void AddGridColumns(TableGrid grid, Table table)
+        {
+            foreach (OpenXmlElement openXmlElement in grid.Elements())
+            {
+                GridColumn gridColumn = openXmlElement as GridColumn;
+                if (gridColumn == null)
+                {
+                    continue;
+                }
+
+                TableColumn tableColumn = new TableColumn();
+                if (gridColumn.Width != null && ((OpenXmlSimpleType)gridColumn.Width).HasValue)
+                {
+                    tableColumn.Width = new GridLength(ColorHelper.ParseDouble(gridColumn.Width.Value) / 20.0 * ColorHelper.GetPointFactor());
+                }
+                table.Columns.Add(tableColumn);
+            }
+        }
+
+        /// <summary>
+        /// Returns the first TableStyleProperties block of the requested type, or null if the style
+        /// has none. Paragraph, run, table, row and cell parts are merged in that order, so later
+        /// parts override earlier ones.
+        /// </summary>
+        private static ResolvedStyle GetTableStyleOverride(WordStyle style, TableStyleOverrideValues overrideType, DocxDocumentLoader loader)
+        {
+            foreach (OpenXmlElement openXmlElement in style.Elements())
+            {
+                TableStyleProperties tableStyleProperties = openXmlElement as TableStyleProperties;
+                if (tableStyleProperties == null || tableStyleProperties.Type == null || tableStyleProperties.Type.Value != overrideType)
+                {
+                    continue;
+                }
+
+                ResolvedStyle @class = new ResolvedStyle(tableStyleProperties);
+                if (tableStyleProperties.StyleParagraphProperties != null)
+                {
+                    @class = ResolvedStyle.MergeStyles(@class, ParagraphConverter.BuildStyleFromStyleProperties(tableStyleProperties.StyleParagraphProperties, loader), loader);
+                }
+                if (tableStyleProperties.RunPropertiesBaseStyle != null)
+                {
+                    @class = ResolvedStyle.MergeStyles(@class, RunConverter.CreateDefaultRunStyle(tableStyleProperties.RunPropertiesBaseStyle, loader), loader);
+                }
+                if (tableStyleProperties.TableStyleConditionalFormattingTableProperties != null)
+                {
+                    TableStyleConditionalFormattingTableProperties tableStyleConditionalFormattingTableProperties = tableStyleProperties.TableStyleConditionalFormattingTableProperties;
+                    FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+                    if (tableStyleConditionalFormattingTableProperties.Shading != null)
+                    {
+                        @class.ApplyShading(tableStyleConditionalFormattingTableProperties.Shading, loader);
+                    }
+                    if (tableStyleConditionalFormattingTableProperties.TableBorders != null)
+                    {
+                        @class.ApplyTableBorders(tableStyleConditionalFormattingTableProperties.TableBorders, flowDirection, loader);
+                    }
+                    if (tableStyleConditionalFormattingTableProperties.TableCellMarginDefault != null)
+                    {
+                        ApplyCellMargins(@class, tableStyleConditionalFormattingTableProperties.TableCellMarginDefault, flowDirection);
+                    }
+                    if (tableStyleConditionalFormattingTableProperties.TableCellSpacing != null)
+                    {
+                        ApplyCellSpacing(@class, tableStyleConditionalFormattingTableProperties.TableCellSpacing);
+                    }
+                    if (tableStyleConditionalFormattingTableProperties.TableIndentation != null)
+                    {
+                        ApplyTableIndentation(@class, tableStyleConditionalFormattingTableProperties.TableIndentation, flowDirection);
+                    }
+                    if (tableStyleConditionalFormattingTableProperties.TableJustification != null)
+                    {
+                        ApplyTableJustification(@class, tableStyleConditionalFormattingTableProperties.TableJustification);
+                    }
+                }
+                if (tableStyleProperties.TableStyleConditionalFormattingTableRowProperties != null)
+                {
+                    @class = ResolvedStyle.MergeStyles(@class, TableRowConverter.BuildConditionalRowStyle(tableStyleProperties.TableStyleConditionalFormattingTableRowProperties), loader);
+                }
+                if (tableStyleProperties.TableStyleConditionalFormattingTableCellProperties != null)
+                {
+                    @class = ResolvedStyle.MergeStyles(@class, DocumentBorders2.TableConverter.BuildConditionalCellStyle(tableStyleProperties.TableStyleConditionalFormattingTableCellProperties, loader), loader);
+                }
+                @class.StyleType2(StyleValues.Table);
+                return @class;
+            }
+            return null;
+        }
+
+        private void MergeVerticalCells(Table table)
+        {
+            // Collects every continuation cell of a vertical merge. The cells are removed only
+            // after the scan, because removing them during the scan would shift the column indexes
+            // that later rows are matched on.
+            List<ListHelpers.Pair<TableRow, TableCell>> list = new List<ListHelpers.Pair<TableRow, TableCell>>();
+            for (int i = 0; i < table.RowGroups[0].Rows.Count; i++)
+            {
+                TableRow tableRow = table.RowGroups[0].Rows[i];
+                for (int num = 0; num < tableRow.Cells.Count; num++)
+                {
+                    TableCell tableCell = tableRow.Cells[num];
+                    ResolvedStyle @class = tableCell.Style as ResolvedStyle;
+                    if (@class == null)
+                    {
+                        continue;
+                    }
+
+                    TableCellProperties tableCellProperties = @class.Element2() as TableCellProperties;
+                    if (tableCellProperties == null || tableCellProperties.VerticalMerge == null
+                        || tableCellProperties.VerticalMerge.Val == null
+                        || tableCellProperties.VerticalMerge.Val.Value != MergedCellValues.Restart)
+                    {
+                        continue;
+                    }
+
+                    TableCell lastMergedCell = null;
+                    TableCell firstCell = tableCell;
+                    int nextRow = i + 1;
+                    int span = 0;
+                    // Walks down the same column index from the row below the restart cell. The
+                    // walk stops at a row too short to have this column, at a cell without a
+                    // resolved style, at a cell with no vertical-merge mark, or at a new Restart.
+                    // A mark with no value counts as a continuation.
+                    for (; nextRow < table.RowGroups[0].Rows.Count; nextRow++)
+                    {
+                        TableRow tableRow2 = table.RowGroups[0].Rows[nextRow];
+                        if (num >= tableRow2.Cells.Count)
+                        {
+                            break;
+                        }
+                        TableCell tableCell3 = tableRow2.Cells[num];
+                        @class = tableCell3.Style as ResolvedStyle;
+                        if (@class == null)
+                        {
+                            break;
+                        }
+                        TableCellProperties tableCellProperties2 = @class.Element2() as TableCellProperties;
+                        if (tableCellProperties2 == null || tableCellProperties2.VerticalMerge == null
+                            || (tableCellProperties2.VerticalMerge.Val != null && tableCellProperties2.VerticalMerge.Val.Value == MergedCellValues.Restart))
+                        {
+                            break;
+                        }
+                        span++;
+                        lastMergedCell = tableCell3;
+                        list.Add(new ListHelpers.Pair<TableRow, TableCell>(tableRow2, tableCell3));
+                    }
+
+                    if (span > 0)
+                    {
+                        // For example, a Restart cell followed by two continuation cells has its
+                        // RowSpan raised by 2 and ends up covering three rows.
+                        firstCell.RowSpan += span;
+                        // When the merge runs to the last row and both the table and the first
+                        // cell have a bottom border, the cell's own bottom border is dropped. This
+                        // leaves the table border to draw the bottom edge once.
+                        if (nextRow == table.RowGroups[0].Rows.Count
+                            && table.BorderThickness.Bottom > 0.0
+                            && firstCell.BorderThickness.Bottom > 0.0)
+                        {
+                            Thickness borderThickness = firstCell.BorderThickness;
+                            firstCell.BorderThickness = new Thickness(borderThickness.Left, borderThickness.Top, borderThickness.Right, 0.0);
+                            continue;
+                        }
+                        // If the first cell has no bottom border but the last continuation cell
+                        // has one, the spanned cell takes that bottom border, so the line still
+                        // shows below the merged block.
+                        if (lastMergedCell != null
+                            && firstCell.BorderThickness.Bottom == 0.0
+                            && lastMergedCell.BorderThickness.Bottom != 0.0)
+                        {
+                            Thickness borderThickness4 = firstCell.BorderThickness;
+                            firstCell.BorderThickness = new Thickness(borderThickness4.Left, borderThickness4.Top, borderThickness4.Right, lastMergedCell.BorderThickness.Bottom);
+                        }
+                    }
+                }
+            }
+
+            foreach (ListHelpers.Pair<TableRow, TableCell> pair in list)
+            {
+                pair.GetList().Cells.Remove(pair.GetWidth());
+            }
+            // Resets the flag after one pass. Each later table must set it again before
+            // ConvertTable merges its cells.
+            SetMergeVerticalCells(false);
+        }
+    }
+}

@@ -1,0 +1,59 @@
+namespace DocumentBorders2
+{
+    internal enum Side
+    {
+        Left,
+        Top,
+        Right,
+        Bottom
+    }
+
+    internal sealed class SizeHolder
+    {
+        private long _runLength;
+
+        public long Size =>
+            _runLength;
+    }
+
+    /// <summary>
+    /// Bits below 0x20 are ignored; each property tests exactly one bit, so several options combine
+    /// by OR, e.g. 0x20 | 0x200 = 0x220 means first row applied and row banding skipped.
+    /// </summary>
+    internal sealed class TableStyleOptions
+    {
+        public const ushort ApplyFirstRow = 0x20;
+        public const ushort ApplyLastRow = 0x40;
+        public const ushort ApplyFirstColumn = 0x80;
+        public const ushort ApplyLastColumn = 0x100;
+        /// <summary>
+        /// The two banding flags are inverted: a set bit turns banding off.
+        /// </summary>
+        public const ushort DoNotApplyRowBanding = 0x200;
+        public const ushort DoNotApplyColumnBanding = 0x400;
+        private ushort _mask;
+
+        public TableStyleOptions(ushort mask)
+        {
+            _mask = mask;
+        }
+
+        public bool IsFirstRowApplied =>
+            ((_mask & 0x20) == 0x20);
+
+        public bool IsLastRowApplied =>
+            ((_mask & 0x40) == 0x40);
+
+        public bool IsFirstColumnApplied =>
+            ((_mask & 0x80) == 0x80);
+
+        public bool IsLastColumnApplied =>
+            ((_mask & 0x100) == 0x100);
+
+        public bool IsRowBandingSkipped =>
+            ((_mask & 0x200) == 0x200);
+
+        public bool IsColumnBandingSkipped =>
+            ((_mask & 0x400) == 0x400);
+    }
+}
