@@ -5,7 +5,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using App.FlowLists;
 using App.PictureConversion;
-using DispatchHelpers;
+using App.Shapes;
 using DocumentBorders;
 using StringLookup;
 using Oval = DocumentFormat.OpenXml.Vml.Oval;

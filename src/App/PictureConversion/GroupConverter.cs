@@ -1,10 +1,10 @@
 using System;
 using System.Windows.Documents;
 using App.Documents;
-using DispatchHelpers;
+using App.Shapes;
 using DocumentBorders;
 using DocumentFormat.OpenXml;
-using Inlines;
+using DocumentBorders2;
 using StringLookup;
 
 namespace App.PictureConversion

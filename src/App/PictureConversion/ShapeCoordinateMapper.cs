@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using App.Documents;
 using App.FlowLists;
-using DispatchHelpers;
+using App.Shapes;
 using DocumentFormat.OpenXml;
 using StringLookup;
 

@@ -2,6 +2,8 @@ namespace ImageGear.Formats.Office
 {
     using ImageGear.Core;
     using ImageGear.Display;
+    using App.Shapes;
+    using StringLookup;
   using System;
 
   // CLASS ************************************************
