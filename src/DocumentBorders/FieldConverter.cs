@@ -288,7 +288,7 @@ namespace DocumentBorders
             RemoveFieldContent(inlines, null);
 
             // get file size
-            fileSize = loader.GetDocumentReader().GetFileSize();
+            fileSize = loader.GetDocumentReader().Size;
 
             // get option set
             format = fieldText;

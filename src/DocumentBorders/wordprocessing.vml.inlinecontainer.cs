@@ -117,7 +117,7 @@ namespace DocumentBorders
 
             // Records the widest layout width seen so far in the package resolver. This happens
             // for inline and floating elements alike.
-            GetContext().GetPackageResolver().SetMaxWidth(Math.Max(GetContext().GetPackageResolver().GetMaxWidth(), layout.ReadDoubleValue()));
+            GetContext().GetPackageResolver().Zoom = Math.Max(GetContext().GetPackageResolver().Zoom, layout.ReadDoubleValue());
         }
 
         public UIElement CreateElement()

@@ -124,7 +124,7 @@ namespace DocumentBorders2
             {
                 // The default-name value is passed to ParseColor as null, so ParseColor decides
                 // what automatic colour becomes.
-                default2 = string.CompareOrdinal(border.Color.Value, DisplayStrings.DefaultName()) != 0
+                default2 = string.CompareOrdinal(border.Color.Value, DisplayStrings.DefaultName) != 0
                     ? ColorHelper.ParseColor(border.Color.Value)
                     : ColorHelper.ParseColor(null);
                 flag = true;

@@ -141,9 +141,9 @@ namespace DocumentBorders2
                 state.Left = BorderSpec.Parse(tableBorders.LeftBorder, loader);
                 if (!BorderSpec.IsAbsentOrVisible(state.Left))
                 {
-                    brush = state.Left.Brush();
-                    borderThickness.Left = state.Left.Width();
-                    padding.Left = state.Left.Space();
+                    brush = state.Left.Brush;
+                    borderThickness.Left = state.Left.Width;
+                    padding.Left = state.Left.Space;
                 }
             }
 
@@ -152,9 +152,9 @@ namespace DocumentBorders2
                 state.Top = BorderSpec.Parse(tableBorders.TopBorder, loader);
                 if (!BorderSpec.IsAbsentOrVisible(state.Top))
                 {
-                    brush = state.Top.Brush();
-                    borderThickness.Top = state.Top.Width();
-                    padding.Top = state.Top.Space();
+                    brush = state.Top.Brush;
+                    borderThickness.Top = state.Top.Width;
+                    padding.Top = state.Top.Space;
                 }
             }
 
@@ -163,9 +163,9 @@ namespace DocumentBorders2
                 state.Right = BorderSpec.Parse(tableBorders.RightBorder, loader);
                 if (!BorderSpec.IsAbsentOrVisible(state.Right))
                 {
-                    brush = state.Right.Brush();
-                    borderThickness.Right = state.Right.Width();
-                    padding.Right = state.Right.Space();
+                    brush = state.Right.Brush;
+                    borderThickness.Right = state.Right.Width;
+                    padding.Right = state.Right.Space;
                 }
             }
 
@@ -174,9 +174,9 @@ namespace DocumentBorders2
                 state.Bottom = BorderSpec.Parse(tableBorders.BottomBorder, loader);
                 if (!BorderSpec.IsAbsentOrVisible(state.Bottom))
                 {
-                    brush = state.Bottom.Brush();
-                    borderThickness.Bottom = state.Bottom.Width();
-                    padding.Bottom = state.Bottom.Space();
+                    brush = state.Bottom.Brush;
+                    borderThickness.Bottom = state.Bottom.Width;
+                    padding.Bottom = state.Bottom.Space;
                 }
             }
 
@@ -201,9 +201,9 @@ namespace DocumentBorders2
                     state.Left = BorderSpec.Parse(tableBorders.StartBorder, loader);
                     if (!BorderSpec.IsAbsentOrVisible(state.Left))
                     {
-                        brush = state.Left.Brush();
-                        borderThickness.Left = state.Left.Width();
-                        padding.Left = state.Left.Space();
+                        brush = state.Left.Brush;
+                        borderThickness.Left = state.Left.Width;
+                        padding.Left = state.Left.Space;
                     }
                 }
                 else
@@ -211,9 +211,9 @@ namespace DocumentBorders2
                     state.Right = BorderSpec.Parse(tableBorders.StartBorder, loader);
                     if (!BorderSpec.IsAbsentOrVisible(state.Right))
                     {
-                        brush = state.Right.Brush();
-                        borderThickness.Right = state.Right.Width();
-                        padding.Right = state.Right.Space();
+                        brush = state.Right.Brush;
+                        borderThickness.Right = state.Right.Width;
+                        padding.Right = state.Right.Space;
                     }
                 }
             }
@@ -225,9 +225,9 @@ namespace DocumentBorders2
                     state.Right = BorderSpec.Parse(tableBorders.EndBorder, loader);
                     if (!BorderSpec.IsAbsentOrVisible(state.Right))
                     {
-                        brush = state.Right.Brush();
-                        borderThickness.Right = state.Right.Width();
-                        padding.Right = state.Right.Space();
+                        brush = state.Right.Brush;
+                        borderThickness.Right = state.Right.Width;
+                        padding.Right = state.Right.Space;
                     }
                 }
                 else
@@ -235,9 +235,9 @@ namespace DocumentBorders2
                     state.Left = BorderSpec.Parse(tableBorders.EndBorder, loader);
                     if (!BorderSpec.IsAbsentOrVisible(state.Left))
                     {
-                        brush = state.Left.Brush();
-                        borderThickness.Left = state.Left.Width();
-                        padding.Left = state.Left.Space();
+                        brush = state.Left.Brush;
+                        borderThickness.Left = state.Left.Width;
+                        padding.Left = state.Left.Space;
                     }
                 }
             }
@@ -254,15 +254,15 @@ namespace DocumentBorders2
             {
                 style.Setters.Remove(setter);
                 // The flag is false only when the existing setter's value type is TableBorders.
-                style.Setters.Add(setter.AddThickness(padding, !(setter.ValueType() == typeof(TableBorders))));
+                style.Setters.Add(setter.AddThickness(padding, !(setter.ValueType == typeof(TableBorders))));
             }
             else
             {
-                setter.AddThickness(padding, !(setter.ValueType() == typeof(TableBorders)));
+                setter.AddThickness(padding, !(setter.ValueType == typeof(TableBorders)));
             }
             // This runs after padding is settled and before the brush is added, and it receives
             // every side, including any overwritten by start or end.
-            style.BorderRules2(state);
+            style.BorderRules2 = state;
             // The brush setter is added only when at least one side passed the check.
             if (brush != null)
             {
@@ -284,23 +284,23 @@ namespace DocumentBorders2
             // here in the order left, top, right, bottom.
             if (!BorderSpec.IsAbsentOrVisible(Left))
             {
-                borderThickness.Left = Left.Width();
-                brush = Left.Brush();
+                borderThickness.Left = Left.Width;
+                brush = Left.Brush;
             }
             if (!BorderSpec.IsAbsentOrVisible(Top))
             {
-                borderThickness.Top = Top.Width();
-                brush = Top.Brush();
+                borderThickness.Top = Top.Width;
+                brush = Top.Brush;
             }
             if (!BorderSpec.IsAbsentOrVisible(Right))
             {
-                borderThickness.Right = Right.Width();
-                brush = Right.Brush();
+                borderThickness.Right = Right.Width;
+                brush = Right.Brush;
             }
             if (!BorderSpec.IsAbsentOrVisible(Bottom))
             {
-                borderThickness.Bottom = Bottom.Width();
-                brush = Bottom.Brush();
+                borderThickness.Bottom = Bottom.Width;
+                brush = Bottom.Brush;
             }
 
             //Find matching setters

@@ -53,7 +53,7 @@ namespace DocumentBorders2
 			{
 				// Only cells with their own properties get a cell-level style merged over the row
 				// style. Otherwise the row style object itself is used as cellStyle.
-				cellStyle = ResolvedStyle.MergeStyles(cellStyle, BuildCellStyle(openXmlCell.TableCellProperties, (tableStyle != null) ? tableStyle.StyleId2() : null, styleOptions, (rowStyle != null) ? rowStyle.NumberingRules2() : null, loader), loader);
+				cellStyle = ResolvedStyle.MergeStyles(cellStyle, BuildCellStyle(openXmlCell.TableCellProperties, (tableStyle != null) ? tableStyle.StyleId2 : null, styleOptions, (rowStyle != null) ? rowStyle.NumberingRules2 : null, loader), loader);
 			}
 
 			// The document's flow direction is the default. A flow direction setter on the cell
@@ -80,13 +80,13 @@ namespace DocumentBorders2
 						paddingSetter = paddingSetter.Copy();
 						// The second argument is true when the padding and margin setters carry
 						// different value types.
-						paddingSetter.AddThickness((Thickness)setter.Value, paddingSetter.ValueType() != setter.ValueType());
+						paddingSetter.AddThickness((Thickness)setter.Value, paddingSetter.ValueType != setter.ValueType);
 					}
 					else
 					{
 						// Keeps the margin's value type, either explicit TableCellMargin or
 						// TableCellMarginDefault, on the new padding setter.
-						paddingSetter = (setter.ValueType() == typeof(TableCellMargin)) ? ElementSetter.Create<TableCell, TableCellMargin>(TableCell.PaddingProperty, setter.Value) : ElementSetter.Create<TableCell, TableCellMarginDefault>(TableCell.PaddingProperty, setter.Value);
+						paddingSetter = (setter.ValueType == typeof(TableCellMargin)) ? ElementSetter.Create<TableCell, TableCellMargin>(TableCell.PaddingProperty, setter.Value) : ElementSetter.Create<TableCell, TableCellMarginDefault>(TableCell.PaddingProperty, setter.Value);
 					}
 					cellStyle.Setters.Add(paddingSetter);
 					cellStyle.Setters.Remove(setter);
@@ -106,7 +106,7 @@ namespace DocumentBorders2
 
 			// Links the cell style to the row style, so that lookups made while converting
 			// paragraphs can reach row and table values.
-			cellStyle.ParentStyle2(rowStyle);
+			cellStyle.ParentStyle2 = rowStyle;
 			foreach (var element in openXmlCell.Elements())
 			{
 				if (element is TableCellProperties)
@@ -168,7 +168,7 @@ namespace DocumentBorders2
 		public static ResolvedStyle BuildCellStyle(TableCellProperties properties, string styleName, TableStyleOptions styleOptions, ConditionalFormatFlags conditionalFlags, DocxDocumentLoader loader)
 		{
 			ResolvedStyle style = new ResolvedStyle(properties);
-			style.StyleType2(StyleValues.Table);
+			style.StyleType2 = StyleValues.Table;
 			FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
 
 			if (properties.TextDirection != null)
@@ -190,7 +190,7 @@ namespace DocumentBorders2
 					// Merging produces a new style, so the source properties element is set on it
 					// again.
 					style = ResolvedStyle.MergeStyles(style, conditionalStyle, loader);
-					style.Element2(properties);
+					style.Element2 = properties;
 				}
 			}
 
@@ -237,7 +237,7 @@ namespace DocumentBorders2
 		public static ResolvedStyle BuildConditionalCellStyle(TableStyleConditionalFormattingTableCellProperties properties, DocxDocumentLoader loader)
 		{
 			ResolvedStyle style = new ResolvedStyle(properties);
-			style.StyleType2(StyleValues.Table);
+			style.StyleType2 = StyleValues.Table;
 			FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
 
 			if (properties.Shading != null)
@@ -269,7 +269,7 @@ namespace DocumentBorders2
 			if (alignment.Val == null)
 				return;
 
-			style.NumberingInfo2().SetVerticalAlignment(alignment.Val);
+			style.NumberingInfo2.SetVerticalAlignment(alignment.Val);
 		}
 
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Impossible to reduce the complexity, this code is easy to understand.")]
@@ -407,9 +407,9 @@ namespace DocumentBorders2
 			// are reconciled through the style setters.
 			TableCell cellAbove;
 
-			if (cellStyle == null || cellStyle.CellBorderRules2() == null)
+			if (cellStyle == null || cellStyle.CellBorderRules2 == null)
 			{
-				if (tableStyle == null || tableStyle.BorderRules2() == null)
+				if (tableStyle == null || tableStyle.BorderRules2 == null)
 					return;
 
 				Thickness thickness = new Thickness(0.0);
@@ -418,7 +418,7 @@ namespace DocumentBorders2
 				// inner border on its far side. Without spacing, a neighbour's edge is reused
 				// instead.
 				var cellSpacing = tableStyle.FindSetter<Table>(Table.CellSpacingProperty);
-				BorderStateSet borders = tableStyle.BorderRules2();
+				BorderStateSet borders = tableStyle.BorderRules2;
 
 				if (flowDirection == FlowDirection.LeftToRight)
 				{
@@ -426,23 +426,23 @@ namespace DocumentBorders2
 					{
 						if (!BorderSpec.IsAbsentOrVisible(borders.PreviousLeft))
 						{
-							thickness.Left = borders.PreviousLeft.Width();
-							brush = borders.PreviousLeft.Brush();
+							thickness.Left = borders.PreviousLeft.Width;
+							brush = borders.PreviousLeft.Brush;
 						}
 
 						if (cellSpacing != null && !BorderSpec.IsAbsentOrVisible(borders.Extra))
 						{
-							thickness.Right = borders.Extra.Width();
+							thickness.Right = borders.Extra.Width;
 							if (brush == null)
-								brush = borders.Extra.Brush();
+								brush = borders.Extra.Brush;
 						}
 					}
 					else if (isLastCell)
 					{
 						if (!BorderSpec.IsAbsentOrVisible(borders.PreviousRight))
 						{
-							thickness.Right = borders.PreviousRight.Width();
-							brush = borders.PreviousRight.Brush();
+							thickness.Right = borders.PreviousRight.Width;
+							brush = borders.PreviousRight.Brush;
 						}
 
 						// The last cell takes the inner vertical border on its near side only when
@@ -450,20 +450,20 @@ namespace DocumentBorders2
 						// doubled line.
 						if ((cellSpacing != null || previousCell.BorderThickness.Right == 0.0) && !BorderSpec.IsAbsentOrVisible(borders.Extra))
 						{
-							thickness.Left = borders.Extra.Width();
+							thickness.Left = borders.Extra.Width;
 							if (brush == null)
-								brush = borders.Extra.Brush();
+								brush = borders.Extra.Brush;
 						}
 					}
 					else
 					{
 						if (!BorderSpec.IsAbsentOrVisible(borders.Extra))
 						{
-							thickness.Left = borders.Extra.Width();
-							brush = borders.Extra.Brush();
+							thickness.Left = borders.Extra.Width;
+							brush = borders.Extra.Brush;
 
 							if (cellSpacing != null)
-								thickness.Right = borders.Extra.Width();
+								thickness.Right = borders.Extra.Width;
 						}
 					}
 				}
@@ -473,41 +473,41 @@ namespace DocumentBorders2
 					{
 						if (!BorderSpec.IsAbsentOrVisible(borders.PreviousRight))
 						{
-							thickness.Right = borders.PreviousRight.Width();
-							brush = borders.PreviousRight.Brush();
+							thickness.Right = borders.PreviousRight.Width;
+							brush = borders.PreviousRight.Brush;
 						}
 
 						if (cellSpacing != null && !BorderSpec.IsAbsentOrVisible(borders.Extra))
 						{
-							thickness.Left = borders.Extra.Width();
+							thickness.Left = borders.Extra.Width;
 							if (brush == null)
-								brush = borders.Extra.Brush();
+								brush = borders.Extra.Brush;
 						}
 					}
 					else if (isLastCell)
 					{
 						if (!BorderSpec.IsAbsentOrVisible(borders.PreviousLeft))
 						{
-							thickness.Left = borders.PreviousLeft.Width();
-							brush = borders.PreviousLeft.Brush();
+							thickness.Left = borders.PreviousLeft.Width;
+							brush = borders.PreviousLeft.Brush;
 						}
 
 						if ((cellSpacing != null || previousCell.BorderThickness.Left == 0.0) && !BorderSpec.IsAbsentOrVisible(borders.Extra))
 						{
-							thickness.Right = borders.Extra.Width();
+							thickness.Right = borders.Extra.Width;
 							if (brush == null)
-								brush = borders.Extra.Brush();
+								brush = borders.Extra.Brush;
 						}
 					}
 					else
 					{
 						if (!BorderSpec.IsAbsentOrVisible(borders.Extra))
 						{
-							thickness.Right = borders.Extra.Width();
-							brush = borders.Extra.Brush();
+							thickness.Right = borders.Extra.Width;
+							brush = borders.Extra.Brush;
 
 							if (cellSpacing != null)
-								thickness.Left = borders.Extra.Width();
+								thickness.Left = borders.Extra.Width;
 						}
 					}
 				}
@@ -518,15 +518,15 @@ namespace DocumentBorders2
 				{
 					if (!BorderSpec.IsAbsentOrVisible(borders.PreviousTop))
 					{
-						thickness.Top = borders.PreviousTop.Width();
-						brush = borders.PreviousTop.Brush();
+						thickness.Top = borders.PreviousTop.Width;
+						brush = borders.PreviousTop.Brush;
 					}
 
 					if (cellSpacing != null && !BorderSpec.IsAbsentOrVisible(borders.Source))
 					{
-						thickness.Bottom = borders.Source.Width();
+						thickness.Bottom = borders.Source.Width;
 						if (brush == null)
-							brush = borders.Source.Brush();
+							brush = borders.Source.Brush;
 					}
 				}
 				else
@@ -535,16 +535,16 @@ namespace DocumentBorders2
 					{
 						if (!BorderSpec.IsAbsentOrVisible(borders.PreviousBottom))
 						{
-							thickness.Bottom = borders.PreviousBottom.Width();
-							brush = borders.PreviousBottom.Brush();
+							thickness.Bottom = borders.PreviousBottom.Width;
+							brush = borders.PreviousBottom.Brush;
 						}
 					}
 					else
 					{
 						if (!BorderSpec.IsAbsentOrVisible(borders.Source))
 						{
-							thickness.Bottom = borders.Source.Width();
-							brush = borders.Source.Brush();
+							thickness.Bottom = borders.Source.Width;
+							brush = borders.Source.Brush;
 						}
 					}
 
@@ -555,9 +555,9 @@ namespace DocumentBorders2
 					// drawn unless spacing is set.
 					if ((cellSpacing != null || (cellAbove != null && cellAbove.BorderThickness.Bottom == 0.0)) && !BorderSpec.IsAbsentOrVisible(borders.Source))
 					{
-						thickness.Top = borders.Source.Width();
+						thickness.Top = borders.Source.Width;
 						if (brush == null)
-							brush = borders.Source.Brush();
+							brush = borders.Source.Brush;
 					}
 				}
 
@@ -566,7 +566,7 @@ namespace DocumentBorders2
 				return;
 			}
 
-			BorderSet cellBorders = cellStyle.CellBorderRules2();
+			BorderSet cellBorders = cellStyle.CellBorderRules2;
 			BorderStateSet tableBorders = null;
 
 			if (tableStyle != null)
@@ -576,7 +576,7 @@ namespace DocumentBorders2
 				if (tableStyle.FindSetter<Table>(Table.CellSpacingProperty) != null)
 					return;
 
-				tableBorders = tableStyle.BorderRules2();
+				tableBorders = tableStyle.BorderRules2;
 			}
 
 			ResolvedStyle neighbourStyle = null;
@@ -622,18 +622,18 @@ namespace DocumentBorders2
 			{
 				neighbourStyle = previousCell.Style as ResolvedStyle;
 
-				if (neighbourStyle != null && neighbourStyle.CellBorderRules2() != null)
+				if (neighbourStyle != null && neighbourStyle.CellBorderRules2 != null)
 				{
 					if (flowDirection == FlowDirection.LeftToRight)
 					{
 						cellBorders.ApplySideSetters(cellStyle, Side.Left);
-						neighbourBorder = neighbourStyle.CellBorderRules2().GetRight();
+						neighbourBorder = neighbourStyle.CellBorderRules2.GetRight();
 						ownBorder = cellBorders.GetLeft();
 					}
 					else
 					{
 						cellBorders.ApplySideSetters(cellStyle, Side.Right);
-						neighbourBorder = neighbourStyle.CellBorderRules2().GetLeft();
+						neighbourBorder = neighbourStyle.CellBorderRules2.GetLeft();
 						ownBorder = cellBorders.GetRight();
 					}
 
@@ -743,15 +743,15 @@ namespace DocumentBorders2
 				{
 					neighbourStyle = cellAbove.Style as ResolvedStyle;
 
-					if (neighbourStyle != null && neighbourStyle.CellBorderRules2() != null)
+					if (neighbourStyle != null && neighbourStyle.CellBorderRules2 != null)
 					{
 						cellBorders.ApplySideSetters(cellStyle, Side.Top);
 
-						if (!BorderSpec.IsAbsentOrVisible(neighbourStyle.CellBorderRules2().GetBottom()) && !BorderSpec.IsAbsentOrVisible(cellBorders.GetTop()))
+						if (!BorderSpec.IsAbsentOrVisible(neighbourStyle.CellBorderRules2.GetBottom()) && !BorderSpec.IsAbsentOrVisible(cellBorders.GetTop()))
 						{
 							// For the shared horizontal edge, the same rule applies: the winner
 							// keeps the line and the loser's side is removed.
-							if (BorderSpec.Compare(neighbourStyle.CellBorderRules2().GetBottom(), cellBorders.GetTop()) == 1)
+							if (BorderSpec.Compare(neighbourStyle.CellBorderRules2.GetBottom(), cellBorders.GetTop()) == 1)
 							{
 								cellAbove.BorderThickness = new Thickness(cellAbove.BorderThickness.Left, cellAbove.BorderThickness.Top, cellAbove.BorderThickness.Right, 0.0);
 							}
@@ -769,7 +769,7 @@ namespace DocumentBorders2
 								}
 							}
 						}
-						else if (cellBorders.GetTop() == null && BorderSpec.IsAbsentOrVisible(neighbourStyle.CellBorderRules2().GetBottom()) && tableBorders != null && !BorderSpec.IsAbsentOrVisible(tableBorders.Source))
+						else if (cellBorders.GetTop() == null && BorderSpec.IsAbsentOrVisible(neighbourStyle.CellBorderRules2.GetBottom()) && tableBorders != null && !BorderSpec.IsAbsentOrVisible(tableBorders.Source))
 						{
 							cellBorders.SetTop(tableBorders.Source);
 							cellBorders.AddBorderSetters(cellStyle);
@@ -843,15 +843,15 @@ namespace DocumentBorders2
 				TableCell cell = row.Cells[column];
 				ResolvedStyle cellStyle = cell.Style as ResolvedStyle;
 
-				if (cellStyle == null || cellStyle.CellBorderRules2() == null || cellStyle.CellBorderRules2().GetBottom() != null)
+				if (cellStyle == null || cellStyle.CellBorderRules2 == null || cellStyle.CellBorderRules2.GetBottom() != null)
 					continue;
 
-				cell.BorderThickness = new Thickness(cell.BorderThickness.Left, cell.BorderThickness.Top, cell.BorderThickness.Right, borders.Source.Width());
+				cell.BorderThickness = new Thickness(cell.BorderThickness.Left, cell.BorderThickness.Top, cell.BorderThickness.Right, borders.Source.Width);
 				// An existing brush on the cell is kept. Only a missing brush is filled from the
 				// table's inner border.
 				if (cell.BorderBrush == null)
 				{
-					cell.BorderBrush = borders.Source.Brush();
+					cell.BorderBrush = borders.Source.Brush;
 				}
 			}
 		}

@@ -42,12 +42,12 @@ namespace App.Documents
             if (paragraph.Inlines.Count == 0)
                 return false;
 
-            DocumentFormat.OpenXml.Wordprocessing.Level level = paragraphStyle.Highlighting2().GetLevel();
+            DocumentFormat.OpenXml.Wordprocessing.Level level = paragraphStyle.Highlighting2.CurrentLevel;
 
             if (level == null)
                 return false;
 
-            DocumentFormat.OpenXml.Wordprocessing.Level overrideLevel = paragraphStyle.Highlighting2().GetOverrideLevel();
+            DocumentFormat.OpenXml.Wordprocessing.Level overrideLevel = paragraphStyle.Highlighting2.LevelOverride;
 
             DocumentFormat.OpenXml.Wordprocessing.LevelText levelText = overrideLevel != null && overrideLevel.LevelText != null ? overrideLevel.LevelText : level.LevelText;
 
@@ -91,26 +91,26 @@ namespace App.Documents
                 }
             }
 
-            for (; paragraphStyle.Highlighting2().GetLevelIndex() >= this.counters.Count;)
+            for (; paragraphStyle.Highlighting2.LevelIndex >= this.counters.Count;)
                 this.counters.Add(startValue);
 
-            if (paragraphStyle.Highlighting2().GetLevelIndex() < this.lastLevel)
+            if (paragraphStyle.Highlighting2.LevelIndex < this.lastLevel)
             {
-                for (int index = paragraphStyle.Highlighting2().GetLevelIndex() + 1; index < this.counters.Count; index++)
+                for (int index = paragraphStyle.Highlighting2.LevelIndex + 1; index < this.counters.Count; index++)
                     this.counters[index] = startValue;
             }
 
-            this.counters[paragraphStyle.Highlighting2().GetLevelIndex()]++;
+            this.counters[paragraphStyle.Highlighting2.LevelIndex]++;
 
             string marker = FormatLevelText(levelText, markerKind);
 
             if (marker.Length == 0)
             {
-                this.counters[paragraphStyle.Highlighting2().GetLevelIndex()]--;
+                this.counters[paragraphStyle.Highlighting2.LevelIndex]--;
                 return false;
             }
 
-            this.lastLevel = paragraphStyle.Highlighting2().GetLevelIndex();
+            this.lastLevel = paragraphStyle.Highlighting2.LevelIndex;
 
             FieldRun run = new FieldRun(marker, runStyle, level);
 
@@ -118,7 +118,7 @@ namespace App.Documents
 
             if (padding != null)
             {
-                System.Windows.Size size = loader.GetLayoutEngine().MeasureText(run, marker);
+                System.Windows.Size size = loader.GetLayoutEngine().MeasureRun(run, marker);
 
                 if (size.Width > 0)
                 {
@@ -130,13 +130,13 @@ namespace App.Documents
                         indent = thickness.Left;
 
                     for (; indent <= size.Width;)
-                        indent += PaddedText.SpaceWidth();
+                        indent += PaddedText.SpaceWidth;
 
                     indent -= size.Width;
 
                     run.Text = string.Empty;
                     run.Text += ' ';
-                    size = loader.GetLayoutEngine().MeasureText(run, run.Text);
+                    size = loader.GetLayoutEngine().MeasureRun(run, run.Text);
 
                     if (size.Width > 0)
                     {

@@ -31,7 +31,7 @@ namespace App.Documents
         /// </summary>
         /// <param name="element">First parameter</param>
         /// <param name="registry">Second parameter</param>
-        public static void AddShapetypes(DocumentFormat.OpenXml.OpenXmlElement element, ShapetypeRegistry registry)
+        public static void RegisterShapetypes(DocumentFormat.OpenXml.OpenXmlElement element, ShapetypeRegistry registry)
         {
             DocumentFormat.OpenXml.Vml.Shapetype shapetype;
 

@@ -27,37 +27,37 @@ namespace App.Documents
       #endregion
 
       #region Properties
-      public bool? NoWrap()
+      public bool? GetFontCapitals()
       {
          return this.noWrap;
       }
 
-      public void SetNoWrap(bool? value)
+      public void SetFontCapitals(bool? value)
       {
          this.noWrap = value;
       }
 
-      public bool? Hidden()
+      public bool? GetFontHidden()
       {
          return this.hidden;
       }
 
-      public void SetHidden(bool? value)
+      public void SetFontHidden(bool? value)
       {
          this.hidden = value;
       }
 
-      public double? Width()
+      public double? GetRowHeight()
       {
          return width;
       }
 
-      public void SetWidth(double? value)
+      public void SetRowHeight(double? value)
       {
          width = value;
       }
 
-      public EnumValue<TableVerticalAlignmentValues> VerticalAlignment()
+      public EnumValue<TableVerticalAlignmentValues> GetVerticalAlignment()
       {
          return verticalAlignment;
       }
@@ -81,30 +81,30 @@ namespace App.Documents
          // When both sides set the flag, equal values give the opposite of first and differing
          // values give second, e.g. true with true gives false, and false with true gives true.
          // When only one side sets it, that value is used.
-         if (second.NoWrap().HasValue && first.NoWrap().HasValue)
+         if (second.GetFontCapitals().HasValue && first.GetFontCapitals().HasValue)
          {
-            merged.SetNoWrap(second.NoWrap().Value == first.NoWrap().Value ? !first.NoWrap().Value : second.NoWrap());
+            merged.SetFontCapitals(second.GetFontCapitals().Value == first.GetFontCapitals().Value ? !first.GetFontCapitals().Value : second.GetFontCapitals());
          }
          else
          {
-            merged.SetNoWrap(second.NoWrap() ?? first.NoWrap());
+            merged.SetFontCapitals(second.GetFontCapitals() ?? first.GetFontCapitals());
          }
 
-         if (second.Hidden().HasValue && first.Hidden().HasValue)
+         if (second.GetFontHidden().HasValue && first.GetFontHidden().HasValue)
          {
-            merged.SetHidden(second.Hidden().Value == first.Hidden().Value ? !first.Hidden().Value : second.Hidden());
+            merged.SetFontHidden(second.GetFontHidden().Value == first.GetFontHidden().Value ? !first.GetFontHidden().Value : second.GetFontHidden());
          }
          else
          {
-            merged.SetHidden(second.Hidden() ?? first.Hidden());
+            merged.SetFontHidden(second.GetFontHidden() ?? first.GetFontHidden());
          }
 
          // Width comes only from second, so it is null whenever second has no width, even if first
          // has one.
-         merged.SetWidth(second.Width());
+         merged.SetRowHeight(second.GetRowHeight());
          // EnumValue is a reference type, so ?? falls back to second only when first has no
          // alignment object.
-         merged.SetVerticalAlignment(first.VerticalAlignment() ?? second.VerticalAlignment());
+         merged.SetVerticalAlignment(first.GetVerticalAlignment() ?? second.GetVerticalAlignment());
 
          return merged;
       }

@@ -61,13 +61,13 @@ namespace App.FlowLists
             [System.Runtime.CompilerServices.SpecialName]
             public new List GetList()
             {
-                return base.GetList();
+                return base.GetList;
             }
 
             [System.Runtime.CompilerServices.SpecialName]
             public new double GetWidth()
             {
-                return base.GetWidth();
+                return base.GetWidth;
             }
         }
 
@@ -83,13 +83,13 @@ namespace App.FlowLists
             [System.Runtime.CompilerServices.SpecialName]
             public new Run GetList()
             {
-                return base.GetList();
+                return base.GetList;
             }
 
             [System.Runtime.CompilerServices.SpecialName]
             public new Size GetWidth()
             {
-                return base.GetWidth();
+                return base.GetWidth;
             }
         }
 

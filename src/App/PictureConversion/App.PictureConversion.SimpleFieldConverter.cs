@@ -54,7 +54,7 @@ namespace App.PictureConversion {
             if (instructionType == StringDecoder.DecodeString(1420355964)) {
                 // The file size comes from the loader's document reader, not from the field's
                 // cached result.
-                long value = loader.GetDocumentReader().GetFileSize();
+                long value = loader.GetDocumentReader().Size;
                 string format = string.Empty;
                 var match = FieldConverter.FieldResultRegex.Match(instruction);
                 if (match.Success) {

@@ -347,8 +347,8 @@ namespace App.PictureConversion
          // unmapped colour is returned as given.
          for(index = 0; index < this.sectionProperties.GetColorPairs().Count; ++index)
          {
-            if(Value == this.sectionProperties.GetColorPairs()[index].GetList())
-               return this.sectionProperties.GetColorPairs()[index].GetWidth();
+            if(Value == this.sectionProperties.GetColorPairs()[index].GetList)
+               return this.sectionProperties.GetColorPairs()[index].GetWidth;
          }
 
          return Value;
@@ -443,7 +443,7 @@ namespace App.PictureConversion
                foreach(WpfTable table in this.GetTableConverter().GetTables())
                {
                   ListHelpers.Pair<Rect, Rect> dimensions = this.textMeasurer.GetElementBounds(null, table, false);
-                  double tableRight = table.FlowDirection != FlowDirection.LeftToRight ? dimensions.GetWidth().Left : dimensions.GetWidth().Right;
+                  double tableRight = table.FlowDirection != FlowDirection.LeftToRight ? dimensions.GetWidth.Left : dimensions.GetWidth.Right;
 
                   if(tableRight > widestTable)
                      widestTable = tableRight;
@@ -454,8 +454,8 @@ namespace App.PictureConversion
 
             // The registry's zoom value competes with the table extents, so a wider value there
             // can also trigger the margin narrowing below.
-            if(this.GetPackageResolver().Zoom() > widestTable)
-               widestTable = this.GetPackageResolver().Zoom();
+            if(this.GetPackageResolver().Zoom > widestTable)
+               widestTable = this.GetPackageResolver().Zoom;
 
             // Narrows the margins so the widest table fits. For example, on a 612 point page with
             // 72 point margins the content width is 468; a 568 point table overruns by 100, so
@@ -582,8 +582,8 @@ namespace App.PictureConversion
                   if(resolvedStyle == null)
                      resolvedStyle = new ResolvedStyle(style);
 
-                  resolvedStyle.StyleId2(style.StyleId.Value);
-                  resolvedStyle.StyleType2(style.Type.Value);
+                  resolvedStyle.StyleId2 = style.StyleId.Value;
+                  resolvedStyle.StyleType2 = style.Type.Value;
 
                   // ResourceDictionary.Add throws on a duplicate key, so two styles sharing one
                   // StyleId stop style processing with an exception.
@@ -652,11 +652,11 @@ namespace App.PictureConversion
 
                   if(abstractNum != null)
                   {
-                     if(abstractNum.AbstractNumberId != null && abstractNum.AbstractNumberId.Value == concreteList.GetWidth())
+                     if(abstractNum.AbstractNumberId != null && abstractNum.AbstractNumberId.Value == concreteList.GetWidth)
                      {
                         // A repeated NumberID makes Add throw, as the dictionary rejects duplicate
                         // keys.
-                        this.listHandlerDictionary.Add(concreteList.GetList().NumberID.Value, new NumberingContext(concreteList.GetList(), abstractNum));
+                        this.listHandlerDictionary.Add(concreteList.GetList.NumberID.Value, new NumberingContext(concreteList.GetList, abstractNum));
                         // Only the first abstract definition with the matching ID is used; an
                         // instance with no match is left out of the dictionary.
                         break;

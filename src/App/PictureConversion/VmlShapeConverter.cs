@@ -31,7 +31,7 @@ namespace App.PictureConversion
 		public VmlShapeConverter(Shape shape, InlineCollection inlines, DocxDocumentLoader loader) : base(inlines, loader)
 		{
 			this.shape = shape;
-			shapetype = loader.GetPackageResolver().GetShapetype((string)shape.Type);
+			shapetype = loader.GetPackageResolver().FindShapetype((string)shape.Type);
 		}
 
 		public static void ConvertShape(Shape shape, InlineCollection inlines, DocxDocumentLoader loader)

@@ -412,7 +412,7 @@ namespace App.Shapes
 		/// True clears Left and Right; false clears Top and Bottom. Setters are always added
 		/// afterwards, even if nothing was set before.
 		/// </summary>
-		public void ApplyBordersConditionally(bool clearLeftAndRight, ResolvedStyle style)
+		public void ApplyBanding(bool clearLeftAndRight, ResolvedStyle style)
 		{
 			if (clearLeftAndRight)
 			{
@@ -425,7 +425,7 @@ namespace App.Shapes
 				SetBottom(null);
 			}
 			AddBorderSetters(style);
-		} //end of ApplyBordersConditionally
+		} //end of ApplyBanding
 
 		/// <summary>
 		/// Shallow copy. Both sets refer to the same BorderSpec instances, including the previous

@@ -430,11 +430,11 @@ namespace App.Shapes
 
 				foreach (ElementSetter setter2 in wordOtherStyle.Setters)
 				{
-					if (setter1.Property.Name == setter2.Property.Name && setter1.TargetType() == setter2.TargetType())
+					if (setter1.Property.Name == setter2.Property.Name && setter1.TargetType == setter2.TargetType)
 					{
 						//that one does not merge, so just take the normal setter2
 
-						if (setter2.TargetType() != typeof(FrameworkContentElement))
+						if (setter2.TargetType != typeof(FrameworkContentElement))
 						{
 							// Setters that target Table, TableCell or other specific types are not
 							// merged. The upper one is taken, together with its font, spacing or
@@ -461,7 +461,7 @@ namespace App.Shapes
 							if (!ParagraphSpacing.TryMergeSpacing(wordStyle, wordOtherStyle, style))
 								style.Setters.Add(setter2);
 						}
-						else if (!setter2.IsLocal() || setter2.IsShared() || setter2.IsAnimated() != setter1.IsAnimated())
+						else if (!setter2.IsLocal || setter2.IsShared || setter2.IsAnimated != setter1.IsAnimated)
 						{
 							style.Setters.Add(setter2);
 						}
@@ -495,7 +495,7 @@ namespace App.Shapes
 
 				foreach (ElementSetter setter1 in wordStyle.Setters)
 				{
-					if (setter2.Property.Name == setter1.Property.Name && setter2.TargetType() == setter1.TargetType())
+					if (setter2.Property.Name == setter1.Property.Name && setter2.TargetType == setter1.TargetType)
 					{
 						notFoundInWordStyle = true;
 						break;
@@ -525,7 +525,7 @@ namespace App.Shapes
 						{
 							if (setter1.Property.Name == setter2.Property.Name)
 							{
-								if (!setter2.IsLocal() || setter2.IsShared() || setter2.IsAnimated() != setter1.IsAnimated())
+								if (!setter2.IsLocal || setter2.IsShared || setter2.IsAnimated != setter1.IsAnimated)
 								{
 									style.ExtraSetters2.Add(setter2);
 								}
@@ -599,7 +599,7 @@ namespace App.Shapes
 			{
 				// Setters for Table are copied so changes to the clone's table setters do not
 				// reach this style. All other setters are shared.
-				clonedStyle.Setters.Add(setter.TargetType() == typeof(Table) ? setter.Copy() : setter);
+				clonedStyle.Setters.Add(setter.TargetType == typeof(Table) ? setter.Copy() : setter);
 			}
 
 			if (this.ExtraSetters2.Count != 0)
@@ -652,7 +652,7 @@ namespace App.Shapes
 			{
 				ElementSetter setter = this.Setters[i] as ElementSetter;
 
-				if (setter.IsAnimated())
+				if (setter.IsAnimated)
 				{
 					if (null != removed)
 					{
@@ -671,7 +671,7 @@ namespace App.Shapes
 				{
 					ElementSetter setter = this.ExtraSetters2[i] as ElementSetter;
 
-					if (setter.IsAnimated())
+					if (setter.IsAnimated)
 					{
 						if (null != removed)
 						{
@@ -742,7 +742,7 @@ namespace App.Shapes
 			{
 				foreach (ElementSetter styleSetter in setters)
 				{
-					if (setter.Property.Name == styleSetter.Property.Name && setter.TargetType() == styleSetter.TargetType())
+					if (setter.Property.Name == styleSetter.Property.Name && setter.TargetType == styleSetter.TargetType)
 					{
 						// The loop breaks right after Remove, because continuing a foreach over a
 						// modified collection throws. Only the first match is removed.
@@ -786,7 +786,7 @@ namespace App.Shapes
 			{
 				ElementSetter setter = style.Setters[index] as ElementSetter;
 
-				if (setter.TargetType() == elementType)
+				if (setter.TargetType == elementType)
 				{
 					// The decrement cancels the increment below, so the next element is checked at
 					// the same index.
@@ -856,7 +856,7 @@ namespace App.Shapes
 			Type tElement = typeof(XmlElementType);
 			foreach (ElementSetter setterOffice in this.Setters)
 			{
-				if (setterOffice.Property.Name == property.Name && setterOffice.TargetType() == tElement)
+				if (setterOffice.Property.Name == property.Name && setterOffice.TargetType == tElement)
 				{
 					return setterOffice;
 				}
@@ -888,7 +888,7 @@ namespace App.Shapes
 					// added for it.
 					if (setter.Property.Name == trigger.Property.Name)
 					{
-						if (false == setter.IsShared())
+						if (false == setter.IsShared)
 						{
 							// A sealed Setter throws if its Value is set, so it is replaced in
 							// place with a new one.
@@ -1055,19 +1055,19 @@ namespace App.Shapes
 			{
 				// Spacing is taken only for the general FrameworkContentElement margin, not for
 				// margins of specific element types.
-				if (setter.TargetType() == typeof(FrameworkContentElement))
+				if (setter.TargetType == typeof(FrameworkContentElement))
 				{
 					this.Spacing2 = style1.Spacing2;
 				}
 			}
 			else if (setter.Property.Name == Block.BorderThicknessProperty.Name)
 			{
-				if (setter.TargetType() == typeof(Table))
+				if (setter.TargetType == typeof(Table))
 				{
 					// Copied so later changes to this style's borders do not alter style1.
 					this.BorderRules2 = style1.BorderRules2 != null ? style1.BorderRules2.Copy() : null;
 				}
-				else if (setter.TargetType() == typeof(TableCell))
+				else if (setter.TargetType == typeof(TableCell))
 				{
 					// When style2 defines cell borders, both sets are merged; otherwise style1's
 					// borders are copied.
@@ -1105,7 +1105,7 @@ namespace App.Shapes
 			{
 				foreach (ElementSetter styleSetter in setters)
 				{
-					if (setter.Property.Name == styleSetter.Property.Name && setter.TargetType() == styleSetter.TargetType())
+					if (setter.Property.Name == styleSetter.Property.Name && setter.TargetType == styleSetter.TargetType)
 					{
 						if (null == this.m_FrameworkStyle)
 						{

@@ -93,7 +93,7 @@ namespace App.Shapes
         public static ResolvedStyle BuildDirectTableStyle(TableProperties properties, out ushort look, DocxDocumentLoader loader)
         {
             ResolvedStyle class2 = new ResolvedStyle(properties);
-            class2.StyleType2(StyleValues.Table);
+            class2.StyleType2 = StyleValues.Table;
             FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
             look = 0;
             if (properties.Shading != null)
@@ -131,8 +131,8 @@ namespace App.Shapes
                 ResolvedStyle baseStyle = loader.GetStyle(properties.TableStyle.Val.Value);
                 if (baseStyle != null)
                 {
-                    class2.StyleId2(properties.TableStyle.Val.Value);
-                    class2.StyleType2(baseStyle.StyleType2());
+                    class2.StyleId2 = properties.TableStyle.Val.Value;
+                    class2.StyleType2 = baseStyle.StyleType2;
                     class2.BasedOn = baseStyle;
                 }
             }
@@ -145,11 +145,11 @@ namespace App.Shapes
             // Returns null when the named style or its source element cannot be found. In that
             // case the caller gets no conditional formatting at all.
             ResolvedStyle namedStyle = loader.GetStyle(styleName);
-            if (namedStyle == null || namedStyle.Element2() == null)
+            if (namedStyle == null || namedStyle.Element2 == null)
             {
                 return null;
             }
-            WordStyle style = namedStyle.Element2().Parent as WordStyle;
+            WordStyle style = namedStyle.Element2.Parent as WordStyle;
             if (style == null)
             {
                 return null;
@@ -160,59 +160,59 @@ namespace App.Shapes
 
             // Overrides are merged in a fixed order: rows, columns, vertical bands, horizontal
             // bands, then corner cells. Corner cells come last so they win over everything else.
-            if (flags.HasFirstRow() && options.IsFirstRowApplied())
+            if (flags.HasFirstRow() && options.IsFirstRowApplied)
             {
                 class2 = GetTableStyleOverride(style, TableStyleOverrideValues.FirstRow, loader);
             }
-            if (flags.HasLastRow() && options.IsLastRowApplied())
+            if (flags.HasLastRow() && options.IsLastRowApplied)
             {
                 class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.LastRow, loader), loader);
             }
-            if (flags.HasFirstColumn() && options.IsFirstColumnApplied())
+            if (flags.HasFirstColumn() && options.IsFirstColumnApplied)
             {
                 class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.FirstColumn, loader), loader);
             }
-            if (flags.HasLastColumn() && options.IsLastColumnApplied())
+            if (flags.HasLastColumn() && options.IsLastColumnApplied)
             {
                 class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.LastColumn, loader), loader);
             }
-            if (flags.HasOddVerticalBand() && !options.IsColumnBandingSkipped())
+            if (flags.HasOddVerticalBand() && !options.IsColumnBandingSkipped)
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.FirstVerticalBand, loader), loader);
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.Band1Vertical, loader), loader);
                 // When row banding is off, a column band that carries left or right borders gets
                 // its banding adjusted along the vertical axis. The horizontal-band branches
                 // mirror this, using top and bottom borders when column banding is off.
-                if (class2.CellBorderRules2() != null && options.IsRowBandingSkipped()
-                    && (class2.CellBorderRules2().GetLeftBorder() != null || class2.CellBorderRules2().GetRightBorder() != null))
+                if (class2.CellBorderRules2 != null && options.IsRowBandingSkipped
+                    && (class2.CellBorderRules2.GetLeft() != null || class2.CellBorderRules2.GetRight() != null))
                 {
-                    class2.CellBorderRules2().ApplyBanding(false, class2);
+                    class2.CellBorderRules2.ApplyBanding(false, class2);
                 }
             }
-            if (flags.HasEvenVerticalBand() && !options.IsColumnBandingSkipped())
+            if (flags.HasEvenVerticalBand() && !options.IsColumnBandingSkipped)
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.SecondVerticalBand, loader), loader);
-                if (class2.CellBorderRules2() != null && options.IsRowBandingSkipped()
-                    && (class2.CellBorderRules2().GetLeftBorder() != null || class2.CellBorderRules2().GetRightBorder() != null))
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.Band2Vertical, loader), loader);
+                if (class2.CellBorderRules2 != null && options.IsRowBandingSkipped
+                    && (class2.CellBorderRules2.GetLeft() != null || class2.CellBorderRules2.GetRight() != null))
                 {
-                    class2.CellBorderRules2().ApplyBanding(false, class2);
+                    class2.CellBorderRules2.ApplyBanding(false, class2);
                 }
             }
-            if (flags.HasOddHorizontalBand() && !options.IsRowBandingSkipped())
+            if (flags.HasOddHorizontalBand() && !options.IsRowBandingSkipped)
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.FirstHorizontalBand, loader), loader);
-                if (class2.CellBorderRules2() != null && options.IsColumnBandingSkipped()
-                    && (class2.CellBorderRules2().GetTopBorder() != null || class2.CellBorderRules2().GetBottomBorder() != null))
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.Band1Horizontal, loader), loader);
+                if (class2.CellBorderRules2 != null && options.IsColumnBandingSkipped
+                    && (class2.CellBorderRules2.GetTop() != null || class2.CellBorderRules2.GetBottom() != null))
                 {
-                    class2.CellBorderRules2().ApplyBanding(true, class2);
+                    class2.CellBorderRules2.ApplyBanding(true, class2);
                 }
             }
-            if (flags.HasEvenHorizontalBand() && !options.IsRowBandingSkipped())
+            if (flags.HasEvenHorizontalBand() && !options.IsRowBandingSkipped)
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.SecondHorizontalBand, loader), loader);
-                if (class2.CellBorderRules2() != null && options.IsColumnBandingSkipped()
-                    && (class2.CellBorderRules2().GetTopBorder() != null || class2.CellBorderRules2().GetBottomBorder() != null))
+                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.Band2Horizontal, loader), loader);
+                if (class2.CellBorderRules2 != null && options.IsColumnBandingSkipped
+                    && (class2.CellBorderRules2.GetTop() != null || class2.CellBorderRules2.GetBottom() != null))
                 {
-                    class2.CellBorderRules2().ApplyBanding(true, class2);
+                    class2.CellBorderRules2.ApplyBanding(true, class2);
                 }
             }
             if (flags.HasFirstRowLastColumn())
@@ -234,23 +234,23 @@ namespace App.Shapes
 
             // The table-level first or last row and column flags get the same border banding
             // treatment as the bands. This happens only when one kind of banding is switched off.
-            if (tableFlags != null && class2.CellBorderRules2() != null)
+            if (tableFlags != null && class2.CellBorderRules2 != null)
             {
-                if (options.IsColumnBandingSkipped() && (tableFlags.HasFirstRow() || tableFlags.HasLastRow())
-                    && (class2.CellBorderRules2().GetTopBorder() != null || class2.CellBorderRules2().GetBottomBorder() != null))
+                if (options.IsColumnBandingSkipped && (tableFlags.HasFirstRow() || tableFlags.HasLastRow())
+                    && (class2.CellBorderRules2.GetTop() != null || class2.CellBorderRules2.GetBottom() != null))
                 {
-                    class2.CellBorderRules2().ApplyBanding(true, class2);
+                    class2.CellBorderRules2.ApplyBanding(true, class2);
                 }
-                if (options.IsRowBandingSkipped() && (tableFlags.HasFirstColumn() || tableFlags.HasLastColumn())
-                    && (class2.CellBorderRules2().GetLeftBorder() != null || class2.CellBorderRules2().GetRightBorder() != null))
+                if (options.IsRowBandingSkipped && (tableFlags.HasFirstColumn() || tableFlags.HasLastColumn())
+                    && (class2.CellBorderRules2.GetLeft() != null || class2.CellBorderRules2.GetRight() != null))
                 {
-                    class2.CellBorderRules2().ApplyBanding(false, class2);
+                    class2.CellBorderRules2.ApplyBanding(false, class2);
                 }
             }
 
             // class2 is dereferenced here with no null check. The caller must ensure that the
             // flags select at least one override that exists in the style.
-            class2.NumberingRules2(flags);
+            class2.NumberingRules2 = flags;
             return class2;
         }
 
@@ -422,7 +422,7 @@ namespace App.Shapes
             // that came from a previous indentation is combined as its own. A sealed setter cannot
             // be changed in place, so it is replaced by a new one that holds the combined
             // thickness.
-            bool isShared = setter.ValueType() != typeof(TableIndentation);
+            bool isShared = setter.ValueType != typeof(TableIndentation);
             if (setter.IsSealed)
             {
                 style.Setters.Remove(setter);
@@ -445,7 +445,7 @@ namespace App.Shapes
                 {
                     continue;
                 }
-                double? rowHeight = rowStyle.NumberingInfo2().GetRowHeight();
+                double? rowHeight = rowStyle.NumberingInfo2.GetRowHeight();
                 if (!rowHeight.HasValue)
                 {
                     continue;
@@ -453,9 +453,9 @@ namespace App.Shapes
 
                 // Measures the row as it is laid out now. The row is padded only when its natural
                 // height is below the fixed row height.
-                ListHelpers.Pair<Rect, Rect> bounds = loader.GetLayoutEngine().MeasureElement(null, tableRow, false);
-                double val = bounds.GetWidth().Height;
-                if (val >= rowStyle.NumberingInfo2().GetRowHeight().Value)
+                ListHelpers.Pair<Rect, Rect> bounds = loader.GetLayoutEngine().GetElementBounds(null, tableRow, false);
+                double val = bounds.GetWidth.Height;
+                if (val >= rowStyle.NumberingInfo2.GetRowHeight().Value)
                 {
                     continue;
                 }
@@ -464,7 +464,7 @@ namespace App.Shapes
                 // 30-point row whose content measures 18 has val = 12. Top alignment adds 12 below
                 // the content, bottom alignment adds 12 above it, and centre adds 6 on each side.
                 // Border thicknesses are also added so that the borders do not eat into the gap.
-                val = rowStyle.NumberingInfo2().GetRowHeight().Value - val;
+                val = rowStyle.NumberingInfo2.GetRowHeight().Value - val;
                 double num = val / 2.0;
                 // Cells with no vertical alignment of their own fall back to the document-wide
                 // value. That value is cast straight to the Open XML enumeration, so both must
@@ -475,9 +475,9 @@ namespace App.Shapes
                 {
                     TableVerticalAlignmentValues tableVerticalAlignmentValues = defaultAlignment;
                     ResolvedStyle class2 = cell.Style as ResolvedStyle;
-                    if (class2 != null && class2.NumberingInfo2().GetVerticalAlignment() != null)
+                    if (class2 != null && class2.NumberingInfo2.GetVerticalAlignment() != null)
                     {
-                        tableVerticalAlignmentValues = class2.NumberingInfo2().GetVerticalAlignment().Value;
+                        tableVerticalAlignmentValues = class2.NumberingInfo2.GetVerticalAlignment().Value;
                     }
 
                     Thickness padding = cell.Padding;
@@ -620,7 +620,7 @@ namespace App.Shapes
             Thickness borderThickness = table.BorderThickness;
             if (borderThickness.Bottom == 0.0)
             {
-                table.BorderThickness = new Thickness(borderThickness.Left, borderThickness.Top, borderThickness.Right, BorderSpec.Tolerance());
+                table.BorderThickness = new Thickness(borderThickness.Left, borderThickness.Top, borderThickness.Right, BorderSpec.Tolerance);
             }
 
             tables.Add(table);
@@ -711,7 +711,7 @@ namespace App.Shapes
                 {
                     @class = ResolvedStyle.MergeStyles(@class, DocumentBorders2.TableConverter.BuildConditionalCellStyle(tableStyleProperties.TableStyleConditionalFormattingTableCellProperties, loader), loader);
                 }
-                @class.StyleType2(StyleValues.Table);
+                @class.StyleType2 = StyleValues.Table;
                 return @class;
             }
             return null;
@@ -735,7 +735,7 @@ namespace App.Shapes
                         continue;
                     }
 
-                    TableCellProperties tableCellProperties = @class.Element2() as TableCellProperties;
+                    TableCellProperties tableCellProperties = @class.Element2 as TableCellProperties;
                     if (tableCellProperties == null || tableCellProperties.VerticalMerge == null
                         || tableCellProperties.VerticalMerge.Val == null
                         || tableCellProperties.VerticalMerge.Val.Value != MergedCellValues.Restart)
@@ -764,7 +764,7 @@ namespace App.Shapes
                         {
                             break;
                         }
-                        TableCellProperties tableCellProperties2 = @class.Element2() as TableCellProperties;
+                        TableCellProperties tableCellProperties2 = @class.Element2 as TableCellProperties;
                         if (tableCellProperties2 == null || tableCellProperties2.VerticalMerge == null
                             || (tableCellProperties2.VerticalMerge.Val != null && tableCellProperties2.VerticalMerge.Val.Value == MergedCellValues.Restart))
                         {
@@ -807,7 +807,7 @@ namespace App.Shapes
 
             foreach (ListHelpers.Pair<TableRow, TableCell> pair in list)
             {
-                pair.GetList().Cells.Remove(pair.GetWidth());
+                pair.GetList.Cells.Remove(pair.GetWidth);
             }
             // Resets the flag after one pass. Each later table must set it again before
             // ConvertTable merges its cells.
