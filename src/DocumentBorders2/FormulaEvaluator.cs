@@ -16,6 +16,16 @@ namespace DocumentBorders2
         private StyleDeclaration style;
         private Dictionary<string, object> namedValues;
 
+        public FormulaEvaluator(Formulas source, StyleDeclaration style)
+        {
+            this.formulas = new List<KeyValuePair<string, string[]>>();
+            this.namedValues = new Dictionary<string, object>();
+            this.style = style;
+            this.adjustments = style == null ? new double[0] : style.GetNumericList();
+            if (source != null)
+                ParseFormulas(source);
+        }
+
         public double EvaluateCell(int index)
         {
             return Evaluate(index);

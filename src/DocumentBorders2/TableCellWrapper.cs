@@ -12,6 +12,11 @@ namespace DocumentBorders2
     {
         private long _runLength;
 
+        public SizeHolder(System.IO.Stream stream)
+        {
+            _runLength = stream.Length;
+        }
+
         public long Size =>
             _runLength;
     }
