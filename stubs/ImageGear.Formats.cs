@@ -1,7 +1,6 @@
 // Plain stand-in for the format-handler types of the host imaging toolkit, which can't be had here.
 // Only the members this module calls or overrides, written from its callers; the host's real types replace it.
 using System.IO;
-using System.Windows.Controls;
 using ImageGear.Core;
 
 namespace ImageGear.Formats
@@ -24,6 +23,10 @@ namespace ImageGear.Formats
     }
 
     public class OptionsBase
+    {
+    }
+
+    public class PageRange
     {
     }
 

@@ -17,7 +17,6 @@ namespace App.Documents
 
     using System.Threading;
     using System.Windows;
-    using System.Windows.Controls;
     using System.Windows.Media;
     using System.Windows.Threading;
 
