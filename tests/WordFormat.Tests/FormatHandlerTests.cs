@@ -1,4 +1,5 @@
 using System.IO;
+using System.IO.Compression;
 using ImageGear.Core;
 using ImageGear.Formats;
 using ImageGear.Formats.Office;
@@ -23,6 +24,23 @@ namespace WordFormat.Tests
                 Assert.Throws<ImGearException>(() => format.SavePage(null, file, 0, default(ImGearCompressions), default(ImGearSavingModes), null, null)).ErrorCode);
             Assert.Equal(ImGearErrorCodes.errUNSUPPORTED_FEATURE,
                 Assert.Throws<ImGearException>(() => format.SaveDocument(null, file, 0, default(ImGearCompressions), default(ImGearSavingModes), null, null)).ErrorCode);
+        }
+    
+        [Fact]
+        public void DetectsOnlyWordPackagesAndRewinds()
+        {
+            IImGearFormat format = ImGearOffice.CreateWordFormat();
+            MemoryStream zip = new MemoryStream();
+            using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (StreamWriter writer = new StreamWriter(archive.CreateEntry("readme.txt").Open()))
+                writer.Write("not a Word package");
+
+            foreach (MemoryStream stream in new[] { new MemoryStream(), new MemoryStream(new byte[] { 0x50, 0x4B, 0x05, 0x06, 0, 0 }), zip })
+            {
+                stream.Position = 3;
+                Assert.False(format.CanLoad(new InputStream(stream)));
+                Assert.Equal(0, stream.Position);
+            }
         }
     }
 }

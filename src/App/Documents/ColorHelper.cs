@@ -133,9 +133,9 @@ namespace App.Documents
         /// <returns></returns>
         public static HslColor ToHsl(Color color)
         {
-            var r = color.R / (double)256;
-            var g = color.G / (double)256;
-            var b = color.B / (double)256;
+            var r = color.R / (double)255;
+            var g = color.G / (double)255;
+            var b = color.B / (double)255;
 
             var max = Math.Max(r, Math.Max(g, b));
             var min = Math.Min(r, Math.Min(g, b));

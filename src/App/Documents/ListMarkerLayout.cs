@@ -218,6 +218,10 @@ namespace App.Documents
 
             int start = text.IndexOf('%', next);
 
+            // The text before the first level reference, such as "(" in "(%1)", is kept as it is.
+            if (start > 0)
+                result = text.Substring(0, start);
+
             while (start != -1)
             {
                 next = text.IndexOf('%', start + 1);

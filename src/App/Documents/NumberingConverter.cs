@@ -173,12 +173,13 @@ namespace App.Documents
         {
             var result = string.Empty;
             // The recursion splits the value into a higher-order part (count) and the last letter
-            // (index), with 26 letters per step.
+            // (index), with 26 letters per step; the higher-order letters start again at 'a', so
+            // 26 gives "aa".
             var count = value / NumberingConverter.Latin.Length;
             var index = value % Latin.Length;
             if (count != 0)
             {
-                return NumberingConverter.ToStringLatin(count, lower) + NumberingConverter.ToStringLatin(index, lower);
+                return NumberingConverter.ToStringLatin(count - 1, lower) + NumberingConverter.ToStringLatin(index, lower);
             }
 
             // When count is zero the value is below 26, so a single letter from the table is

@@ -78,12 +78,12 @@ namespace App.Documents
       {
          var merged = new TableCellProperties2();
 
-         // When both sides set the flag, equal values give the opposite of first and differing
-         // values give second, e.g. true with true gives false, and false with true gives true.
+         // When both sides set the flag, equal values give false (two trues cancel, two falses
+         // stay false) and differing values give second, e.g. false with true gives true.
          // When only one side sets it, that value is used.
          if (second.GetFontCapitals().HasValue && first.GetFontCapitals().HasValue)
          {
-            merged.SetFontCapitals(second.GetFontCapitals().Value == first.GetFontCapitals().Value ? !first.GetFontCapitals().Value : second.GetFontCapitals());
+            merged.SetFontCapitals(second.GetFontCapitals().Value == first.GetFontCapitals().Value ? false : second.GetFontCapitals());
          }
          else
          {
@@ -92,7 +92,7 @@ namespace App.Documents
 
          if (second.GetFontHidden().HasValue && first.GetFontHidden().HasValue)
          {
-            merged.SetFontHidden(second.GetFontHidden().Value == first.GetFontHidden().Value ? !first.GetFontHidden().Value : second.GetFontHidden());
+            merged.SetFontHidden(second.GetFontHidden().Value == first.GetFontHidden().Value ? false : second.GetFontHidden());
          }
          else
          {

@@ -51,10 +51,8 @@ namespace App.Documents
             // Attribute values are added on top of the inline style declarations.
             StyleDeclaration props = new StyleDeclaration((string)rectVml.Style);
 
-            // The coordinate size is stored under the origin key, and the origin under the size
-            // key.
-            props.GetValues().Add("coordorigin", (string)rectVml.CoordinateSize);
-            props.GetValues().Add("coordsize", (string)rectVml.CoordinateOrigin);
+            props.GetValues().Add("coordorigin", (string)rectVml.CoordinateOrigin);
+            props.GetValues().Add("coordsize", (string)rectVml.CoordinateSize);
             props.GetValues().Add("fillcolor", (string)rectVml.FillColor);
             props.GetValues().Add("strokecolor", (string)rectVml.StrokeColor);
             props.GetValues().Add("strokeweight", (string)rectVml.StrokeWeight);
@@ -79,7 +77,7 @@ namespace App.Documents
 
             if (this.rectVml.CoordinateOrigin == null)
             {
-                props.GetValues().Add("coordsize", ResourceStrings.GetString(1420355930));
+                props.GetValues().Add("coordorigin", ResourceStrings.GetString(1420355930));
             }
             else
             {

@@ -3,8 +3,8 @@ namespace App.FlowLists
     internal static class DisplayStrings
     {
         /// <summary>
-        /// File name of the default style resource dictionary.
+        /// Word's automatic colour value.
         /// </summary>
-        public static string DefaultName { get { return "DocxStyles.xaml"; } }
+        public static string DefaultName { get { return "auto"; } }
     } // DisplayStrings
 }  //  App.FlowLists

@@ -16,15 +16,17 @@ namespace App.FlowLists
 	internal static class DrawingConverter
 	{
 		/// <summary>
-		/// Only the inline form of a drawing is read; each picture in its graphic data whose blip
-		/// references an image part adds one element to inlines.
+		/// The drawing is read in either of its forms, inline or anchored; each picture in its
+		/// graphic data whose blip references an image part adds one element to inlines.
 		/// </summary>
 		public static void AppendDrawings(DocumentFormat.OpenXml.Wordprocessing.Drawing drawing, InlineCollection inlines, DocxDocumentLoader loader)
 		{
-			if (drawing.Inline != null && drawing.Inline.Graphic != null && drawing.Inline.Graphic.GraphicData != null)
+			OpenXmlCompositeElement frame = (OpenXmlCompositeElement)drawing.Inline ?? drawing.Anchor;
+			DocumentFormat.OpenXml.Drawing.Graphic graphic = (frame == null) ? null : frame.GetFirstChild<DocumentFormat.OpenXml.Drawing.Graphic>();
+			if (graphic != null && graphic.GraphicData != null)
 			{
 				Inline inline = null;
-				foreach (OpenXmlElement item in drawing.Inline.Graphic.GraphicData)
+				foreach (OpenXmlElement item in graphic.GraphicData)
 				{
 					Picture picture = item as Picture;
 					if (picture != null && picture.BlipFill != null && picture.BlipFill.Blip != null && picture.BlipFill.Blip.Embed != null)
@@ -52,6 +54,7 @@ namespace App.FlowLists
 			try
 			{
 				bitmapImage.BeginInit();
+				bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
 				bitmapImage.StreamSource = part.GetStream();
 				bitmapImage.EndInit();
 			}
@@ -62,27 +65,28 @@ namespace App.FlowLists
 			System.Windows.Controls.Image image = new System.Windows.Controls.Image();
 			image.Source = bitmapImage;
 			Inline result = null;
+			DocumentFormat.OpenXml.Drawing.Wordprocessing.Extent extent = ((OpenXmlCompositeElement)drawing.Inline ?? drawing.Anchor).GetFirstChild<DocumentFormat.OpenXml.Drawing.Wordprocessing.Extent>();
 			// An anchored drawing becomes a floating Figure; otherwise the image flows inline with
 			// the text.
 			if (drawing.Anchor != null)
 			{
 				BlockUIContainer element = new BlockUIContainer(image);
 				Figure figure = new Figure(element);
-				if (drawing.Inline.Extent != null)
+				if (extent != null)
 				{
 					// Extents are in EMUs; 9525 EMUs make one WPF device-independent pixel, so
 					// 952500 EMUs give 100 pixels.
-					figure.Width = new FigureLength(ColorHelper.ParseDouble((string)(OpenXmlSimpleType)drawing.Inline.Extent.Cx) / 9525.0);
-					figure.Height = new FigureLength(ColorHelper.ParseDouble((string)(OpenXmlSimpleType)drawing.Inline.Extent.Cy) / 9525.0);
+					figure.Width = new FigureLength(ColorHelper.ParseDouble((string)(OpenXmlSimpleType)extent.Cx) / 9525.0);
+					figure.Height = new FigureLength(ColorHelper.ParseDouble((string)(OpenXmlSimpleType)extent.Cy) / 9525.0);
 				}
 				result = figure;
 			}
 			else
 			{
-				if (drawing.Inline.Extent != null)
+				if (extent != null)
 				{
-					image.Width = ColorHelper.ParseDouble((string)(OpenXmlSimpleType)drawing.Inline.Extent.Cx) / 9525.0;
-					image.Height = ColorHelper.ParseDouble((string)(OpenXmlSimpleType)drawing.Inline.Extent.Cy) / 9525.0;
+					image.Width = ColorHelper.ParseDouble((string)(OpenXmlSimpleType)extent.Cx) / 9525.0;
+					image.Height = ColorHelper.ParseDouble((string)(OpenXmlSimpleType)extent.Cy) / 9525.0;
 				}
 				InlineUIContainer container = new InlineUIContainer(image);
 				result = container;

@@ -195,6 +195,7 @@ namespace App.FlowLists
                 // new top-level list is started instead.
                 if (currentNumberId != listStyle.Highlighting2.NumberId)
                 {
+                    currentLevel = listStyle.Highlighting2.LevelIndex;
                     return StartList(listStyle, paragraph, style, blocks, entries);
                 }
 
@@ -267,6 +268,7 @@ namespace App.FlowLists
 
             if (currentNumberId != listStyle.Highlighting2.NumberId)
             {
+                currentLevel = listStyle.Highlighting2.LevelIndex;
                 return StartList(listStyle, paragraph, style, blocks, entries);
             }
 

@@ -67,6 +67,7 @@ namespace App.PictureConversion
                 try
                 {
                     bitmap.BeginInit();
+                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
                     // BitmapImage decodes from the stream when EndInit runs, so a format with no
                     // decoder throws NotSupportedException here rather than later.
                     bitmap.StreamSource = imagePart.GetStream();
