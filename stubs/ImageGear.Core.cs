@@ -41,6 +41,11 @@ namespace ImageGear.Core
     {
         protected internal ReadOnlyCollection<ImGearPage> m_Pages;
 
+        public ReadOnlyCollection<ImGearPage> Pages
+        {
+            get { return m_Pages; }
+        }
+
         public abstract ImGearDocument Clone();
 
         object ICloneable.Clone()
@@ -79,7 +84,7 @@ namespace ImageGear.Core
     {
     }
 
-    public abstract class ImGearPage
+    public abstract class ImGearPage : IDisposable
     {
         ImGearDocument m_Document;
         ImGearDIB m_DIB;
@@ -103,6 +108,11 @@ namespace ImageGear.Core
         {
             m_Document = null;
             m_DIB = null;
+        }
+
+        public void Dispose()
+        {
+            Release();
         }
 
         protected void DIBToDIB(ImGearDIB dib)
