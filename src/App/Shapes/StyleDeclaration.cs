@@ -85,7 +85,7 @@ namespace App.Shapes
             {
                 string item = i < items.Length && items[i].Trim().Length > 0 ? items[i] : i < fallback.Length ? fallback[i] : null;
                 double number;
-                if (!double.TryParse(item, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+                if (!TryParseNumber(item, out number))
                     break;
                 list.Add(number);
             }
@@ -246,14 +246,19 @@ namespace App.Shapes
         private static double ParseNumber(string value)
         {
             double number;
-            return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? number : 0.0;
+            return TryParseNumber(value, out number) ? number : 0.0;
+        }
+
+        private static bool TryParseNumber(string value, out double number)
+        {
+            return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
         }
 
         private double[] ReadPair(string name)
         {
             string[] items = (Get(name) ?? string.Empty).Split(',');
             double x, y;
-            if (items.Length != 2 || !double.TryParse(items[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) || !double.TryParse(items[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+            if (items.Length != 2 || !TryParseNumber(items[0], out x) || !TryParseNumber(items[1], out y))
                 return null;
             return new[] { x, y };
         }
