@@ -100,10 +100,14 @@ namespace DocumentBorders
          Color? strokeColor = style.ReadAltColor ();
          double thickness = style.ReadDoubleQuaternary ();
          // A stroked shape (again the default when the attribute is absent) never draws thinner
-         // than 1; only an explicit Stroked of false lets a zero weight skip the border.
+         // than 1; only an explicit Stroked of false skips the border.
          if ((this.roundRectangle.Stroked == null || this.roundRectangle.Stroked.Value) && thickness < 1.0)
          {
             thickness = 1.0;
+         }
+         else if (this.roundRectangle.Stroked != null && !this.roundRectangle.Stroked.Value)
+         {
+            thickness = 0.0;
          }
 
          if (thickness == 0.0)

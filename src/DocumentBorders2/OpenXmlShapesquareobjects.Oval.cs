@@ -101,10 +101,15 @@ namespace DocumentBorders2
          var strokeColor = style.ReadAltColor();
          var strokeWeight = style.ReadDoubleQuaternary();
 
-         // A stroked oval (Stroked missing or true) always gets a border at least 1 unit thick.
+         // A stroked oval (Stroked missing or true) always gets a border at least 1 unit thick,
+         // and an unstroked one gets none.
          if ((this.oval.Stroked == null || this.oval.Stroked.Value) && strokeWeight < 1)
          {
             strokeWeight = 1;
+         }
+         else if (this.oval.Stroked != null && !this.oval.Stroked.Value)
+         {
+            strokeWeight = 0;
          }
 
          if (strokeColor == null)
@@ -112,7 +117,7 @@ namespace DocumentBorders2
             strokeColor = Colors.Black;
          }
 
-         // Only an oval with Stroked set to false and a weight of 0 has no border.
+         // Only an oval with Stroked set to false has no border.
          if (strokeWeight != 0)
          {
             ellipse.Stroke = new SolidColorBrush(strokeColor.Value);

@@ -46,9 +46,9 @@ namespace WordFormat.Tests
         }
 
         [Fact]
-        public void MergesToggleFlagsAsWordDoes()
+        public void MergesCellPropertiesWithTheSecondSetWinning()
         {
-            Assert.False(MergeCaps(true, true));
+            Assert.True(MergeCaps(true, true));
             Assert.False(MergeCaps(false, false));
             Assert.True(MergeCaps(false, true));
             Assert.False(MergeCaps(true, false));
@@ -56,11 +56,13 @@ namespace WordFormat.Tests
 
             TableCellProperties2 first = new TableCellProperties2();
             TableCellProperties2 second = new TableCellProperties2();
-            first.SetFontHidden(false);
-            second.SetFontHidden(false);
+            first.SetFontHidden(true);
+            second.SetFontHidden(true);
             first.SetRowHeight(10);
-            Assert.False(TableCellProperties2.MergeProperties(first, second).GetFontHidden());
-            Assert.Null(TableCellProperties2.MergeProperties(first, second).GetRowHeight());
+            Assert.True(TableCellProperties2.MergeProperties(first, second).GetFontHidden());
+            Assert.Equal(10, TableCellProperties2.MergeProperties(first, second).GetRowHeight());
+            second.SetRowHeight(12);
+            Assert.Equal(12, TableCellProperties2.MergeProperties(first, second).GetRowHeight());
         }
 
         private static bool? MergeCaps(bool? first, bool? second)

@@ -78,12 +78,11 @@ namespace App.Documents
       {
          var merged = new TableCellProperties2();
 
-         // When both sides set the flag, equal values give false (two trues cancel, two falses
-         // stay false) and differing values give second, e.g. false with true gives true.
-         // When only one side sets it, that value is used.
+         // When both sides set the flag, second's value is taken, e.g. true with true gives true
+         // and true with false gives false. When only one side sets it, that value is used.
          if (second.GetFontCapitals().HasValue && first.GetFontCapitals().HasValue)
          {
-            merged.SetFontCapitals(second.GetFontCapitals().Value == first.GetFontCapitals().Value ? false : second.GetFontCapitals());
+            merged.SetFontCapitals(second.GetFontCapitals());
          }
          else
          {
@@ -92,16 +91,15 @@ namespace App.Documents
 
          if (second.GetFontHidden().HasValue && first.GetFontHidden().HasValue)
          {
-            merged.SetFontHidden(second.GetFontHidden().Value == first.GetFontHidden().Value ? false : second.GetFontHidden());
+            merged.SetFontHidden(second.GetFontHidden());
          }
          else
          {
             merged.SetFontHidden(second.GetFontHidden() ?? first.GetFontHidden());
          }
 
-         // Width comes only from second, so it is null whenever second has no width, even if first
-         // has one.
-         merged.SetRowHeight(second.GetRowHeight());
+         // Width comes from second, and from first when second has none.
+         merged.SetRowHeight(second.GetRowHeight() ?? first.GetRowHeight());
          // EnumValue is a reference type, so ?? falls back to second only when first has no
          // alignment object.
          merged.SetVerticalAlignment(first.GetVerticalAlignment() ?? second.GetVerticalAlignment());

@@ -176,7 +176,8 @@ namespace App.Documents
             Color? borderColor = prop.ReadAltColor();
 
             // A stroke thickness below 1 is raised to 1 unless stroked is explicitly false, so a
-            // shape not marked as unstroked always gets a visible edge.
+            // shape not marked as unstroked always gets a visible edge; an unstroked one gets
+            // none.
             double borderThickness = prop.ReadDoubleQuaternary();
 
             // OpenXml shape is stroked it has array of Stroke properties
@@ -188,6 +189,10 @@ namespace App.Documents
                     {
                         borderThickness = 1;
                     }
+                }
+                else
+                {
+                    borderThickness = 0;
                 }
             }
             else // thickness has set in style

@@ -146,16 +146,15 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Identifies the format as DOCX while the default extension and MIME type are set to the
-        /// binary Word values.
+        /// Identifies the format as DOCX, with the DOCX default extension and MIME type.
         /// </summary>
         private void ImGearOfficeWordBinaryFormatInit()
         {
             m_ID = ImGearFormats.DOCX;
             m_Name = LookupStrings.GetString(1420355959);
             m_FullName = ResourceStrings.GetString(1420355928);
-            m_DefaultExtension = "doc";
-            m_MIMEType = "application/msword";
+            m_DefaultExtension = "docx";
+            m_MIMEType = "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
         }
 
         private class WordLoadOptions : OptionsBase

@@ -31,7 +31,8 @@ namespace App.FlowLists
 					Picture picture = item as Picture;
 					if (picture != null && picture.BlipFill != null && picture.BlipFill.Blip != null && picture.BlipFill.Blip.Embed != null)
 					{
-						ImagePart part = loader.GetWordDocument().MainDocumentPart.GetPartById(picture.BlipFill.Blip.Embed) as ImagePart;
+						OpenXmlPart found;
+						ImagePart part = loader.GetWordDocument().MainDocumentPart.TryGetPartById(picture.BlipFill.Blip.Embed, out found) ? found as ImagePart : null;
 						if (part != null)
 						{
 							inline = CreateImageInline(drawing, part, picture);
@@ -51,16 +52,21 @@ namespace App.FlowLists
 		private static Inline CreateImageInline(DocumentFormat.OpenXml.Wordprocessing.Drawing drawing, OpenXmlPart part, Picture picture)
 		{
 			BitmapImage bitmapImage = new BitmapImage();
+			System.IO.Stream stream = part.GetStream();
 			try
 			{
 				bitmapImage.BeginInit();
 				bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
-				bitmapImage.StreamSource = part.GetStream();
+				bitmapImage.StreamSource = stream;
 				bitmapImage.EndInit();
 			}
 			catch (System.NotSupportedException)
 			{
 				return null;
+			}
+			finally
+			{
+				stream.Dispose();
 			}
 			System.Windows.Controls.Image image = new System.Windows.Controls.Image();
 			image.Source = bitmapImage;

@@ -102,6 +102,7 @@ namespace App.FlowLists
             listsByNumbering.Clear();
             markerLayout.Reset();
             currentNumberId = -1;
+            ResetLevel();
         }
 
         /// <summary>

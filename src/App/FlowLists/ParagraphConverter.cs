@@ -177,9 +177,9 @@ namespace App.FlowLists
             }
             else
             {
-                // Without a justification, the document alignment is used. Left and Right are both
-                // mapped to the reading direction's start side, so right-to-left paragraphs align
-                // to the right.
+                // Without a justification, the document alignment is used. Left and Right are
+                // mirrored in right-to-left paragraphs, so Left aligns them to the right and Right
+                // to the left.
                 var defaultAlignment = loader.GetDocumentContext().GetTextAlignment();
 
                 switch (defaultAlignment)
@@ -189,7 +189,7 @@ namespace App.FlowLists
                         break;
 
                     case TextAlignment.Right:
-                        style.Setters.Add(ElementSetter.Create(Block.TextAlignmentProperty, flowDirection == FlowDirection.RightToLeft ? TextAlignment.Right : TextAlignment.Left));
+                        style.Setters.Add(ElementSetter.Create(Block.TextAlignmentProperty, flowDirection == FlowDirection.RightToLeft ? TextAlignment.Left : TextAlignment.Right));
                         break;
 
                     default:

@@ -138,11 +138,11 @@ namespace App.FlowLists
         {
             foreach (MeasuredRun measured in measuredRuns)
             {
-                // A null text matches any cached run with the same font properties, so the
-                // sample-character size may come from a run measured with other text.
+                // A null text matches only a cached sample character with the same font
+                // properties.
                 if (run.FontFamily.Source == measured.GetList().FontFamily.Source && run.FontSize == measured.GetList().FontSize &&
                     run.FontStretch == measured.GetList().FontStretch && run.FontStyle == measured.GetList().FontStyle && run.FontWeight == measured.GetList().FontWeight &&
-                    (text == null || text == measured.GetList().Text))
+                    (text ?? sampleText) == measured.GetList().Text)
                 {
                     return measured.GetWidth();
                 }
@@ -234,11 +234,11 @@ namespace App.FlowLists
             // Reuse the measurement of a list with the same formatting.
             foreach (MeasuredList measured in measuredLists)
             {
-                // Lists match on font properties and marker style; any other property differences
-                // do not affect cache reuse.
+                // Lists match on font properties, marker style, padding and marker offset; any
+                // other property differences do not affect cache reuse.
                 if (list.FontFamily.Source == measured.GetList().FontFamily.Source && list.FontSize == measured.GetList().FontSize &&
                     list.FontStretch == measured.GetList().FontStretch && list.FontStyle == measured.GetList().FontStyle && list.FontWeight == measured.GetList().FontWeight &&
-                    list.MarkerStyle == measured.GetList().MarkerStyle)
+                    list.MarkerStyle == measured.GetList().MarkerStyle && list.Padding == measured.GetList().Padding && list.MarkerOffset.Equals(measured.GetList().MarkerOffset))
                 {
                     return measured.GetWidth();
                 }

@@ -41,12 +41,13 @@ namespace App.PictureConversion {
                 return false;
             }
             // The first word is the field type and the rest is the switch text. With no space the
-            // whole instruction is the type and the switch text is that same string.
+            // whole instruction is the type and the switch text is empty.
             string instruction = field.Instruction.Value.TrimStart();
             int spacePos = instruction.IndexOf(' ');
             string instructionType;
             if (spacePos == -1) {
                 instructionType = instruction;
+                instruction = string.Empty;
             } else {
                 instructionType = instruction.Substring(0, spacePos).Trim();
                 instruction = instruction.Substring(spacePos).Trim();

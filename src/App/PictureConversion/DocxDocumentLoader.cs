@@ -805,6 +805,8 @@ namespace App.PictureConversion
          this.tableConverter.ResetState();
          this.textMeasurer.Clear();
          this.sectionProperties.Reset();
+         this.styleDictionary.Clear();
+         this.listHandlerDictionary.Clear();
       }
    }
 }

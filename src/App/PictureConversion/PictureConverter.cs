@@ -57,20 +57,22 @@ namespace App.PictureConversion
             // The part is looked up by the relationship id on the main document part only; an id
             // that resolves to no part, or to one that is not an image, falls through to a null
             // result.
-            ImagePart imagePart = loader.GetWordDocument().MainDocumentPart.GetPartById(imageData.RelationshipId) as ImagePart;
+            OpenXmlPart part;
+            ImagePart imagePart = loader.GetWordDocument().MainDocumentPart.TryGetPartById(imageData.RelationshipId, out part) ? part as ImagePart : null;
             if ((imagePart != null))
             {
                 Image image = new Image();
                 image.Width = style.ReadDoubleValue();
                 image.Height = style.ReadDoubleAltValue();
                 BitmapImage bitmap = new BitmapImage();
+                System.IO.Stream stream = imagePart.GetStream();
                 try
                 {
                     bitmap.BeginInit();
                     bitmap.CacheOption = BitmapCacheOption.OnLoad;
                     // BitmapImage decodes from the stream when EndInit runs, so a format with no
                     // decoder throws NotSupportedException here rather than later.
-                    bitmap.StreamSource = imagePart.GetStream();
+                    bitmap.StreamSource = stream;
                     bitmap.EndInit();
                 }
                 catch (System.NotSupportedException)
@@ -78,6 +80,12 @@ namespace App.PictureConversion
                     // An image that cannot be decoded yields no element at all instead of an empty
                     // image.
                     return null;
+                }
+                finally
+                {
+                    // The image is decoded and cached on EndInit, so the part stream is no longer
+                    // needed.
+                    stream.Dispose();
                 }
                 image.Source = bitmap;
                 return image;

@@ -93,11 +93,15 @@ namespace App.PictureConversion
 						Color? strokeColor = style.ReadAltColor();
 						double strokeWeight = style.ReadDoubleQuaternary();
 						// A stroked outline is never drawn thinner than one unit, so a weight of
-						// 0.25 becomes 1.0. An unstroked shape keeps its own weight, and a weight
-						// of exactly zero skips the stroke below.
+						// 0.25 becomes 1.0. An unstroked shape gets weight zero, which skips the
+						// stroke below.
 						if (IsStroked() && strokeWeight < 1.0)
 						{
 							strokeWeight = 1.0;
+						}
+						else if (!IsStroked())
+						{
+							strokeWeight = 0.0;
 						}
 						if (!strokeColor.HasValue)
 						{
@@ -201,6 +205,12 @@ namespace App.PictureConversion
 						break;
 					case PathParser.PathToken.Number:
 					{
+						// Numbers before any move have no figure to go in, so the path is
+						// rejected.
+						if (figure == null)
+						{
+							return null;
+						}
 						// Numbers are read in pairs. A lone number keeps Y at 0, and the token
 						// that follows it is held back so the next loop pass handles it.
 						Point point = new Point(parser.Number2(), 0.0);

@@ -647,12 +647,9 @@ namespace App.PictureConversion
                 case DocumentFormat.OpenXml.Drawing.SystemColorValues.InactiveCaptionText: 
                     return System.Windows.SystemColors.InactiveCaptionTextColor;
                 case DocumentFormat.OpenXml.Drawing.SystemColorValues.ButtonHighlight: 
-                    return System.Windows.SystemColors.ControlLightColor;
-                // Several drawing system colours share one WPF colour. ThreeDDarkShadow and
-                // ButtonShadow both give ControlDarkColor, and ThreeDLight and ButtonHighlight
-                // both give ControlLightColor.
+                    return System.Windows.SystemColors.ControlLightLightColor;
                 case DocumentFormat.OpenXml.Drawing.SystemColorValues.ThreeDDarkShadow: 
-                    return System.Windows.SystemColors.ControlDarkColor;
+                    return System.Windows.SystemColors.ControlDarkDarkColor;
                 case DocumentFormat.OpenXml.Drawing.SystemColorValues.ThreeDLight: 
                     return System.Windows.SystemColors.ControlLightColor;
                 case DocumentFormat.OpenXml.Drawing.SystemColorValues.InfoText:
