@@ -212,11 +212,11 @@ namespace DocumentBorders
             for (int i = 1; i < fieldContent.Count; i++)
                 hyperlink.Inlines.Add(fieldContent[i]);
 
-            // If fieldText is not a usable URI, the hyperlink is still added, just without a
-            // target.
+            // The target is read without its blanks and quotation marks. If it is not a usable
+            // URI, the hyperlink is still added, just without a target.
             try
             {
-                hyperlink.NavigateUri = new System.Uri(fieldText, System.UriKind.RelativeOrAbsolute);
+                hyperlink.NavigateUri = new System.Uri(fieldText.Trim(' ', '"'), System.UriKind.RelativeOrAbsolute);
             }
             catch (System.ArgumentException) { }
             catch (System.UriFormatException) { }
@@ -363,7 +363,8 @@ namespace DocumentBorders
                             switch (child)
                             {
                                 case DefaultCheckBoxFormFieldState defaultState:
-                                    checkBox.IsChecked = defaultState.Val.Value;
+                                    // A default state with no value counts as checked.
+                                    checkBox.IsChecked = defaultState.Val == null || defaultState.Val.Value;
                                     break;
                                 default:
                                     break;

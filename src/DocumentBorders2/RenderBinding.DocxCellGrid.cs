@@ -105,8 +105,10 @@ namespace DocumentBorders2
 			}
 
 			// Links the cell style to the row style, so that lookups made while converting
-			// paragraphs can reach row and table values.
-			cellStyle.ParentStyle2 = rowStyle;
+			// paragraphs can reach row and table values. A cell that uses the row style itself
+			// keeps that style's own parent.
+			if (cellStyle != rowStyle)
+				cellStyle.ParentStyle2 = rowStyle;
 			foreach (var element in openXmlCell.Elements())
 			{
 				if (element is TableCellProperties)
@@ -342,7 +344,7 @@ namespace DocumentBorders2
 
 			if (margin.RightMargin != null)
 			{
-				if (margin.RightMargin.Width != null)
+				if (margin.RightMargin.Width != null && (flowDirection == FlowDirection.LeftToRight || margin.StartMargin == null))
 				{
 					if (margin.RightMargin.Width.HasValue)
 					{
@@ -527,6 +529,14 @@ namespace DocumentBorders2
 						thickness.Bottom = borders.Source.Width;
 						if (brush == null)
 							brush = borders.Source.Brush;
+					}
+
+					// A table of one row takes the outer bottom border here too.
+					if (isLastRow && !BorderSpec.IsAbsentOrVisible(borders.PreviousBottom))
+					{
+						thickness.Bottom = borders.PreviousBottom.Width;
+						if (brush == null)
+							brush = borders.PreviousBottom.Brush;
 					}
 				}
 				else
@@ -805,7 +815,7 @@ namespace DocumentBorders2
 
 			foreach (var cell in row.Cells)
 			{
-				if (index++ == columnIndex)
+				if (index == columnIndex)
 				{
 					found = cell;
 					break;
@@ -816,6 +826,9 @@ namespace DocumentBorders2
 					found = cell;
 					break;
 				}
+
+				// index is the first column of the next cell.
+				index += cell.ColumnSpan;
 			}
 
 			return found;

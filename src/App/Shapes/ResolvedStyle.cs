@@ -126,10 +126,10 @@ namespace App.Shapes
 		/// </summary>
 		/// <param name="basedOn">The BasedOn style </param>
 		public ResolvedStyle(Style basedOn)
-			: base(typeof(FrameworkContentElement), null != basedOn ? basedOn.BasedOn : null)
+			: base(typeof(FrameworkContentElement), basedOn)
 		{
-			// Only the BasedOn of the given style is reused; its own setters are not copied into
-			// this instance.
+			// The given style becomes the BasedOn, so its setters apply beneath this instance's;
+			// they are not copied into this instance.
 			m_cellProperties = new TableCellProperties2();
 			m_setersRemoved = new SetterBaseCollection();
 			m_setersMoved = new SetterBaseCollection();
@@ -413,12 +413,13 @@ namespace App.Shapes
 
 			if (null != style2)
 			{
-				style.StyleId2 = style2.StyleId2 ?? style1.StyleId2;
-				style.NumberingInfo2 = TableCellProperties2.MergeProperties(style1.NumberingInfo2, style2.NumberingInfo2);
+				// A plain lower style (style1 null) adds nothing to these.
+				style.StyleId2 = style2.StyleId2 ?? style1?.StyleId2;
+				style.NumberingInfo2 = style1 == null ? style2.NumberingInfo2 : TableCellProperties2.MergeProperties(style1.NumberingInfo2, style2.NumberingInfo2);
 				style.StyleType2 = style2.StyleType2;
-				style.IsLinked2 = style1.IsLinked2 || style2.IsLinked2;
+				style.IsLinked2 = style1?.IsLinked2 == true || style2.IsLinked2;
 				style.NumberingRules2 = style2.NumberingRules2;
-				style.Highlighting2 = NumberingContext.SelectPreferred(style1.Highlighting2, style2.Highlighting2);
+				style.Highlighting2 = NumberingContext.SelectPreferred(style1?.Highlighting2, style2.Highlighting2);
 			}
 
 			// First pass: each lower setter is matched against the upper ones by property name and
@@ -441,7 +442,8 @@ namespace App.Shapes
 							// border data; cell borders are combined with the lower style's.
 							style.Setters.Add(setter2);
 
-							style.RemoveIfClassExists(setter2, style2, style1);
+							if (null != style2)
+								style.RemoveIfClassExists(setter2, style2, style1);
 
 							notFoundInWordOtherStyle = true;
 							break;

@@ -232,6 +232,13 @@ namespace App.Shapes
                 class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.SouthWestCell, loader), loader);
             }
 
+            // Flags that select no override, or only one the style does not define, give no
+            // conditional style.
+            if (class2 == null)
+            {
+                return null;
+            }
+
             // The table-level first or last row and column flags get the same border banding
             // treatment as the bands. This happens only when one kind of banding is switched off.
             if (tableFlags != null && class2.CellBorderRules2 != null)
@@ -248,8 +255,6 @@ namespace App.Shapes
                 }
             }
 
-            // class2 is dereferenced here with no null check. The caller must ensure that the
-            // flags select at least one override that exists in the style.
             class2.NumberingRules2 = flags;
             return class2;
         }
@@ -284,16 +289,15 @@ namespace App.Shapes
             if (leftMargin != null && leftMargin.Width != null && leftMargin.Width.HasValue
                 && (leftMargin.Type == null || leftMargin.Type.Value == TableWidthValues.Dxa))
             {
-                // Both the left and right margins pass through a short cast and an integer
-                // division by 20, so fractions are truncated. For example, 115 dxa gives 5, not
-                // 5.75.
-                margin.Left = (short)leftMargin.Width / 20 * ColorHelper.GetPointFactor();
+                // Both the left and right margins pass through a short cast and a division by
+                // 20, so 115 dxa gives 5.75 points.
+                margin.Left = (short)leftMargin.Width / 20.0 * ColorHelper.GetPointFactor();
                 num++;
             }
 
             // Start and end margins depend on direction. In right-to-left flow, start maps to the
-            // right side and end maps to the left side. A start or end margin read later overrides
-            // a left or right margin read earlier for the same side.
+            // right side and end maps to the left side. A start or end margin wins over a left or
+            // right margin for the same side.
             StartMargin startMargin = margins.StartMargin;
             if (startMargin != null && startMargin.Width != null && startMargin.Width.HasValue
                 && (startMargin.Type == null || startMargin.Type.Value == TableWidthUnitValues.Dxa))
@@ -319,10 +323,10 @@ namespace App.Shapes
             }
 
             TableCellRightMargin rightMargin = margins.TableCellRightMargin;
-            if (rightMargin != null && rightMargin.Width != null && rightMargin.Width.HasValue
+            if (rightMargin != null && (flowDirection == FlowDirection.LeftToRight || startMargin == null) && rightMargin.Width != null && rightMargin.Width.HasValue
                 && (rightMargin.Type == null || rightMargin.Type.Value == TableWidthValues.Dxa))
             {
-                margin.Right = (short)rightMargin.Width / 20 * ColorHelper.GetPointFactor();
+                margin.Right = (short)rightMargin.Width / 20.0 * ColorHelper.GetPointFactor();
                 num++;
             }
 
@@ -399,11 +403,11 @@ namespace App.Shapes
             switch (flowDirection)
             {
                 case FlowDirection.LeftToRight:
-                    margin.Left = (int)indentation.Width / 20 * ColorHelper.GetPointFactor();
+                    margin.Left = (int)indentation.Width / 20.0 * ColorHelper.GetPointFactor();
                     break;
 
                 case FlowDirection.RightToLeft:
-                    margin.Right = (int)indentation.Width / 20 * ColorHelper.GetPointFactor();
+                    margin.Right = (int)indentation.Width / 20.0 * ColorHelper.GetPointFactor();
                     break;
 
                 // Any flow direction other than the two handled here leaves the style unchanged.

@@ -400,9 +400,9 @@ namespace ImageGear.Formats.Office
       if( a_useGraphics )
       {
         // The device resolution is given in pixels per metre; dividing by 39.37 turns it into
-        // pixels per inch. For example, a ppmX of 3780 gives (3779.5 / 39.37) truncated to 95.
-        int iResXNum = ( int )( ( a_drawParams.GetGraphics().ppmX - 0.5 ) / 39.37 );
-        int iResYNum = ( int )( ( a_drawParams.GetGraphics().ppmY - 0.5 ) / 39.37 );
+        // pixels per inch, rounded. For example, a ppmX of 3780 gives 96.
+        int iResXNum = ( int )( a_drawParams.GetGraphics().ppmX / 39.37 + 0.5 );
+        int iResYNum = ( int )( a_drawParams.GetGraphics().ppmY / 39.37 + 0.5 );
 
         byte[] bitsPix = new byte[ nWidth * 4 * nHeight ];
         wordScaleTransform.GetBitmap().CopyPixels( bitsPix, nWidth * 4, 0 );
