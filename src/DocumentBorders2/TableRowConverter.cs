@@ -34,7 +34,7 @@ namespace DocumentBorders2
 			TableCell previousCell = null;
 			foreach (WordTableCell cell in source.Elements<WordTableCell>())
 			{
-				previousCell = TableConverter.ConvertCell(columnIndex, cell, previousRow, previousCell, row.Cells, rowStyle, tableStyle, options, loader);
+				previousCell = TableCellConverter.ConvertCell(columnIndex, cell, previousRow, previousCell, row.Cells, rowStyle, tableStyle, options, loader);
 				GridSpan span = (cell.TableCellProperties == null) ? null : cell.TableCellProperties.GridSpan;
 				columnIndex += (span != null && span.Val != null && span.Val.Value > 1) ? span.Val.Value : 1;
 			}
@@ -69,13 +69,13 @@ namespace DocumentBorders2
 			TableCellSpacing spacing = properties.GetFirstChild<TableCellSpacing>();
 			if (spacing != null)
 			{
-				App.Shapes.TableConverter.ApplyCellSpacing(style, spacing);
+				TableConverter.ApplyCellSpacing(style, spacing);
 			}
 
 			TableJustification justification = properties.GetFirstChild<TableJustification>();
 			if (justification != null)
 			{
-				App.Shapes.TableConverter.ApplyTableJustification(style, justification);
+				TableConverter.ApplyTableJustification(style, justification);
 			}
 
 			ConditionalFormatStyle conditionalFormat = properties.GetFirstChild<ConditionalFormatStyle>();

@@ -21,7 +21,6 @@ namespace App.PictureConversion
    using WordParagraph = DocumentFormat.OpenXml.Wordprocessing.Paragraph;
    using WordTable = DocumentFormat.OpenXml.Wordprocessing.Table;
    using WordStyle = DocumentFormat.OpenXml.Wordprocessing.Style;
-   using TableConverter = App.Shapes.TableConverter;
 
    /// <summary>Converts an office wordprocessing document to a WPF FlowDocument</summary>
    internal sealed class DocxDocumentLoader : IDisposable
@@ -567,7 +566,7 @@ namespace App.PictureConversion
 
                   if(style.StyleTableCellProperties != null)
                      resolvedStyle = ResolvedStyle.MergeStyles(resolvedStyle,
-                        DocumentBorders2.TableConverter.BuildTableStyleCellStyle(style.StyleTableCellProperties, this), this);
+                        TableCellConverter.BuildTableStyleCellStyle(style.StyleTableCellProperties, this), this);
 
                   if(style.StyleParagraphProperties != null)
                      resolvedStyle = ResolvedStyle.MergeStyles(resolvedStyle,

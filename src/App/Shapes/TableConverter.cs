@@ -713,7 +713,7 @@ namespace App.Shapes
                 }
                 if (tableStyleProperties.TableStyleConditionalFormattingTableCellProperties != null)
                 {
-                    @class = ResolvedStyle.MergeStyles(@class, DocumentBorders2.TableConverter.BuildConditionalCellStyle(tableStyleProperties.TableStyleConditionalFormattingTableCellProperties, loader), loader);
+                    @class = ResolvedStyle.MergeStyles(@class, TableCellConverter.BuildConditionalCellStyle(tableStyleProperties.TableStyleConditionalFormattingTableCellProperties, loader), loader);
                 }
                 @class.StyleType2 = StyleValues.Table;
                 return @class;

@@ -29,7 +29,7 @@ using WordTableRow = DocumentFormat.OpenXml.Wordprocessing.TableRow;
 
 namespace DocumentBorders2
 {
-	internal static class TableConverter
+	internal static class TableCellConverter
 	{
 		/// <summary>
 		/// Builds one on-screen cell from a Word cell and appends it to cells. The cell's style is
@@ -186,7 +186,7 @@ namespace DocumentBorders2
 
 			if (properties.ConditionalFormatStyle != null)
 			{
-				ResolvedStyle conditionalStyle = App.Shapes.TableConverter.BuildConditionalStyle(properties.ConditionalFormatStyle, styleName, styleOptions, conditionalFlags, loader);
+				ResolvedStyle conditionalStyle = TableConverter.BuildConditionalStyle(properties.ConditionalFormatStyle, styleName, styleOptions, conditionalFlags, loader);
 				if (conditionalStyle != null)
 				{
 					// Merging produces a new style, so the source properties element is set on it
