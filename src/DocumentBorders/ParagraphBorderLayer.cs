@@ -133,7 +133,7 @@ namespace DocumentBorders
             style.Setters.Add((System.Windows.SetterBase)ElementSetter.Create(System.Windows.Documents.Block.BorderThicknessProperty, thickness));
             // The layer keeps the raw borders and the per-side spacing, so borders can later be
             // compared between styles and the spacing can be applied.
-            style.ParagraphBorderRules2 = new ParagraphBorderLayer(borders, spacing);
+            style.ParagraphBorders = new ParagraphBorderLayer(borders, spacing);
             // No brush setter is added when no side has a border, but the zero border thickness is
             // still set.
             if (brush != null)
@@ -152,13 +152,13 @@ namespace DocumentBorders
         {
             // A style without a border layer never counts as equal, not even to another style
             // without one, so paragraphs without borders are never treated as sharing a border.
-            if (first.ParagraphBorderRules2 == null || second.ParagraphBorderRules2 == null)
+            if (first.ParagraphBorders == null || second.ParagraphBorders == null)
             {
                 return false;
             }
 
-            DocumentFormat.OpenXml.Wordprocessing.ParagraphBorders firstBorders = first.ParagraphBorderRules2.GetBorders();
-            DocumentFormat.OpenXml.Wordprocessing.ParagraphBorders secondBorders = second.ParagraphBorderRules2.GetBorders();
+            DocumentFormat.OpenXml.Wordprocessing.ParagraphBorders firstBorders = first.ParagraphBorders.GetBorders();
+            DocumentFormat.OpenXml.Wordprocessing.ParagraphBorders secondBorders = second.ParagraphBorders.GetBorders();
             // The between border is compared too, even though the setters are built from the four
             // outer sides only.
             return AreOptionalBordersEqual(firstBorders.LeftBorder, secondBorders.LeftBorder)

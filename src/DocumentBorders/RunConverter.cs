@@ -230,13 +230,13 @@ namespace DocumentBorders
             {
                 if (style != null)
                 {
-                    var hidden = style.NumberingInfo2.GetFontHidden();
+                    var hidden = style.CellProperties.GetFontHidden();
 
                     // Hidden text is returned without being added, so it is never displayed.
                     // Elements other than text in the same run were already added above.
                     if (hidden == true)
                         return run;
-                    else if (style.NumberingInfo2.GetFontCapitals() == true)
+                    else if (style.CellProperties.GetFontCapitals() == true)
                         run.Text = run.Text.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 
                     switch (run.BaselineAlignment)
@@ -267,7 +267,7 @@ namespace DocumentBorders
                 style.Setters.Add(ElementSetter.Create(true, Inline.FontWeightProperty, FontWeights.Bold, source.Bold?.Val?.Value == false, true));
 
             if (source.BoldComplexScript != null)
-                style.ExtraSetters2.Add(ElementSetter.Create(true, Inline.FontWeightProperty, FontWeights.Bold, source.BoldComplexScript?.Val?.Value == false, true));
+                style.ExtraSetters.Add(ElementSetter.Create(true, Inline.FontWeightProperty, FontWeights.Bold, source.BoldComplexScript?.Val?.Value == false, true));
 
             if (source.Color != null)
                 brush = style.ResolveColor(source.Color, state);
@@ -281,14 +281,14 @@ namespace DocumentBorders
             if (source.FontSizeComplexScript != null)
             {
                 if (source.FontSizeComplexScript.Val?.HasValue == true)
-                    style.ExtraSetters2.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSizeComplexScript.Val.Value)));
+                    style.ExtraSetters.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSizeComplexScript.Val.Value)));
             }
 
             if (source.Italic != null)
                 style.Setters.Add(ElementSetter.Create(true, Inline.FontStyleProperty, FontStyles.Italic, source.Italic?.Val?.Value == false, true));
 
             if (source.ItalicComplexScript != null)
-                style.ExtraSetters2.Add(ElementSetter.Create(true, Inline.FontStyleProperty, FontStyles.Italic, source.ItalicComplexScript?.Val?.Value == false, true));
+                style.ExtraSetters.Add(ElementSetter.Create(true, Inline.FontStyleProperty, FontStyles.Italic, source.ItalicComplexScript?.Val?.Value == false, true));
 
             if (source.Kern != null)
             {
@@ -308,7 +308,7 @@ namespace DocumentBorders
             // An explicit Caps takes precedence, and SmallCaps is ignored whenever Caps is
             // present. A Caps element without a value means on.
             if (source.Caps != null)
-                style.NumberingInfo2.SetFontCapitals((source.Caps?.Val == null ? true : source.Caps.Val.Value));
+                style.CellProperties.SetFontCapitals((source.Caps?.Val == null ? true : source.Caps.Val.Value));
             else if (source.SmallCaps != null)
                 if (source.SmallCaps?.Val == null || source.SmallCaps.Val.Value)
                     style.Setters.Add(ElementSetter.Create(true, Typography.CapitalsProperty, FontCapitals.SmallCaps, false, true));
@@ -324,7 +324,7 @@ namespace DocumentBorders
 
             // A Vanish element without a value means the text is hidden.
             if (source.Vanish != null)
-                style.NumberingInfo2.SetFontHidden((source.Vanish?.Val == null ? true : source.Vanish.Val.Value));
+                style.CellProperties.SetFontHidden((source.Vanish?.Val == null ? true : source.Vanish.Val.Value));
 
             // The vertical alignment element takes precedence over a numeric position.
             if (source.VerticalTextAlignment != null)
@@ -346,7 +346,7 @@ namespace DocumentBorders
                 style.Setters.Add(ElementSetter.Create(true, Inline.FontWeightProperty, FontWeights.Bold, source.Bold?.Val?.Value == false));
 
             if (source.BoldComplexScript != null)
-                style.ExtraSetters2.Add(ElementSetter.Create(true, Inline.FontWeightProperty, FontWeights.Bold, source.BoldComplexScript?.Val?.Value == false));
+                style.ExtraSetters.Add(ElementSetter.Create(true, Inline.FontWeightProperty, FontWeights.Bold, source.BoldComplexScript?.Val?.Value == false));
 
             if (source.Color != null)
                 brush = style.ResolveColor(source.Color, state);
@@ -360,14 +360,14 @@ namespace DocumentBorders
             if (source.FontSizeComplexScript != null)
             {
                 if (source.FontSizeComplexScript.Val?.HasValue == true)
-                    style.ExtraSetters2.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSizeComplexScript.Val.Value)));
+                    style.ExtraSetters.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSizeComplexScript.Val.Value)));
             }
 
             if (source.Italic != null)
                 style.Setters.Add(ElementSetter.Create(true, Inline.FontStyleProperty, FontStyles.Italic, source.Italic?.Val?.Value == false));
 
             if (source.ItalicComplexScript != null)
-                style.ExtraSetters2.Add(ElementSetter.Create(true, Inline.FontStyleProperty, FontStyles.Italic, source.ItalicComplexScript?.Val?.Value == false));
+                style.ExtraSetters.Add(ElementSetter.Create(true, Inline.FontStyleProperty, FontStyles.Italic, source.ItalicComplexScript?.Val?.Value == false));
 
             if (source.Kern != null)
             {
@@ -385,7 +385,7 @@ namespace DocumentBorders
                 style.ApplyShading(source.Shading, state);
 
             if (source.Caps != null)
-                style.NumberingInfo2.SetFontCapitals((source.Caps?.Val == null ? true : source.Caps.Val.Value));
+                style.CellProperties.SetFontCapitals((source.Caps?.Val == null ? true : source.Caps.Val.Value));
             else if (source.SmallCaps != null)
                 if (source.SmallCaps?.Val == null || source.SmallCaps.Val.Value)
                     style.Setters.Add(ElementSetter.Create(true, Typography.CapitalsProperty, FontCapitals.SmallCaps, false));
@@ -400,7 +400,7 @@ namespace DocumentBorders
                 SetUnderline(style, source.Underline, brush, state);
 
             if (source.Vanish != null)
-                style.NumberingInfo2.SetFontHidden((source.Vanish?.Val == null ? true : source.Vanish.Val.Value));
+                style.CellProperties.SetFontHidden((source.Vanish?.Val == null ? true : source.Vanish.Val.Value));
 
             if (source.VerticalTextAlignment != null)
                 Set(style, source.VerticalTextAlignment);
@@ -492,9 +492,9 @@ namespace DocumentBorders
                 }
                 else if (item is wp.Caps caps)
                 {
-                    style.NumberingInfo2.SetFontCapitals((caps?.Val == null ? true : caps.Val.Value));
+                    style.CellProperties.SetFontCapitals((caps?.Val == null ? true : caps.Val.Value));
                 }
-                else if (item is wp.SmallCaps smallCaps && !style.NumberingInfo2.GetFontCapitals().GetValueOrDefault())
+                else if (item is wp.SmallCaps smallCaps && !style.CellProperties.GetFontCapitals().GetValueOrDefault())
                 {
                     style.Setters.Add(ElementSetter.Create(true, Typography.CapitalsProperty, FontCapitals.SmallCaps, smallCaps?.Val?.Value == false, true));
                 }
@@ -512,7 +512,7 @@ namespace DocumentBorders
                 }
                 else if (item is wp.Vanish vanish)
                 {
-                    style.NumberingInfo2.SetFontHidden((vanish?.Val == null ? true : vanish.Val.Value));
+                    style.CellProperties.SetFontHidden((vanish?.Val == null ? true : vanish.Val.Value));
                 }
                 else if (item is wp.VerticalTextAlignment verticalTextAlignment)
                 {
@@ -545,7 +545,7 @@ namespace DocumentBorders
                 style.Setters.Add(ElementSetter.Create(true, Inline.FontWeightProperty, FontWeights.Bold, source.Bold?.Val?.Value == false));
 
             if (source.BoldComplexScript != null)
-                style.ExtraSetters2.Add(ElementSetter.Create(true, Inline.FontWeightProperty, FontWeights.Bold, source.BoldComplexScript?.Val?.Value == false));
+                style.ExtraSetters.Add(ElementSetter.Create(true, Inline.FontWeightProperty, FontWeights.Bold, source.BoldComplexScript?.Val?.Value == false));
 
             if (source.Color != null)
                 brush = style.ResolveColor(source.Color, state);
@@ -559,14 +559,14 @@ namespace DocumentBorders
             if (source.FontSizeComplexScript != null)
             {
                 if (source.FontSizeComplexScript.Val?.HasValue == true)
-                    style.ExtraSetters2.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSizeComplexScript.Val.Value)));
+                    style.ExtraSetters.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSizeComplexScript.Val.Value)));
             }
 
             if (source.Italic != null)
                 style.Setters.Add(ElementSetter.Create(true, Inline.FontStyleProperty, FontStyles.Italic, source.Italic?.Val?.Value == false));
 
             if (source.ItalicComplexScript != null)
-                style.ExtraSetters2.Add(ElementSetter.Create(true, Inline.FontStyleProperty, FontStyles.Italic, source.ItalicComplexScript?.Val?.Value == false));
+                style.ExtraSetters.Add(ElementSetter.Create(true, Inline.FontStyleProperty, FontStyles.Italic, source.ItalicComplexScript?.Val?.Value == false));
 
             if (source.Kern != null)
             {
@@ -587,7 +587,7 @@ namespace DocumentBorders
                 style.ApplyShading(source.Shading, state);
 
             if (source.Caps != null)
-                style.NumberingInfo2.SetFontCapitals((source.Caps?.Val == null ? true : source.Caps.Val.Value));
+                style.CellProperties.SetFontCapitals((source.Caps?.Val == null ? true : source.Caps.Val.Value));
             else if (source.SmallCaps != null)
                 if (source.SmallCaps?.Val == null || source.SmallCaps.Val.Value)
                     style.Setters.Add(ElementSetter.Create(true, Typography.CapitalsProperty, FontCapitals.SmallCaps, false));
@@ -602,7 +602,7 @@ namespace DocumentBorders
                 SetUnderline(style, source.Underline, brush, state);
 
             if (source.Vanish != null)
-                style.NumberingInfo2.SetFontHidden((source.Vanish?.Val == null ? true : source.Vanish.Val.Value));
+                style.CellProperties.SetFontHidden((source.Vanish?.Val == null ? true : source.Vanish.Val.Value));
 
             if (source.VerticalTextAlignment != null)
                 Set(style, source.VerticalTextAlignment);
@@ -653,7 +653,7 @@ namespace DocumentBorders
                 var lang = ColorHelper.ParseXmlLanguage(element.Bidi.Value);
                 if (lang != null)
                 {
-                    st.ExtraSetters2.Add(ElementSetter.Create(FrameworkContentElement.LanguageProperty, lang));
+                    st.ExtraSetters.Add(ElementSetter.Create(FrameworkContentElement.LanguageProperty, lang));
                 }
             }
             if (element.EastAsia != null && element.EastAsia.HasValue)
@@ -661,7 +661,7 @@ namespace DocumentBorders
                 var lang = ColorHelper.ParseXmlLanguage(element.EastAsia.Value);
                 if (lang != null)
                 {
-                    st.ExtraSetters2.Add(ElementSetter.Create(FrameworkContentElement.LanguageProperty, lang));
+                    st.ExtraSetters.Add(ElementSetter.Create(FrameworkContentElement.LanguageProperty, lang));
                 }
             }
         }

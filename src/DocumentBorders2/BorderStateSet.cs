@@ -132,7 +132,7 @@ namespace DocumentBorders2
             // The brush is shared by all sides, so the last side that passes the check wins:
             // bottom over top, and start or end over both.
             ElementSetter setter = null;
-            // This state is only used to build the setters and to pass to BorderRules2; it is not
+            // This state is only used to build the setters and to pass to TableBorders; it is not
             // stored.
             BorderStateSet state = new BorderStateSet();
 
@@ -262,7 +262,7 @@ namespace DocumentBorders2
             }
             // This runs after padding is settled and before the brush is added, and it receives
             // every side, including any overwritten by start or end.
-            style.BorderRules2 = state;
+            style.TableBorders = state;
             // The brush setter is added only when at least one side passed the check.
             if (brush != null)
             {

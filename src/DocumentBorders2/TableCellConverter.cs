@@ -53,7 +53,7 @@ namespace DocumentBorders2
 			{
 				// Only cells with their own properties get a cell-level style merged over the row
 				// style. Otherwise the row style object itself is used as cellStyle.
-				cellStyle = ResolvedStyle.MergeStyles(cellStyle, BuildCellStyle(openXmlCell.TableCellProperties, (tableStyle != null) ? tableStyle.StyleId2 : null, styleOptions, (rowStyle != null) ? rowStyle.NumberingRules2 : null, loader), loader);
+				cellStyle = ResolvedStyle.MergeStyles(cellStyle, BuildCellStyle(openXmlCell.TableCellProperties, (tableStyle != null) ? tableStyle.StyleId : null, styleOptions, (rowStyle != null) ? rowStyle.ConditionalFormat : null, loader), loader);
 			}
 
 			// The document's flow direction is the default. A flow direction setter on the cell
@@ -108,7 +108,7 @@ namespace DocumentBorders2
 			// paragraphs can reach row and table values. A cell that uses the row style itself
 			// keeps that style's own parent.
 			if (cellStyle != rowStyle)
-				cellStyle.ParentStyle2 = rowStyle;
+				cellStyle.ParentStyle = rowStyle;
 			foreach (var element in openXmlCell.Elements())
 			{
 				if (element is TableCellProperties)
@@ -170,7 +170,7 @@ namespace DocumentBorders2
 		public static ResolvedStyle BuildCellStyle(TableCellProperties properties, string styleName, TableStyleOptions styleOptions, ConditionalFormatFlags conditionalFlags, DocxDocumentLoader loader)
 		{
 			ResolvedStyle style = new ResolvedStyle(properties);
-			style.StyleType2 = StyleValues.Table;
+			style.StyleType = StyleValues.Table;
 			FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
 
 			if (properties.TextDirection != null)
@@ -192,7 +192,7 @@ namespace DocumentBorders2
 					// Merging produces a new style, so the source properties element is set on it
 					// again.
 					style = ResolvedStyle.MergeStyles(style, conditionalStyle, loader);
-					style.Element2 = properties;
+					style.WordStyle = properties;
 				}
 			}
 
@@ -239,7 +239,7 @@ namespace DocumentBorders2
 		public static ResolvedStyle BuildConditionalCellStyle(TableStyleConditionalFormattingTableCellProperties properties, DocxDocumentLoader loader)
 		{
 			ResolvedStyle style = new ResolvedStyle(properties);
-			style.StyleType2 = StyleValues.Table;
+			style.StyleType = StyleValues.Table;
 			FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
 
 			if (properties.Shading != null)
@@ -271,7 +271,7 @@ namespace DocumentBorders2
 			if (alignment.Val == null)
 				return;
 
-			style.NumberingInfo2.SetVerticalAlignment(alignment.Val);
+			style.CellProperties.SetVerticalAlignment(alignment.Val);
 		}
 
 		[SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Impossible to reduce the complexity, this code is easy to understand.")]
@@ -409,9 +409,9 @@ namespace DocumentBorders2
 			// are reconciled through the style setters.
 			TableCell cellAbove;
 
-			if (cellStyle == null || cellStyle.CellBorderRules2 == null)
+			if (cellStyle == null || cellStyle.CellBorders == null)
 			{
-				if (tableStyle == null || tableStyle.BorderRules2 == null)
+				if (tableStyle == null || tableStyle.TableBorders == null)
 					return;
 
 				Thickness thickness = new Thickness(0.0);
@@ -420,7 +420,7 @@ namespace DocumentBorders2
 				// inner border on its far side. Without spacing, a neighbour's edge is reused
 				// instead.
 				var cellSpacing = tableStyle.FindSetter<Table>(Table.CellSpacingProperty);
-				BorderStateSet borders = tableStyle.BorderRules2;
+				BorderStateSet borders = tableStyle.TableBorders;
 
 				if (flowDirection == FlowDirection.LeftToRight)
 				{
@@ -576,7 +576,7 @@ namespace DocumentBorders2
 				return;
 			}
 
-			BorderSet cellBorders = cellStyle.CellBorderRules2;
+			BorderSet cellBorders = cellStyle.CellBorders;
 			BorderStateSet tableBorders = null;
 
 			if (tableStyle != null)
@@ -586,7 +586,7 @@ namespace DocumentBorders2
 				if (tableStyle.FindSetter<Table>(Table.CellSpacingProperty) != null)
 					return;
 
-				tableBorders = tableStyle.BorderRules2;
+				tableBorders = tableStyle.TableBorders;
 			}
 
 			ResolvedStyle neighbourStyle = null;
@@ -632,18 +632,18 @@ namespace DocumentBorders2
 			{
 				neighbourStyle = previousCell.Style as ResolvedStyle;
 
-				if (neighbourStyle != null && neighbourStyle.CellBorderRules2 != null)
+				if (neighbourStyle != null && neighbourStyle.CellBorders != null)
 				{
 					if (flowDirection == FlowDirection.LeftToRight)
 					{
 						cellBorders.ApplySideSetters(cellStyle, Side.Left);
-						neighbourBorder = neighbourStyle.CellBorderRules2.GetRight();
+						neighbourBorder = neighbourStyle.CellBorders.GetRight();
 						ownBorder = cellBorders.GetLeft();
 					}
 					else
 					{
 						cellBorders.ApplySideSetters(cellStyle, Side.Right);
-						neighbourBorder = neighbourStyle.CellBorderRules2.GetLeft();
+						neighbourBorder = neighbourStyle.CellBorders.GetLeft();
 						ownBorder = cellBorders.GetRight();
 					}
 
@@ -753,15 +753,15 @@ namespace DocumentBorders2
 				{
 					neighbourStyle = cellAbove.Style as ResolvedStyle;
 
-					if (neighbourStyle != null && neighbourStyle.CellBorderRules2 != null)
+					if (neighbourStyle != null && neighbourStyle.CellBorders != null)
 					{
 						cellBorders.ApplySideSetters(cellStyle, Side.Top);
 
-						if (!BorderSpec.IsAbsentOrVisible(neighbourStyle.CellBorderRules2.GetBottom()) && !BorderSpec.IsAbsentOrVisible(cellBorders.GetTop()))
+						if (!BorderSpec.IsAbsentOrVisible(neighbourStyle.CellBorders.GetBottom()) && !BorderSpec.IsAbsentOrVisible(cellBorders.GetTop()))
 						{
 							// For the shared horizontal edge, the same rule applies: the winner
 							// keeps the line and the loser's side is removed.
-							if (BorderSpec.Compare(neighbourStyle.CellBorderRules2.GetBottom(), cellBorders.GetTop()) == 1)
+							if (BorderSpec.Compare(neighbourStyle.CellBorders.GetBottom(), cellBorders.GetTop()) == 1)
 							{
 								cellAbove.BorderThickness = new Thickness(cellAbove.BorderThickness.Left, cellAbove.BorderThickness.Top, cellAbove.BorderThickness.Right, 0.0);
 							}
@@ -779,7 +779,7 @@ namespace DocumentBorders2
 								}
 							}
 						}
-						else if (cellBorders.GetTop() == null && BorderSpec.IsAbsentOrVisible(neighbourStyle.CellBorderRules2.GetBottom()) && tableBorders != null && !BorderSpec.IsAbsentOrVisible(tableBorders.Source))
+						else if (cellBorders.GetTop() == null && BorderSpec.IsAbsentOrVisible(neighbourStyle.CellBorders.GetBottom()) && tableBorders != null && !BorderSpec.IsAbsentOrVisible(tableBorders.Source))
 						{
 							cellBorders.SetTop(tableBorders.Source);
 							cellBorders.AddBorderSetters(cellStyle);
@@ -856,7 +856,7 @@ namespace DocumentBorders2
 				TableCell cell = row.Cells[column];
 				ResolvedStyle cellStyle = cell.Style as ResolvedStyle;
 
-				if (cellStyle == null || cellStyle.CellBorderRules2 == null || cellStyle.CellBorderRules2.GetBottom() != null)
+				if (cellStyle == null || cellStyle.CellBorders == null || cellStyle.CellBorders.GetBottom() != null)
 					continue;
 
 				cell.BorderThickness = new Thickness(cell.BorderThickness.Left, cell.BorderThickness.Top, cell.BorderThickness.Right, borders.Source.Width);

@@ -57,13 +57,13 @@ namespace DocumentBorders2
 		private static ResolvedStyle BuildRowStyle(OpenXmlCompositeElement properties)
 		{
 			ResolvedStyle style = new ResolvedStyle(properties);
-			style.StyleType2 = StyleValues.Table;
+			style.StyleType = StyleValues.Table;
 
 			// Twentieths of a point; an "auto" rule leaves the height to the content.
 			TableRowHeight height = properties.GetFirstChild<TableRowHeight>();
 			if (height != null && height.Val != null && (height.HeightType == null || height.HeightType.Value != HeightRuleValues.Auto))
 			{
-				style.NumberingInfo2.SetRowHeight(height.Val.Value / 20.0 * ColorHelper.GetPointFactor());
+				style.CellProperties.SetRowHeight(height.Val.Value / 20.0 * ColorHelper.GetPointFactor());
 			}
 
 			TableCellSpacing spacing = properties.GetFirstChild<TableCellSpacing>();
@@ -81,7 +81,7 @@ namespace DocumentBorders2
 			ConditionalFormatStyle conditionalFormat = properties.GetFirstChild<ConditionalFormatStyle>();
 			if (conditionalFormat != null)
 			{
-				style.NumberingRules2 = new ConditionalFormatFlags(conditionalFormat);
+				style.ConditionalFormat = new ConditionalFormatFlags(conditionalFormat);
 			}
 
 			return style;

@@ -42,12 +42,12 @@ namespace App.Documents
             if (paragraph.Inlines.Count == 0)
                 return false;
 
-            DocumentFormat.OpenXml.Wordprocessing.Level level = paragraphStyle.Highlighting2.CurrentLevel;
+            DocumentFormat.OpenXml.Wordprocessing.Level level = paragraphStyle.Numbering.CurrentLevel;
 
             if (level == null)
                 return false;
 
-            DocumentFormat.OpenXml.Wordprocessing.Level overrideLevel = paragraphStyle.Highlighting2.LevelOverride;
+            DocumentFormat.OpenXml.Wordprocessing.Level overrideLevel = paragraphStyle.Numbering.LevelOverride;
 
             DocumentFormat.OpenXml.Wordprocessing.LevelText levelText = overrideLevel != null && overrideLevel.LevelText != null ? overrideLevel.LevelText : level.LevelText;
 
@@ -91,26 +91,26 @@ namespace App.Documents
                 }
             }
 
-            for (; paragraphStyle.Highlighting2.LevelIndex >= this.counters.Count;)
+            for (; paragraphStyle.Numbering.LevelIndex >= this.counters.Count;)
                 this.counters.Add(startValue);
 
-            if (paragraphStyle.Highlighting2.LevelIndex < this.lastLevel)
+            if (paragraphStyle.Numbering.LevelIndex < this.lastLevel)
             {
-                for (int index = paragraphStyle.Highlighting2.LevelIndex + 1; index < this.counters.Count; index++)
+                for (int index = paragraphStyle.Numbering.LevelIndex + 1; index < this.counters.Count; index++)
                     this.counters[index] = startValue;
             }
 
-            this.counters[paragraphStyle.Highlighting2.LevelIndex]++;
+            this.counters[paragraphStyle.Numbering.LevelIndex]++;
 
             string marker = FormatLevelText(levelText, markerKind);
 
             if (marker.Length == 0)
             {
-                this.counters[paragraphStyle.Highlighting2.LevelIndex]--;
+                this.counters[paragraphStyle.Numbering.LevelIndex]--;
                 return false;
             }
 
-            this.lastLevel = paragraphStyle.Highlighting2.LevelIndex;
+            this.lastLevel = paragraphStyle.Numbering.LevelIndex;
 
             FieldRun run = new FieldRun(marker, runStyle, level);
 

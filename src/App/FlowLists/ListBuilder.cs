@@ -113,13 +113,13 @@ namespace App.FlowLists
         {
             // A paragraph without numbering ends any list in progress, so the next numbered
             // paragraph starts a fresh top-level list.
-            if (style.Highlighting2 == null)
+            if (style.Numbering == null)
             {
                 ResetLevel();
                 return false;
             }
 
-            ResolvedStyle levelStyle = style.Highlighting2.BuildStyle(style, loader);
+            ResolvedStyle levelStyle = style.Numbering.BuildStyle(style, loader);
             if (levelStyle == null)
             {
                 return false;
@@ -130,13 +130,13 @@ namespace App.FlowLists
             levelStyle.DetachSetters(null);
 
             // A paragraph carrying the very style of the list level only gets its marker laid out.
-            if (levelStyle.StyleId2 != null && style.StyleId2 != null && levelStyle.StyleId2 == style.StyleId2)
+            if (levelStyle.StyleId != null && style.StyleId != null && levelStyle.StyleId == style.StyleId)
             {
                 ResetLevel();
                 return markerLayout.LayoutMarker(paragraph, style, levelStyle, loader);
             }
 
-            Level level = levelStyle.Highlighting2.CurrentLevel;
+            Level level = levelStyle.Numbering.CurrentLevel;
             if (level == null)
             {
                 return false;
@@ -150,15 +150,15 @@ namespace App.FlowLists
                 listStyle = ResolvedStyle.MergeStyles(listStyle, loader.GetStyle(GetItemText()), loader);
             }
 
-            if (listsByNumbering.ContainsKey(style.Highlighting2.NumberId) == false)
+            if (listsByNumbering.ContainsKey(style.Numbering.NumberId) == false)
             {
-                listsByNumbering.Add(style.Highlighting2.NumberId, new List<ListEntry>());
+                listsByNumbering.Add(style.Numbering.NumberId, new List<ListEntry>());
             }
 
-            List<ListEntry> entries = listsByNumbering[style.Highlighting2.NumberId];
+            List<ListEntry> entries = listsByNumbering[style.Numbering.NumberId];
             // Pads the entries so that indexing by the level index is always valid; a level index
             // of 3 on an empty collection adds four entries.
-            while (levelStyle.Highlighting2.LevelIndex >= entries.Count)
+            while (levelStyle.Numbering.LevelIndex >= entries.Count)
             {
                 entries.Add(new ListEntry());
             }
@@ -169,14 +169,14 @@ namespace App.FlowLists
             if (currentLevel == -1)
             {
                 // First list item after a non list paragraph.
-                currentLevel = listStyle.Highlighting2.LevelIndex;
+                currentLevel = listStyle.Numbering.LevelIndex;
                 return StartList(listStyle, paragraph, style, blocks, entries);
             }
 
-            if (listStyle.Highlighting2.LevelIndex == currentLevel)
+            if (listStyle.Numbering.LevelIndex == currentLevel)
             {
                 // Same level of indentation: continue the current list if it uses the same format.
-                if (currentNumberId == listStyle.Highlighting2.NumberId)
+                if (currentNumberId == listStyle.Numbering.NumberId)
                 {
                     // A zero indent with no list only adjusts the paragraph's own hanging indent;
                     // the item joins the existing list without a new marker width.
@@ -188,29 +188,29 @@ namespace App.FlowLists
                 return StartList(listStyle, paragraph, style, blocks, entries);
             }
 
-            if (listStyle.Highlighting2.LevelIndex > currentLevel)
+            if (listStyle.Numbering.LevelIndex > currentLevel)
             {
                 #region Increment
 
                 // A deeper level from another list format cannot nest into the current list, so a
                 // new top-level list is started instead.
-                if (currentNumberId != listStyle.Highlighting2.NumberId)
+                if (currentNumberId != listStyle.Numbering.NumberId)
                 {
-                    currentLevel = listStyle.Highlighting2.LevelIndex;
+                    currentLevel = listStyle.Numbering.LevelIndex;
                     return StartList(listStyle, paragraph, style, blocks, entries);
                 }
 
                 // Skipping levels, such as going from 0 to 2, has no parent item at the skipped
                 // level, so a separate list is started at the new level.
-                if (listStyle.Highlighting2.LevelIndex != currentLevel + 1)
+                if (listStyle.Numbering.LevelIndex != currentLevel + 1)
                 {
-                    currentLevel = listStyle.Highlighting2.LevelIndex;
+                    currentLevel = listStyle.Numbering.LevelIndex;
                     return StartList(listStyle, paragraph, style, blocks, entries);
                 }
 
                 // The level of indentation is incremented by one unit, a new list is nested in the last item.
                 InheritFontSetters(listStyle, paragraph);
-                currentLevel = listStyle.Highlighting2.LevelIndex;
+                currentLevel = listStyle.Numbering.LevelIndex;
                 List nestedList = new List();
                 nestedList.Style = listStyle;
 
@@ -227,7 +227,7 @@ namespace App.FlowLists
                 // Sums the marker widths of all outer levels; with widths 18 and 20 at levels 0
                 // and 1, a level 2 list is indented by 38.
                 double indent = 0;
-                for (int index = listStyle.Highlighting2.MinLevelIndex; index < listStyle.Highlighting2.LevelIndex; index++)
+                for (int index = listStyle.Numbering.MinLevelIndex; index < listStyle.Numbering.LevelIndex; index++)
                 {
                     indent += entries[index].GetWidth();
                 }
@@ -253,23 +253,23 @@ namespace App.FlowLists
 
             // Returning to the outermost level starts a new top-level list; StartList may still
             // continue its numbering from the entry at that level.
-            if (listStyle.Highlighting2.LevelIndex == listStyle.Highlighting2.MinLevelIndex)
+            if (listStyle.Numbering.LevelIndex == listStyle.Numbering.MinLevelIndex)
             {
-                currentLevel = listStyle.Highlighting2.LevelIndex;
+                currentLevel = listStyle.Numbering.LevelIndex;
                 return StartList(listStyle, paragraph, style, blocks, entries);
             }
 
             // Jumping up more than one level has no direct parent list to resume, so a new list is
             // started at that level.
-            if (listStyle.Highlighting2.LevelIndex != currentLevel - 1)
+            if (listStyle.Numbering.LevelIndex != currentLevel - 1)
             {
-                currentLevel = listStyle.Highlighting2.LevelIndex;
+                currentLevel = listStyle.Numbering.LevelIndex;
                 return StartList(listStyle, paragraph, style, blocks, entries);
             }
 
-            if (currentNumberId != listStyle.Highlighting2.NumberId)
+            if (currentNumberId != listStyle.Numbering.NumberId)
             {
-                currentLevel = listStyle.Highlighting2.LevelIndex;
+                currentLevel = listStyle.Numbering.LevelIndex;
                 return StartList(listStyle, paragraph, style, blocks, entries);
             }
 
@@ -288,7 +288,7 @@ namespace App.FlowLists
 
             // Resuming the parent list leaves the entry of the level just left unchanged, so a
             // later list at that level can continue its numbering.
-            currentLevel = listStyle.Highlighting2.LevelIndex;
+            currentLevel = listStyle.Numbering.LevelIndex;
             currentList = parentList;
             NumberingContext.ApplyHangingIndent(paragraph, style, null, 0);
             currentList.ListItems.Add(new ListItem(paragraph));
@@ -412,14 +412,14 @@ namespace App.FlowLists
         {
             // When another list format interrupts at a nested level, the remembered list at this
             // level is dropped so numbering there restarts; the outermost level keeps its entry.
-            if (currentNumberId != -1 && currentNumberId != listStyle.Highlighting2.NumberId &&
-                listStyle.Highlighting2.LevelIndex != listStyle.Highlighting2.MinLevelIndex)
+            if (currentNumberId != -1 && currentNumberId != listStyle.Numbering.NumberId &&
+                listStyle.Numbering.LevelIndex != listStyle.Numbering.MinLevelIndex)
             {
                 entries[currentLevel].SetList(null);
             }
 
             InheritFontSetters(listStyle, paragraph);
-            currentNumberId = listStyle.Highlighting2.NumberId;
+            currentNumberId = listStyle.Numbering.NumberId;
             currentList = new List();
             currentList.Style = listStyle;
             // The indent is 0 because a new list is not nested inside another; the returned width

@@ -201,7 +201,7 @@ namespace App.FlowLists
         public ResolvedStyle BuildStyle(ResolvedStyle pListStyle, DocxDocumentLoader context)
         {
             // If the list item has no named style and no level is requested, there is no list style.
-            if (this.i_LevelIndex == -1 && pListStyle.StyleId2 == null)
+            if (this.i_LevelIndex == -1 && pListStyle.StyleId == null)
             {
                 return null;
             }  //  if
@@ -225,7 +225,7 @@ namespace App.FlowLists
                     // matching Level fixes i_LevelIndex for this and later calls.
                     if (this.i_LevelIndex == -1 && l.ParagraphStyleIdInLevel != null && l.ParagraphStyleIdInLevel.Val != null && l.ParagraphStyleIdInLevel.Val.HasValue)
                     {
-                        if (l.ParagraphStyleIdInLevel.Val.Value == pListStyle.StyleId2)
+                        if (l.ParagraphStyleIdInLevel.Val.Value == pListStyle.StyleId)
                         {
                             this.i_LevelIndex = l.LevelIndex.Value;
                         }  //  if
@@ -312,7 +312,7 @@ namespace App.FlowLists
                         }  //  if
 
                         // do not compensate the indent when the level style matches the paragraph style.
-                        if (paragraphStyleIdInLevel == null || pListStyle.StyleId2 == null || paragraphStyleIdInLevel != pListStyle.StyleId2)
+                        if (paragraphStyleIdInLevel == null || pListStyle.StyleId == null || paragraphStyleIdInLevel != pListStyle.StyleId)
                         {
                             ElementSetter s = listItemStyle.FindSetter(global::System.Windows.Documents.Paragraph.TextIndentProperty);
                             if (s != null)
@@ -346,12 +346,12 @@ namespace App.FlowLists
 
                         if (paragraphStyleIdInLevel != null)
                         {
-                            listItemStyle.StyleId2 = paragraphStyleIdInLevel;
+                            listItemStyle.StyleId = paragraphStyleIdInLevel;
                         } //  if
 
                         // The style keeps a reference to this context so later steps can reach the
                         // chosen numbering level.
-                        listItemStyle.Highlighting2 = this;
+                        listItemStyle.Numbering = this;
 
                         // Only the first matching level is used; later Level elements with the
                         // same index are ignored.

@@ -158,11 +158,11 @@ namespace App.FlowLists
                 // A contextual spacing element with no value counts as enabled.
                 if (properties.ContextualSpacing.Val == null || !properties.ContextualSpacing.Val.HasValue)
                 {
-                    style.IsLinked2 = true;
+                    style.IsLinked = true;
                 }
                 else
                 {
-                    style.IsLinked2 = properties.ContextualSpacing.Val.Value;
+                    style.IsLinked = properties.ContextualSpacing.Val.Value;
                 }
             }
 
@@ -302,11 +302,11 @@ namespace App.FlowLists
                 {
                     if (contextualSpacing.Val == null || !contextualSpacing.Val.HasValue)
                     {
-                        style.IsLinked2 = true;
+                        style.IsLinked = true;
                     }
                     else
                     {
-                        style.IsLinked2 = contextualSpacing.Val.Value;
+                        style.IsLinked = contextualSpacing.Val.Value;
                     }
 
                     continue;
@@ -375,8 +375,8 @@ namespace App.FlowLists
                         // Check if we got the style identifier from the catalog of styles
                         if (catalogStyle != null)
                         {
-                            style.StyleId2 = paragraphStyleId.Val.Value;
-                            style.StyleType2 = catalogStyle.StyleType2;
+                            style.StyleId = paragraphStyleId.Val.Value;
+                            style.StyleType = catalogStyle.StyleType;
                             style.BasedOn = catalogStyle;
                         }
                     }
@@ -476,11 +476,11 @@ namespace App.FlowLists
             {
                 if (properties.ContextualSpacing.Val == null || !properties.ContextualSpacing.Val.HasValue)
                 {
-                    style.IsLinked2 = true;
+                    style.IsLinked = true;
                 }
                 else
                 {
-                    style.IsLinked2 = properties.ContextualSpacing.Val.Value;
+                    style.IsLinked = properties.ContextualSpacing.Val.Value;
                 }
             }
 
@@ -581,11 +581,11 @@ namespace App.FlowLists
             {
                 if (previousProperties.ContextualSpacing.Val == null || !previousProperties.ContextualSpacing.Val.HasValue)
                 {
-                    style.IsLinked2 = true;
+                    style.IsLinked = true;
                 }
                 else
                 {
-                    style.IsLinked2 = previousProperties.ContextualSpacing.Val.Value;
+                    style.IsLinked = previousProperties.ContextualSpacing.Val.Value;
                 }
             }
 
@@ -628,8 +628,8 @@ namespace App.FlowLists
                     // Check if we got the style identifier from the catalog of styles
                     if (catalogStyle != null)
                     {
-                        style.StyleId2 = previousProperties.ParagraphStyleId.Val.Value;
-                        style.StyleType2 = catalogStyle.StyleType2;
+                        style.StyleId = previousProperties.ParagraphStyleId.Val.Value;
+                        style.StyleType = catalogStyle.StyleType;
                         style.BasedOn = catalogStyle;
                     }
                 }
@@ -995,7 +995,7 @@ namespace App.FlowLists
         {
             // Paragraphs without border rules keep their padding and margins exactly as they are,
             // and no merge with the previous paragraph is attempted.
-            if (style.ParagraphBorderRules2 == null)
+            if (style.ParagraphBorders == null)
             {
                 return;
             }
@@ -1004,12 +1004,12 @@ namespace App.FlowLists
 
             // The current padding is recorded as the inner spacing before the outer spacing is
             // added, so a later merge can restore the padding that existed before the borders.
-            style.ParagraphBorderRules2.SetInnerSpacing(padding);
+            style.ParagraphBorders.SetInnerSpacing(padding);
 
-            padding.Left += style.ParagraphBorderRules2.GetOuterSpacing().Left;
-            padding.Top += style.ParagraphBorderRules2.GetOuterSpacing().Top;
-            padding.Right += style.ParagraphBorderRules2.GetOuterSpacing().Right;
-            padding.Bottom += style.ParagraphBorderRules2.GetOuterSpacing().Bottom;
+            padding.Left += style.ParagraphBorders.GetOuterSpacing().Left;
+            padding.Top += style.ParagraphBorders.GetOuterSpacing().Top;
+            padding.Right += style.ParagraphBorders.GetOuterSpacing().Right;
+            padding.Bottom += style.ParagraphBorders.GetOuterSpacing().Bottom;
 
             // Horizontal border spacing is moved from the padding into the margin, so the border
             // is drawn outside the text area. For example, a left padding of 4 and a left margin
@@ -1047,7 +1047,7 @@ namespace App.FlowLists
 
             // Merge the borders only if both paragraphs have the same style and borders
             if (previousStyle == null ||
-                previousStyle.StyleId2 != style.StyleId2 ||
+                previousStyle.StyleId != style.StyleId ||
                 !DocumentBorders.ParagraphBorderLayer.AreParagraphBordersEqual(previousStyle, style))
             {
                 return;
@@ -1068,7 +1068,7 @@ namespace App.FlowLists
 
                 current.Padding = new Thickness(
                                 currentPadding.Left,
-                                style.ParagraphBorderRules2.GetInnerSpacing().Top,
+                                style.ParagraphBorders.GetInnerSpacing().Top,
                                 currentPadding.Right,
                                 currentPadding.Bottom);
             }
@@ -1088,11 +1088,11 @@ namespace App.FlowLists
                                 previousPadding.Left,
                                 previousPadding.Top,
                                 previousPadding.Right,
-                                previousStyle.ParagraphBorderRules2.GetInnerSpacing().Bottom);
+                                previousStyle.ParagraphBorders.GetInnerSpacing().Bottom);
             }
 
             // Use the between border to divide the paragraphs
-            if (style.ParagraphBorderRules2.GetBorders().BetweenBorder == null)
+            if (style.ParagraphBorders.GetBorders().BetweenBorder == null)
             {
                 // Without a between border the merged paragraphs show no divider line.
                 return;
@@ -1100,7 +1100,7 @@ namespace App.FlowLists
 
             double borderWidth;
             double borderSpace;
-            var borderBrush = DocumentBorders2.BorderSpec.ResolveColorBrush(style.ParagraphBorderRules2.GetBorders().BetweenBorder, loader, out borderWidth, out borderSpace);
+            var borderBrush = DocumentBorders2.BorderSpec.ResolveColorBrush(style.ParagraphBorders.GetBorders().BetweenBorder, loader, out borderWidth, out borderSpace);
 
             var thickness = previous.BorderThickness;
 
@@ -1233,14 +1233,14 @@ namespace App.FlowLists
                 previousStyle = previous.Style as ResolvedStyle;
 
                 // Only when the previous paragraph has the same style
-                if (previousStyle != null && previousStyle.StyleId2 == style.StyleId2)
+                if (previousStyle != null && previousStyle.StyleId == style.StyleId)
                 {
                     // The previous bottom margin is moved into extraSpace only when the previous
                     // style is linked, or when it has highlighting and font properties, so that no
                     // gap appears between the two paragraphs.
-                    if (previousStyle.IsLinked2 || (previousStyle.Highlighting2 != null && previousStyle.HasFontProperties))
+                    if (previousStyle.IsLinked || (previousStyle.Numbering != null && previousStyle.HasSpacingOverrides))
                     {
-                        if (previousStyle.HasMarginProperties)
+                        if (previousStyle.HasAfterSpacing)
                         {
                             var previousMargin = previous.Margin;
 
@@ -1376,11 +1376,11 @@ namespace App.FlowLists
             {
                 // The parent style is set only after every merge, since each merge produces a new
                 // style that would otherwise lack it.
-                style.ParentStyle2 = styleSheetStyle;
+                style.ParentStyle = styleSheetStyle;
 
                 // The paragraph mark is sized only when the style carries font properties; without
                 // them the measured mark height would not reflect the paragraph's formatting.
-                if (style.HasFontProperties)
+                if (style.HasSpacingOverrides)
                 {
                     ApplyParagraphMark(paragraph, style, previous, loader);
                 }
@@ -1391,7 +1391,7 @@ namespace App.FlowLists
                 // so that the parent link is kept.
                 style = new ResolvedStyle((Style)null);
 
-                style.ParentStyle2 = styleSheetStyle;
+                style.ParentStyle = styleSheetStyle;
             }
 
             var p = new System.Windows.Documents.Paragraph();
@@ -1438,7 +1438,7 @@ namespace App.FlowLists
                 // style type is paragraph or character.
                 if (p.Inlines.Count == 0 && style.FindSetter(System.Windows.Documents.TextElement.FontSizeProperty) == null)
                 {
-                    switch (style.StyleType2)
+                    switch (style.StyleType)
                     {
                         case W.StyleValues.Paragraph:
                         case W.StyleValues.Character:

@@ -61,13 +61,13 @@ namespace App.FlowLists
 
             // The raw spacing is kept on the style so ApplySpacingMargins and the merge can read
             // the unconverted values later.
-            oxmlStyle.Spacing2 = spacingBetweenLinesSingle;
+            oxmlStyle.Spacing = spacingBetweenLinesSingle;
         }
 
         [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Impossible to reduce the complexity, this code is easy to understand.")]
         public static void ApplySpacingMargins(double defaultFontSize, double emptyParagraphHeight, ResolvedStyle oxmlStyle, ResolvedStyle style)
         {
-            if (oxmlStyle.Spacing2 == null)
+            if (oxmlStyle.Spacing == null)
             {
                 return;
             }
@@ -76,17 +76,17 @@ namespace App.FlowLists
             bool isLineSetted = false;
             Thickness thickness = new Thickness(0);
 
-            if (oxmlStyle.Spacing2.AfterAutoSpacing != null && oxmlStyle.Spacing2.AfterAutoSpacing.Value)
+            if (oxmlStyle.Spacing.AfterAutoSpacing != null && oxmlStyle.Spacing.AfterAutoSpacing.Value)
             {
                 // Linked styles and styles with highlighting get no auto spacing after; the margin
                 // then stays zero on this side.
-                if (!oxmlStyle.IsLinked2 && oxmlStyle.Highlighting2 == null)
+                if (!oxmlStyle.IsLinked && oxmlStyle.Numbering == null)
                 {
                     lineSetted++;
                     isLineSetted = true;
-                    if (oxmlStyle.Spacing2.Line != null && oxmlStyle.Spacing2.Line.HasValue)
+                    if (oxmlStyle.Spacing.Line != null && oxmlStyle.Spacing.Line.HasValue)
                     {
-                        double setHeight = ColorHelper.ParseDouble(oxmlStyle.Spacing2.Line.Value) / 20.0 * ColorHelper.GetPointFactor();
+                        double setHeight = ColorHelper.ParseDouble(oxmlStyle.Spacing.Line.Value) / 20.0 * ColorHelper.GetPointFactor();
                         // An auto gap never comes out smaller than one font height, even if the
                         // stated line height is smaller.
                         thickness.Bottom = Math.Max(setHeight, defaultFontSize);
@@ -97,29 +97,29 @@ namespace App.FlowLists
                     }
                 }
             }
-            else if (oxmlStyle.Spacing2.AfterLines != null && oxmlStyle.Spacing2.AfterLines.HasValue)
+            else if (oxmlStyle.Spacing.AfterLines != null && oxmlStyle.Spacing.AfterLines.HasValue)
             {
                 lineSetted++;
                 // AfterLines is in hundredths of a line: 150 with a 12-unit font gives 150 / 100 *
                 // 12 = 18.
-                thickness.Bottom = Convert.ToDouble(oxmlStyle.Spacing2.AfterLines.Value) / 100 * defaultFontSize;
+                thickness.Bottom = Convert.ToDouble(oxmlStyle.Spacing.AfterLines.Value) / 100 * defaultFontSize;
             }
 
-            if (oxmlStyle.Spacing2.BeforeAutoSpacing != null && oxmlStyle.Spacing2.BeforeAutoSpacing.Value)
+            if (oxmlStyle.Spacing.BeforeAutoSpacing != null && oxmlStyle.Spacing.BeforeAutoSpacing.Value)
             {
                 // Auto spacing before is applied only when the previous style does not already use
                 // auto spacing after, so two adjacent auto gaps are not both added; with no
                 // previous style (null) nothing is applied.
-                if (!oxmlStyle.IsLinked2
-                    && oxmlStyle.Highlighting2 == null
+                if (!oxmlStyle.IsLinked
+                    && oxmlStyle.Numbering == null
                     && style != null
-                    && (style.Spacing2 == null || !(style.Spacing2.AfterAutoSpacing != null && style.Spacing2.AfterAutoSpacing.Value)))
+                    && (style.Spacing == null || !(style.Spacing.AfterAutoSpacing != null && style.Spacing.AfterAutoSpacing.Value)))
                 {
                     lineSetted++;
                     isLineSetted = true;
-                    if (oxmlStyle.Spacing2.Line != null && oxmlStyle.Spacing2.Line.HasValue)
+                    if (oxmlStyle.Spacing.Line != null && oxmlStyle.Spacing.Line.HasValue)
                     {
-                        double setHeight = ColorHelper.ParseDouble(oxmlStyle.Spacing2.Line.Value) / 20.0 * ColorHelper.GetPointFactor();
+                        double setHeight = ColorHelper.ParseDouble(oxmlStyle.Spacing.Line.Value) / 20.0 * ColorHelper.GetPointFactor();
                         thickness.Top = Math.Max(setHeight, defaultFontSize);
                     }
                     else
@@ -128,10 +128,10 @@ namespace App.FlowLists
                     }
                 }
             }
-            else if (oxmlStyle.Spacing2.BeforeLines != null && oxmlStyle.Spacing2.BeforeLines.HasValue)
+            else if (oxmlStyle.Spacing.BeforeLines != null && oxmlStyle.Spacing.BeforeLines.HasValue)
             {
                 lineSetted++;
-                thickness.Top = Convert.ToDouble(oxmlStyle.Spacing2.BeforeLines.Value) / 100 * defaultFontSize;
+                thickness.Top = Convert.ToDouble(oxmlStyle.Spacing.BeforeLines.Value) / 100 * defaultFontSize;
                 if (emptyParagraphHeight != 0)
                 {
                     // An empty-paragraph height is subtracted from the lines-based top spacing;
@@ -142,10 +142,10 @@ namespace App.FlowLists
             }
             else if (emptyParagraphHeight != 0)
             {
-                if (oxmlStyle.Spacing2.Before != null && oxmlStyle.Spacing2.Before.HasValue)
+                if (oxmlStyle.Spacing.Before != null && oxmlStyle.Spacing.Before.HasValue)
                 {
                     lineSetted++;
-                    thickness.Top = Math.Abs(ColorHelper.ParseDouble(oxmlStyle.Spacing2.Before.Value) / 20.0 * ColorHelper.GetPointFactor() - emptyParagraphHeight);
+                    thickness.Top = Math.Abs(ColorHelper.ParseDouble(oxmlStyle.Spacing.Before.Value) / 20.0 * ColorHelper.GetPointFactor() - emptyParagraphHeight);
                 }
             }
 
@@ -164,12 +164,12 @@ namespace App.FlowLists
                 oxmlStyle.Setters.Add(ElementSetter.Create(Block.MarginProperty, thickness));
             }
 
-            if (oxmlStyle.Spacing2.Line != null && oxmlStyle.Spacing2.Line.HasValue)
+            if (oxmlStyle.Spacing.Line != null && oxmlStyle.Spacing.Line.HasValue)
             {
                 var lineRule = DocumentFormat.OpenXml.Wordprocessing.LineSpacingRuleValues.Auto;
-                if (oxmlStyle.Spacing2.LineRule != null && oxmlStyle.Spacing2.LineRule.HasValue)
+                if (oxmlStyle.Spacing.LineRule != null && oxmlStyle.Spacing.LineRule.HasValue)
                 {
-                    lineRule = oxmlStyle.Spacing2.LineRule.Value;
+                    lineRule = oxmlStyle.Spacing.LineRule.Value;
                 }
 
                 if (lineRule == DocumentFormat.OpenXml.Wordprocessing.LineSpacingRuleValues.Auto)
@@ -177,7 +177,7 @@ namespace App.FlowLists
                     oxmlStyle.Setters.Add(ElementSetter.Create(Block.LineStackingStrategyProperty, LineStackingStrategy.MaxHeight));
                     // Auto line rule: Line is in 240ths of a line, so 360 with a 12-unit font
                     // gives 360 / 240 * 12 = 18, i.e. one and a half lines.
-                    oxmlStyle.Setters.Add(ElementSetter.Create(Block.LineHeightProperty, ColorHelper.ParseDouble(oxmlStyle.Spacing2.Line.Value) / 240.0 * defaultFontSize));
+                    oxmlStyle.Setters.Add(ElementSetter.Create(Block.LineHeightProperty, ColorHelper.ParseDouble(oxmlStyle.Spacing.Line.Value) / 240.0 * defaultFontSize));
                 }
             }
         }
@@ -196,14 +196,14 @@ namespace App.FlowLists
                 return false;
             }
 
-            var paragraphSpacing = paragraphResolvedStyle.Spacing2;
+            var paragraphSpacing = paragraphResolvedStyle.Spacing;
             if (paragraphSpacing == null)
             {
-                targetStyle.Spacing2 = styleOfResolvedStyle.Spacing2;
+                targetStyle.Spacing = styleOfResolvedStyle.Spacing;
                 return false;
             }
 
-            var styleOfSpacing = styleOfResolvedStyle.Spacing2;
+            var styleOfSpacing = styleOfResolvedStyle.Spacing;
             if (styleOfSpacing == null)
             {
                 targetStyle.ApplySpacing(paragraphSpacing);
@@ -327,7 +327,7 @@ namespace App.FlowLists
 
             // The merged spacing is stored so a later ApplySpacingMargins can resolve the auto and
             // lines-based parts.
-            targetStyle.Spacing2 = spacingToSet;
+            targetStyle.Spacing = spacingToSet;
 
             return true;
         }
@@ -342,43 +342,43 @@ namespace App.FlowLists
         /// </summary>
         public static bool HasSpacingOverrides(ResolvedStyle oxmlStyle)
         {
-            if (oxmlStyle.Spacing2 == null)
+            if (oxmlStyle.Spacing == null)
             {
                 return false;
             }
 
-            if (!(oxmlStyle.Spacing2.AfterAutoSpacing != null && oxmlStyle.Spacing2.AfterAutoSpacing.Value))
+            if (!(oxmlStyle.Spacing.AfterAutoSpacing != null && oxmlStyle.Spacing.AfterAutoSpacing.Value))
             {
-                if (oxmlStyle.Spacing2.AfterLines != null && oxmlStyle.Spacing2.AfterLines.HasValue)
+                if (oxmlStyle.Spacing.AfterLines != null && oxmlStyle.Spacing.AfterLines.HasValue)
                 {
                     return true;
                 }
 
-                if (oxmlStyle.Spacing2.After != null && oxmlStyle.Spacing2.After.HasValue)
+                if (oxmlStyle.Spacing.After != null && oxmlStyle.Spacing.After.HasValue)
                 {
                     return true;
                 }
             }
 
-            if (!(oxmlStyle.Spacing2.BeforeAutoSpacing != null && oxmlStyle.Spacing2.BeforeAutoSpacing.Value))
+            if (!(oxmlStyle.Spacing.BeforeAutoSpacing != null && oxmlStyle.Spacing.BeforeAutoSpacing.Value))
             {
-                if (oxmlStyle.Spacing2.BeforeLines != null && oxmlStyle.Spacing2.BeforeLines.HasValue)
+                if (oxmlStyle.Spacing.BeforeLines != null && oxmlStyle.Spacing.BeforeLines.HasValue)
                 {
                     return true;
                 }
 
-                if (oxmlStyle.Spacing2.Before != null && oxmlStyle.Spacing2.Before.HasValue)
+                if (oxmlStyle.Spacing.Before != null && oxmlStyle.Spacing.Before.HasValue)
                 {
                     return true;
                 }
             }
 
-            if (oxmlStyle.Spacing2.Line != null && oxmlStyle.Spacing2.Line.HasValue)
+            if (oxmlStyle.Spacing.Line != null && oxmlStyle.Spacing.Line.HasValue)
             {
                 var lineRule = DocumentFormat.OpenXml.Wordprocessing.LineSpacingRuleValues.Auto;
-                if (oxmlStyle.Spacing2.LineRule != null && oxmlStyle.Spacing2.LineRule.HasValue)
+                if (oxmlStyle.Spacing.LineRule != null && oxmlStyle.Spacing.LineRule.HasValue)
                 {
-                    lineRule = oxmlStyle.Spacing2.LineRule.Value;
+                    lineRule = oxmlStyle.Spacing.LineRule.Value;
                 }
 
                 return lineRule == DocumentFormat.OpenXml.Wordprocessing.LineSpacingRuleValues.Auto;
@@ -397,22 +397,22 @@ namespace App.FlowLists
         /// </summary>
         public static bool HasAfterSpacing(ResolvedStyle paragraphStyle)
         {
-            if (paragraphStyle.Spacing2 == null)
+            if (paragraphStyle.Spacing == null)
             {
                 return false;
             }
 
-            if (paragraphStyle.Spacing2.AfterAutoSpacing != null && paragraphStyle.Spacing2.AfterAutoSpacing.Value)
+            if (paragraphStyle.Spacing.AfterAutoSpacing != null && paragraphStyle.Spacing.AfterAutoSpacing.Value)
             {
                 return false;
             }
 
-            if (paragraphStyle.Spacing2.After != null && paragraphStyle.Spacing2.After.HasValue)
+            if (paragraphStyle.Spacing.After != null && paragraphStyle.Spacing.After.HasValue)
             {
                 return true;
             }
 
-            if (paragraphStyle.Spacing2.AfterLines != null && paragraphStyle.Spacing2.AfterLines.HasValue)
+            if (paragraphStyle.Spacing.AfterLines != null && paragraphStyle.Spacing.AfterLines.HasValue)
             {
                 return true;
             }

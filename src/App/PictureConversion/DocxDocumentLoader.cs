@@ -581,8 +581,8 @@ namespace App.PictureConversion
                   if(resolvedStyle == null)
                      resolvedStyle = new ResolvedStyle(style);
 
-                  resolvedStyle.StyleId2 = style.StyleId.Value;
-                  resolvedStyle.StyleType2 = style.Type.Value;
+                  resolvedStyle.StyleId = style.StyleId.Value;
+                  resolvedStyle.StyleType = style.Type.Value;
 
                   // ResourceDictionary.Add throws on a duplicate key, so two styles sharing one
                   // StyleId stop style processing with an exception.

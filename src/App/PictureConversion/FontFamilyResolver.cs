@@ -31,7 +31,7 @@ namespace App.PictureConversion {
             } else {
                 // With neither a theme nor a name, character styles fall back to the minor theme
                 // fonts and every other style type to the major ones.
-                ThemeFontValues fontThemeName = style.StyleType2 == StyleValues.Character ? ThemeFontValues.MinorAscii : ThemeFontValues.MajorAscii;
+                ThemeFontValues fontThemeName = style.StyleType == StyleValues.Character ? ThemeFontValues.MinorAscii : ThemeFontValues.MajorAscii;
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, loader.GetThemeFont(fontThemeName));
             }
             if (fonts.HighAnsiTheme != null && fonts.HighAnsiTheme.HasValue) {
@@ -41,7 +41,7 @@ namespace App.PictureConversion {
             } else if (fonts.HighAnsi != null && fonts.HighAnsi.HasValue) {
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, fonts.HighAnsi.Value);
             } else {
-                ThemeFontValues fontThemeName = style.StyleType2 == StyleValues.Character ? ThemeFontValues.MinorHighAnsi : ThemeFontValues.MajorHighAnsi;
+                ThemeFontValues fontThemeName = style.StyleType == StyleValues.Character ? ThemeFontValues.MinorHighAnsi : ThemeFontValues.MajorHighAnsi;
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, loader.GetThemeFont(fontThemeName));
             }
             if (fonts.ComplexScriptTheme != null && fonts.ComplexScriptTheme.HasValue) {
@@ -49,7 +49,7 @@ namespace App.PictureConversion {
             } else if (fonts.ComplexScript != null && fonts.ComplexScript.HasValue) {
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, fonts.ComplexScript.Value);
             } else {
-                ThemeFontValues fontThemeName = style.StyleType2 == StyleValues.Character ? ThemeFontValues.MinorBidi : ThemeFontValues.MajorBidi;
+                ThemeFontValues fontThemeName = style.StyleType == StyleValues.Character ? ThemeFontValues.MinorBidi : ThemeFontValues.MajorBidi;
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, loader.GetThemeFont(fontThemeName));
             }
             if (fonts.EastAsiaTheme != null && fonts.EastAsiaTheme.HasValue) {
@@ -57,7 +57,7 @@ namespace App.PictureConversion {
             } else if (fonts.EastAsia != null && fonts.EastAsia.HasValue) {
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, fonts.EastAsia.Value);
             } else {
-                ThemeFontValues fontThemeName = style.StyleType2 == StyleValues.Character ? ThemeFontValues.MinorEastAsia : ThemeFontValues.MajorEastAsia;
+                ThemeFontValues fontThemeName = style.StyleType == StyleValues.Character ? ThemeFontValues.MinorEastAsia : ThemeFontValues.MajorEastAsia;
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, loader.GetThemeFont(fontThemeName));
             }
             // Stays null only when every slot resolved to a null or empty name, in which case
@@ -68,7 +68,7 @@ namespace App.PictureConversion {
                     // that case is swallowed and reported as false, leaving the style's fonts
                     // unset.
                     style.Setters.Add(ElementSetter.Create(TextElement.FontFamilyProperty, new FontFamilyConverter().ConvertFromInvariantString(fontFamilyName)));
-                    style.Fonts2 = fonts;
+                    style.Fonts = fonts;
                     return true;
                 } catch (NotSupportedException) {
                 }
@@ -89,23 +89,23 @@ namespace App.PictureConversion {
             if (baseMwcStyle == null || derivedMwcStyle == null) {
                 return false;
             }
-            RunFonts baseMwcStyleFonts = baseMwcStyle.Fonts2;
+            RunFonts baseMwcStyleFonts = baseMwcStyle.Fonts;
             if (baseMwcStyleFonts == null) {
                 // With no base fonts, the derived fonts are applied as if they stood alone.
-                if (derivedMwcStyle.Fonts2 != null) {
-                    return targetStyle.ApplyRunFonts(derivedMwcStyle.Fonts2, loader);
+                if (derivedMwcStyle.Fonts != null) {
+                    return targetStyle.ApplyRunFonts(derivedMwcStyle.Fonts, loader);
                 }
                 // Both sides have no fonts here, so this stores null on the target and no family
                 // is set.
-                targetStyle.Fonts2 = derivedMwcStyle.Fonts2;
+                targetStyle.Fonts = derivedMwcStyle.Fonts;
                 return false;
             }
-            RunFonts derivedMwcStyleFonts = derivedMwcStyle.Fonts2;
+            RunFonts derivedMwcStyleFonts = derivedMwcStyle.Fonts;
             if (derivedMwcStyleFonts == null) {
                 // The base fonts are passed on unchanged so styles deriving from the target still
                 // inherit them, but no family setter is added because the base already carries
                 // one.
-                targetStyle.Fonts2 = baseMwcStyleFonts;
+                targetStyle.Fonts = baseMwcStyleFonts;
                 return false;
             }
             string fontFamilyName = null;
@@ -125,7 +125,7 @@ namespace App.PictureConversion {
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, baseMwcStyleFonts.Ascii.Value);
                 newFonts.Ascii = baseMwcStyleFonts.Ascii;
             } else {
-                ThemeFontValues fontThemeName = derivedMwcStyle.StyleType2 == StyleValues.Character ? ThemeFontValues.MinorAscii : ThemeFontValues.MajorAscii;
+                ThemeFontValues fontThemeName = derivedMwcStyle.StyleType == StyleValues.Character ? ThemeFontValues.MinorAscii : ThemeFontValues.MajorAscii;
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, loader.GetThemeFont(fontThemeName));
             }
             if (derivedMwcStyleFonts.HighAnsiTheme != null && derivedMwcStyleFonts.HighAnsiTheme.HasValue) {
@@ -141,7 +141,7 @@ namespace App.PictureConversion {
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, baseMwcStyleFonts.HighAnsi.Value);
                 newFonts.HighAnsi = baseMwcStyleFonts.HighAnsi;
             } else {
-                ThemeFontValues fontThemeName = derivedMwcStyle.StyleType2 == StyleValues.Character ? ThemeFontValues.MinorHighAnsi : ThemeFontValues.MajorHighAnsi;
+                ThemeFontValues fontThemeName = derivedMwcStyle.StyleType == StyleValues.Character ? ThemeFontValues.MinorHighAnsi : ThemeFontValues.MajorHighAnsi;
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, loader.GetThemeFont(fontThemeName));
             }
             if (derivedMwcStyleFonts.ComplexScriptTheme != null && derivedMwcStyleFonts.ComplexScriptTheme.HasValue) {
@@ -157,7 +157,7 @@ namespace App.PictureConversion {
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, baseMwcStyleFonts.ComplexScript.Value);
                 newFonts.ComplexScript = baseMwcStyleFonts.ComplexScript;
             } else {
-                ThemeFontValues fontThemeName = derivedMwcStyle.StyleType2 == StyleValues.Character ? ThemeFontValues.MinorBidi : ThemeFontValues.MajorBidi;
+                ThemeFontValues fontThemeName = derivedMwcStyle.StyleType == StyleValues.Character ? ThemeFontValues.MinorBidi : ThemeFontValues.MajorBidi;
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, loader.GetThemeFont(fontThemeName));
             }
             if (derivedMwcStyleFonts.EastAsiaTheme != null && derivedMwcStyleFonts.EastAsiaTheme.HasValue) {
@@ -173,7 +173,7 @@ namespace App.PictureConversion {
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, baseMwcStyleFonts.EastAsia.Value);
                 newFonts.EastAsia = baseMwcStyleFonts.EastAsia;
             } else {
-                ThemeFontValues fontThemeName = derivedMwcStyle.StyleType2 == StyleValues.Character ? ThemeFontValues.MinorEastAsia : ThemeFontValues.MajorEastAsia;
+                ThemeFontValues fontThemeName = derivedMwcStyle.StyleType == StyleValues.Character ? ThemeFontValues.MinorEastAsia : ThemeFontValues.MajorEastAsia;
                 fontFamilyName = AppendFontFamilyName(fontFamilyName, loader.GetThemeFont(fontThemeName));
             }
             // Null only when every slot, including the theme defaults, resolved to an empty name.
@@ -184,7 +184,7 @@ namespace App.PictureConversion {
                 targetStyle.Setters.Add(ElementSetter.Create(TextElement.FontFamilyProperty, new FontFamilyConverter().ConvertFromInvariantString(fontFamilyName)));
                 // Stored only after the setter was added, so a failed conversion leaves the target
                 // without merged fonts.
-                targetStyle.Fonts2 = newFonts;
+                targetStyle.Fonts = newFonts;
             } catch (NotSupportedException) {
                 return false;
             }

@@ -262,7 +262,7 @@ namespace App.Shapes
 				// With no existing padding setter, the border spacing becomes the whole padding.
 				cellStyle.Setters.Add(ElementSetter.Create<TableCell, TableCellBorders>(TableCell.PaddingProperty, padding));
 			}
-			cellStyle.CellBorderRules2 = borders;
+			cellStyle.CellBorders = borders;
 			if (brush != null)
 			{
 				cellStyle.Setters.Add(ElementSetter.Create<TableCell, TableCellBorders>(Block.BorderBrushProperty, brush));

@@ -52,7 +52,7 @@ namespace App.Shapes
 		/// <summary>
 		/// The kind of Word style (Paragraph, Character, Table...).
 		/// </summary>
-		private StyleValues m_isDefault = StyleValues.Character;
+		private StyleValues m_styleType = StyleValues.Character;
 
 		/// <summary>
 		/// The Font of the Style is given by a RunFonts element.
@@ -67,7 +67,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Whether the style is linked.
 		/// </summary>
-		private bool m_isCached = false;
+		private bool m_isLinked = false;
 
 		/// <summary>
 		/// The Table Borders defined by the Style.
@@ -107,7 +107,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Setters applied on top of the regular Setters.
 		/// </summary>
-		private SetterBaseCollection m_triggers;
+		private SetterBaseCollection m_extraSetters;
 
 		/// <summary>
 		/// Setters that are moved out of the Setters when the style is detached.
@@ -133,7 +133,7 @@ namespace App.Shapes
 			m_cellProperties = new TableCellProperties2();
 			m_setersRemoved = new SetterBaseCollection();
 			m_setersMoved = new SetterBaseCollection();
-			m_triggers = new SetterBaseCollection();
+			m_extraSetters = new SetterBaseCollection();
 		}
 
 		/// <summary>
@@ -147,16 +147,16 @@ namespace App.Shapes
 			m_cellProperties = new TableCellProperties2();
 			m_setersRemoved = new SetterBaseCollection();
 			m_setersMoved = new SetterBaseCollection();
-			m_triggers = new SetterBaseCollection();
+			m_extraSetters = new SetterBaseCollection();
 		}
 		#endregion Constructors
 
 		#region Accessors
 
 		/// <summary>
-		/// The ParentStyle2 property defines a parent ResolvedStyle that this ResolvedStyle derives from.
+		/// The ParentStyle property defines a parent ResolvedStyle that this ResolvedStyle derives from.
 		/// </summary>
-		public ResolvedStyle ParentStyle2
+		public ResolvedStyle ParentStyle
 		{
 			get { return m_FrameworkBasedOn; }
 			set { m_FrameworkBasedOn = value; }
@@ -165,7 +165,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets or sets the WordStyle with which the ResolvedStyle is based on.
 		/// </summary>
-		public OpenXmlCompositeElement Element2
+		public OpenXmlCompositeElement WordStyle
 		{
 			get { return m_WordStyle; }
 			set { m_WordStyle = value; }
@@ -174,16 +174,16 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets or sets the kind of Word style.
 		/// </summary>
-		public StyleValues StyleType2
+		public StyleValues StyleType
 		{
-			get { return this.m_isDefault; }
-			set { this.m_isDefault = value; }
+			get { return this.m_styleType; }
+			set { this.m_styleType = value; }
 		}
 
 		/// <summary>
 		/// Gets or sets the value for theFont.
 		/// </summary>
-		public RunFonts Fonts2
+		public RunFonts Fonts
 		{
 			get { return this.m_theFont; }
 			set { this.m_theFont = value; }
@@ -192,7 +192,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets or sets the value for theSpacingBetweenLines.
 		/// </summary>
-		public SpacingBetweenLines Spacing2
+		public SpacingBetweenLines Spacing
 		{
 			get { return this.m_theSpacingBetweenLines; }
 			set { this.m_theSpacingBetweenLines = value; }
@@ -201,16 +201,16 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets or sets a value indicating whether the style is linked.
 		/// </summary>
-		public bool IsLinked2
+		public bool IsLinked
 		{
-			get { return this.m_isCached; }
-			set { this.m_isCached = value; }
+			get { return this.m_isLinked; }
+			set { this.m_isLinked = value; }
 		}
 
 		/// <summary>
 		/// Gets a value indicating whether the style defines spacing overrides.
 		/// </summary>
-		public bool HasFontProperties
+		public bool HasSpacingOverrides
 		{
 			get { return ParagraphSpacing.HasSpacingOverrides(this); }
 		}
@@ -218,7 +218,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets a value indicating whether the style defines spacing after.
 		/// </summary>
-		public bool HasMarginProperties
+		public bool HasAfterSpacing
 		{
 			get { return ParagraphSpacing.HasAfterSpacing(this); }
 		}
@@ -226,7 +226,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets or sets the Table Borders defined by the Style.
 		/// </summary>
-		public BorderStateSet BorderRules2
+		public BorderStateSet TableBorders
 		{
 			get { return this.m_tableBorders; }
 			set { this.m_tableBorders = value; }
@@ -235,7 +235,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets or sets the Cell Borders defined by the Style.
 		/// </summary>
-		public BorderSet CellBorderRules2
+		public BorderSet CellBorders
 		{
 			get { return this.m_tableCellBorders; }
 			set { this.m_tableCellBorders = value; }
@@ -244,7 +244,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets or sets the conditional formatting flags.
 		/// </summary>
-		public ConditionalFormatFlags NumberingRules2
+		public ConditionalFormatFlags ConditionalFormat
 		{
 			get { return this.m_conditionalFormat; }
 			set { this.m_conditionalFormat = value; }
@@ -253,7 +253,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets or sets the Paragraph Borders defined by the Style.
 		/// </summary>
-		public ParagraphBorderLayer ParagraphBorderRules2
+		public ParagraphBorderLayer ParagraphBorders
 		{
 			get { return this.m_paragraphBorders; }
 			set { this.m_paragraphBorders = value; }
@@ -290,7 +290,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets or sets the Numbering.
 		/// </summary>
-		public NumberingContext Highlighting2
+		public NumberingContext Numbering
 		{
 			get { return this.m_numberingProperties; }
 			set { this.m_numberingProperties = value; }
@@ -299,7 +299,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets or sets the identifier of the Style.
 		/// </summary>
-		public string StyleId2
+		public string StyleId
 		{
 			get { return this.m_styleId; }
 			set { this.m_styleId = value; }
@@ -308,7 +308,7 @@ namespace App.Shapes
 		/// <summary>
 		/// Gets the table cell properties of the Style.
 		/// </summary>
-		public TableCellProperties2 NumberingInfo2
+		public TableCellProperties2 CellProperties
 		{
 			get { return this.m_cellProperties; }
 			private set { this.m_cellProperties = value; }
@@ -317,9 +317,9 @@ namespace App.Shapes
 		/// <summary>
 		/// Setters applied on top of the regular Setters by ApplyExtraSetters.
 		/// </summary>
-		public SetterBaseCollection ExtraSetters2
+		public SetterBaseCollection ExtraSetters
 		{
-			get { return this.m_triggers; }
+			get { return this.m_extraSetters; }
 		}
 		#endregion Accessors
 
@@ -366,13 +366,13 @@ namespace App.Shapes
 				{
 					// The id and kind are taken from the base only when this style has none, and
 					// must be read before BasedOn is cleared below.
-					if (null == style1.StyleId2)
+					if (null == style1.StyleId)
 					{
 						var basedOn = wordStyle.BasedOn as ResolvedStyle;
 						if (basedOn != null)
 						{
-							style1.StyleId2 = basedOn.StyleId2;
-							style1.StyleType2 = basedOn.StyleType2;
+							style1.StyleId = basedOn.StyleId;
+							style1.StyleType = basedOn.StyleType;
 						}
 					}
 				}
@@ -390,13 +390,13 @@ namespace App.Shapes
 			{
 				if (null != style2)
 				{
-					if (null == style2.StyleId2)
+					if (null == style2.StyleId)
 					{
 						var basedOn = wordOtherStyle.BasedOn as ResolvedStyle;
 						if (basedOn != null)
 						{
-							style2.StyleId2 = basedOn.StyleId2;
-							style2.StyleType2 = basedOn.StyleType2;
+							style2.StyleId = basedOn.StyleId;
+							style2.StyleType = basedOn.StyleType;
 						}
 					}
 				}
@@ -409,17 +409,17 @@ namespace App.Shapes
 
 			// The merged style keeps the Word element of the upper style (wordOtherStyle).
 			// wordStyle lies beneath and its setters lose on conflict.
-			ResolvedStyle style = new ResolvedStyle(null != style2 ? style2.Element2 : null);
+			ResolvedStyle style = new ResolvedStyle(null != style2 ? style2.WordStyle : null);
 
 			if (null != style2)
 			{
 				// A plain lower style (style1 null) adds nothing to these.
-				style.StyleId2 = style2.StyleId2 ?? style1?.StyleId2;
-				style.NumberingInfo2 = style1 == null ? style2.NumberingInfo2 : TableCellProperties2.MergeProperties(style1.NumberingInfo2, style2.NumberingInfo2);
-				style.StyleType2 = style2.StyleType2;
-				style.IsLinked2 = style1?.IsLinked2 == true || style2.IsLinked2;
-				style.NumberingRules2 = style2.NumberingRules2;
-				style.Highlighting2 = NumberingContext.SelectPreferred(style1?.Highlighting2, style2.Highlighting2);
+				style.StyleId = style2.StyleId ?? style1?.StyleId;
+				style.CellProperties = style1 == null ? style2.CellProperties : TableCellProperties2.MergeProperties(style1.CellProperties, style2.CellProperties);
+				style.StyleType = style2.StyleType;
+				style.IsLinked = style1?.IsLinked == true || style2.IsLinked;
+				style.ConditionalFormat = style2.ConditionalFormat;
+				style.Numbering = NumberingContext.SelectPreferred(style1?.Numbering, style2.Numbering);
 			}
 
 			// First pass: each lower setter is matched against the upper ones by property name and
@@ -517,19 +517,19 @@ namespace App.Shapes
 			// property name alone, not by target type.
 			if ((null != style1) && (null != style2))
 			{
-				if (style1.ExtraSetters2.Count != 0 || style2.ExtraSetters2.Count != 0)
+				if (style1.ExtraSetters.Count != 0 || style2.ExtraSetters.Count != 0)
 				{
-					foreach (ElementSetter setter1 in style1.ExtraSetters2)
+					foreach (ElementSetter setter1 in style1.ExtraSetters)
 					{
 						bool notFoundInStyle2 = false;
 
-						foreach (ElementSetter setter2 in style2.ExtraSetters2)
+						foreach (ElementSetter setter2 in style2.ExtraSetters)
 						{
 							if (setter1.Property.Name == setter2.Property.Name)
 							{
 								if (!setter2.IsLocal || setter2.IsShared || setter2.IsAnimated != setter1.IsAnimated)
 								{
-									style.ExtraSetters2.Add(setter2);
+									style.ExtraSetters.Add(setter2);
 								}
 								else
 								{
@@ -544,15 +544,15 @@ namespace App.Shapes
 						}
 
 						if (!notFoundInStyle2)
-							style.ExtraSetters2.Add(setter1);
+							style.ExtraSetters.Add(setter1);
 					}
 
 					//now add what is not already!
-					foreach (ElementSetter setter2 in style2.ExtraSetters2)
+					foreach (ElementSetter setter2 in style2.ExtraSetters)
 					{
 						bool notFoundInWordStyle = false;
 
-						foreach (ElementSetter setter1 in style1.ExtraSetters2)
+						foreach (ElementSetter setter1 in style1.ExtraSetters)
 						{
 							if (setter2.Property.Name == setter1.Property.Name)
 							{
@@ -563,7 +563,7 @@ namespace App.Shapes
 
 						if (!notFoundInWordStyle)
 						{
-							style.ExtraSetters2.Add(setter2);
+							style.ExtraSetters.Add(setter2);
 						}
 					}
 				}
@@ -579,24 +579,24 @@ namespace App.Shapes
 		/// <returns>The cloned ResolvedStyle.</returns>
 		public ResolvedStyle CloneStyle()
 		{
-			ResolvedStyle clonedStyle = new ResolvedStyle(this.Element2);
+			ResolvedStyle clonedStyle = new ResolvedStyle(this.WordStyle);
 
-			clonedStyle.ParentStyle2 = this.ParentStyle2;
+			clonedStyle.ParentStyle = this.ParentStyle;
 			clonedStyle.BasedOn = this.BasedOn;
 			clonedStyle.m_FrameworkStyle = this.m_FrameworkStyle;
-			clonedStyle.StyleType2 = StyleType2;
-			clonedStyle.Fonts2 = Fonts2;
-			clonedStyle.Spacing2 = Spacing2;
+			clonedStyle.StyleType = StyleType;
+			clonedStyle.Fonts = Fonts;
+			clonedStyle.Spacing = Spacing;
 			// Borders are copied for the same reason. Paragraph borders, numbering and cell
 			// properties stay shared with the source.
 			clonedStyle.m_tableBorders = this.m_tableBorders != null ? this.m_tableBorders.Copy() : null;
 			clonedStyle.m_tableCellBorders = this.m_tableCellBorders != null ? this.m_tableCellBorders.Copy() : null;
-			clonedStyle.NumberingRules2 = NumberingRules2;
-			clonedStyle.ParagraphBorderRules2 = ParagraphBorderRules2;
-			clonedStyle.IsLinked2 = IsLinked2;
-			clonedStyle.Highlighting2 = Highlighting2;
-			clonedStyle.StyleId2 = StyleId2;
-			clonedStyle.NumberingInfo2 = NumberingInfo2;
+			clonedStyle.ConditionalFormat = ConditionalFormat;
+			clonedStyle.ParagraphBorders = ParagraphBorders;
+			clonedStyle.IsLinked = IsLinked;
+			clonedStyle.Numbering = Numbering;
+			clonedStyle.StyleId = StyleId;
+			clonedStyle.CellProperties = CellProperties;
 			foreach (ElementSetter setter in this.Setters)
 			{
 				// Setters for Table are copied so changes to the clone's table setters do not
@@ -604,11 +604,11 @@ namespace App.Shapes
 				clonedStyle.Setters.Add(setter.TargetType == typeof(Table) ? setter.Copy() : setter);
 			}
 
-			if (this.ExtraSetters2.Count != 0)
+			if (this.ExtraSetters.Count != 0)
 			{
-				foreach (ElementSetter trigger in this.ExtraSetters2)
+				foreach (ElementSetter trigger in this.ExtraSetters)
 				{
-					clonedStyle.ExtraSetters2.Add(trigger);
+					clonedStyle.ExtraSetters.Add(trigger);
 				}
 			}
 
@@ -667,11 +667,11 @@ namespace App.Shapes
 				}
 			}
 
-			if (this.ExtraSetters2.Count != 0)
+			if (this.ExtraSetters.Count != 0)
 			{
-				for (int i = 0; i < this.ExtraSetters2.Count; i++)
+				for (int i = 0; i < this.ExtraSetters.Count; i++)
 				{
-					ElementSetter setter = this.ExtraSetters2[i] as ElementSetter;
+					ElementSetter setter = this.ExtraSetters[i] as ElementSetter;
 
 					if (setter.IsAnimated)
 					{
@@ -680,7 +680,7 @@ namespace App.Shapes
 							removed.ChangeSetter(setter, true);
 						}
 
-						ExtraSetters2.RemoveAt(i--);
+						ExtraSetters.RemoveAt(i--);
 					}
 				}
 			}
@@ -738,7 +738,7 @@ namespace App.Shapes
 			if (null == setter)
 				return;
 
-			SetterBaseCollection setters = trigger ? this.ExtraSetters2 : this.Setters;
+			SetterBaseCollection setters = trigger ? this.ExtraSetters : this.Setters;
 
 			if (setters.Count > 0)
 			{
@@ -755,9 +755,9 @@ namespace App.Shapes
 			}
 
 			// Removal continues up the parent chain, so every level loses the matching setter.
-			if (null != this.ParentStyle2)
+			if (null != this.ParentStyle)
 			{
-				this.ParentStyle2.RemoveSetter(setter, trigger);
+				this.ParentStyle.RemoveSetter(setter, trigger);
 			}
 		}
 
@@ -872,12 +872,12 @@ namespace App.Shapes
 		/// </summary>
 		public void ApplyExtraSetters()
 		{
-			if (this.m_triggers.Count == 0)
+			if (this.m_extraSetters.Count == 0)
 				return;
 
 			// If in that trigger there is the property of a Setter in the main style, then we change its value now.
 			//otherwise we add it.
-			foreach (ElementSetter trigger in this.m_triggers)
+			foreach (ElementSetter trigger in this.m_extraSetters)
 			{
 				bool found = false;
 				int index;
@@ -917,7 +917,7 @@ namespace App.Shapes
 			}
 
 			//Then clear the trigger list.
-			this.ExtraSetters2.Clear();
+			this.ExtraSetters.Clear();
 		}
 
 		/// <summary>
@@ -1025,7 +1025,7 @@ namespace App.Shapes
 			}
 
 			// Replaces any numbering this style held before.
-			this.Highlighting2 = context.GetNumbering(numberingProperties.NumberingId.Val.Value, levelReference);
+			this.Numbering = context.GetNumbering(numberingProperties.NumberingId.Val.Value, levelReference);
 		}
 
 		/// <summary>
@@ -1051,7 +1051,7 @@ namespace App.Shapes
 			{
 				// The fonts, spacing or borders follow the setter that was kept, so the style data
 				// matches the setters.
-				this.Fonts2 = style1.Fonts2;
+				this.Fonts = style1.Fonts;
 			}
 			else if (setter.Property.Name == Block.MarginProperty.Name)
 			{
@@ -1059,7 +1059,7 @@ namespace App.Shapes
 				// margins of specific element types.
 				if (setter.TargetType == typeof(FrameworkContentElement))
 				{
-					this.Spacing2 = style1.Spacing2;
+					this.Spacing = style1.Spacing;
 				}
 			}
 			else if (setter.Property.Name == Block.BorderThicknessProperty.Name)
@@ -1067,26 +1067,26 @@ namespace App.Shapes
 				if (setter.TargetType == typeof(Table))
 				{
 					// Copied so later changes to this style's borders do not alter style1.
-					this.BorderRules2 = style1.BorderRules2 != null ? style1.BorderRules2.Copy() : null;
+					this.TableBorders = style1.TableBorders != null ? style1.TableBorders.Copy() : null;
 				}
 				else if (setter.TargetType == typeof(TableCell))
 				{
 					// When style2 defines cell borders, both sets are merged; otherwise style1's
 					// borders are copied.
-					if (null != style2 && null != style2.CellBorderRules2)
+					if (null != style2 && null != style2.CellBorders)
 					{
-						this.CellBorderRules2 = BorderSet.MergeBorders(style2.CellBorderRules2, style1.CellBorderRules2, style1);
+						this.CellBorders = BorderSet.MergeBorders(style2.CellBorders, style1.CellBorders, style1);
 					}
 					else
 					{
-						this.CellBorderRules2 = style1.CellBorderRules2 != null ? style1.CellBorderRules2.Copy() : null;
+						this.CellBorders = style1.CellBorders != null ? style1.CellBorders.Copy() : null;
 					}
 				}
 				else
 				{
 					// Any other target is treated as a paragraph border; the layer is shared, not
 					// copied.
-					this.ParagraphBorderRules2 = style1.ParagraphBorderRules2;
+					this.ParagraphBorders = style1.ParagraphBorders;
 				}
 			}
 		}
@@ -1101,7 +1101,7 @@ namespace App.Shapes
 			if (null == setter)
 				return;
 
-			SetterBaseCollection setters = trigger ? this.ExtraSetters2 : this.Setters;
+			SetterBaseCollection setters = trigger ? this.ExtraSetters : this.Setters;
 
 			if (setters.Count > 0)
 			{
@@ -1118,7 +1118,7 @@ namespace App.Shapes
 
 						if (trigger)
 						{
-							this.m_FrameworkStyle.ExtraSetters2.Add(styleSetter);
+							this.m_FrameworkStyle.ExtraSetters.Add(styleSetter);
 						}
 						else
 						{
@@ -1134,10 +1134,10 @@ namespace App.Shapes
 				}
 			}
 
-			if (null != this.ParentStyle2)
+			if (null != this.ParentStyle)
 			{
 				// Parents move their matching setter into their own m_FrameworkStyle too.
-				this.ParentStyle2.ChangeSetter(setter, trigger);
+				this.ParentStyle.ChangeSetter(setter, trigger);
 			}
 		}
 	}

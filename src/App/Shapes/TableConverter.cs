@@ -93,7 +93,7 @@ namespace App.Shapes
         public static ResolvedStyle BuildDirectTableStyle(TableProperties properties, out ushort look, DocxDocumentLoader loader)
         {
             ResolvedStyle class2 = new ResolvedStyle(properties);
-            class2.StyleType2 = StyleValues.Table;
+            class2.StyleType = StyleValues.Table;
             FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
             look = 0;
             if (properties.Shading != null)
@@ -131,8 +131,8 @@ namespace App.Shapes
                 ResolvedStyle baseStyle = loader.GetStyle(properties.TableStyle.Val.Value);
                 if (baseStyle != null)
                 {
-                    class2.StyleId2 = properties.TableStyle.Val.Value;
-                    class2.StyleType2 = baseStyle.StyleType2;
+                    class2.StyleId = properties.TableStyle.Val.Value;
+                    class2.StyleType = baseStyle.StyleType;
                     class2.BasedOn = baseStyle;
                 }
             }
@@ -145,11 +145,11 @@ namespace App.Shapes
             // Returns null when the named style or its source element cannot be found. In that
             // case the caller gets no conditional formatting at all.
             ResolvedStyle namedStyle = loader.GetStyle(styleName);
-            if (namedStyle == null || namedStyle.Element2 == null)
+            if (namedStyle == null || namedStyle.WordStyle == null)
             {
                 return null;
             }
-            WordStyle style = namedStyle.Element2.Parent as WordStyle;
+            WordStyle style = namedStyle.WordStyle.Parent as WordStyle;
             if (style == null)
             {
                 return null;
@@ -182,37 +182,37 @@ namespace App.Shapes
                 // When row banding is off, a column band that carries left or right borders gets
                 // its banding adjusted along the vertical axis. The horizontal-band branches
                 // mirror this, using top and bottom borders when column banding is off.
-                if (class2.CellBorderRules2 != null && options.IsRowBandingSkipped
-                    && (class2.CellBorderRules2.GetLeft() != null || class2.CellBorderRules2.GetRight() != null))
+                if (class2.CellBorders != null && options.IsRowBandingSkipped
+                    && (class2.CellBorders.GetLeft() != null || class2.CellBorders.GetRight() != null))
                 {
-                    class2.CellBorderRules2.ApplyBanding(false, class2);
+                    class2.CellBorders.ApplyBanding(false, class2);
                 }
             }
             if (flags.HasEvenVerticalBand() && !options.IsColumnBandingSkipped)
             {
                 class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.Band2Vertical, loader), loader);
-                if (class2.CellBorderRules2 != null && options.IsRowBandingSkipped
-                    && (class2.CellBorderRules2.GetLeft() != null || class2.CellBorderRules2.GetRight() != null))
+                if (class2.CellBorders != null && options.IsRowBandingSkipped
+                    && (class2.CellBorders.GetLeft() != null || class2.CellBorders.GetRight() != null))
                 {
-                    class2.CellBorderRules2.ApplyBanding(false, class2);
+                    class2.CellBorders.ApplyBanding(false, class2);
                 }
             }
             if (flags.HasOddHorizontalBand() && !options.IsRowBandingSkipped)
             {
                 class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.Band1Horizontal, loader), loader);
-                if (class2.CellBorderRules2 != null && options.IsColumnBandingSkipped
-                    && (class2.CellBorderRules2.GetTop() != null || class2.CellBorderRules2.GetBottom() != null))
+                if (class2.CellBorders != null && options.IsColumnBandingSkipped
+                    && (class2.CellBorders.GetTop() != null || class2.CellBorders.GetBottom() != null))
                 {
-                    class2.CellBorderRules2.ApplyBanding(true, class2);
+                    class2.CellBorders.ApplyBanding(true, class2);
                 }
             }
             if (flags.HasEvenHorizontalBand() && !options.IsRowBandingSkipped)
             {
                 class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.Band2Horizontal, loader), loader);
-                if (class2.CellBorderRules2 != null && options.IsColumnBandingSkipped
-                    && (class2.CellBorderRules2.GetTop() != null || class2.CellBorderRules2.GetBottom() != null))
+                if (class2.CellBorders != null && options.IsColumnBandingSkipped
+                    && (class2.CellBorders.GetTop() != null || class2.CellBorders.GetBottom() != null))
                 {
-                    class2.CellBorderRules2.ApplyBanding(true, class2);
+                    class2.CellBorders.ApplyBanding(true, class2);
                 }
             }
             if (flags.HasFirstRowLastColumn())
@@ -241,21 +241,21 @@ namespace App.Shapes
 
             // The table-level first or last row and column flags get the same border banding
             // treatment as the bands. This happens only when one kind of banding is switched off.
-            if (tableFlags != null && class2.CellBorderRules2 != null)
+            if (tableFlags != null && class2.CellBorders != null)
             {
                 if (options.IsColumnBandingSkipped && (tableFlags.HasFirstRow() || tableFlags.HasLastRow())
-                    && (class2.CellBorderRules2.GetTop() != null || class2.CellBorderRules2.GetBottom() != null))
+                    && (class2.CellBorders.GetTop() != null || class2.CellBorders.GetBottom() != null))
                 {
-                    class2.CellBorderRules2.ApplyBanding(true, class2);
+                    class2.CellBorders.ApplyBanding(true, class2);
                 }
                 if (options.IsRowBandingSkipped && (tableFlags.HasFirstColumn() || tableFlags.HasLastColumn())
-                    && (class2.CellBorderRules2.GetLeft() != null || class2.CellBorderRules2.GetRight() != null))
+                    && (class2.CellBorders.GetLeft() != null || class2.CellBorders.GetRight() != null))
                 {
-                    class2.CellBorderRules2.ApplyBanding(false, class2);
+                    class2.CellBorders.ApplyBanding(false, class2);
                 }
             }
 
-            class2.NumberingRules2 = flags;
+            class2.ConditionalFormat = flags;
             return class2;
         }
 
@@ -449,7 +449,7 @@ namespace App.Shapes
                 {
                     continue;
                 }
-                double? rowHeight = rowStyle.NumberingInfo2.GetRowHeight();
+                double? rowHeight = rowStyle.CellProperties.GetRowHeight();
                 if (!rowHeight.HasValue)
                 {
                     continue;
@@ -459,7 +459,7 @@ namespace App.Shapes
                 // height is below the fixed row height.
                 ListHelpers.Pair<Rect, Rect> bounds = loader.GetLayoutEngine().GetElementBounds(null, tableRow, false);
                 double val = bounds.GetWidth.Height;
-                if (val >= rowStyle.NumberingInfo2.GetRowHeight().Value)
+                if (val >= rowStyle.CellProperties.GetRowHeight().Value)
                 {
                     continue;
                 }
@@ -468,7 +468,7 @@ namespace App.Shapes
                 // 30-point row whose content measures 18 has val = 12. Top alignment adds 12 below
                 // the content, bottom alignment adds 12 above it, and centre adds 6 on each side.
                 // Border thicknesses are also added so that the borders do not eat into the gap.
-                val = rowStyle.NumberingInfo2.GetRowHeight().Value - val;
+                val = rowStyle.CellProperties.GetRowHeight().Value - val;
                 double num = val / 2.0;
                 // Cells with no vertical alignment of their own fall back to the document-wide
                 // value. That value is cast straight to the Open XML enumeration, so both must
@@ -479,9 +479,9 @@ namespace App.Shapes
                 {
                     TableVerticalAlignmentValues tableVerticalAlignmentValues = defaultAlignment;
                     ResolvedStyle class2 = cell.Style as ResolvedStyle;
-                    if (class2 != null && class2.NumberingInfo2.GetVerticalAlignment() != null)
+                    if (class2 != null && class2.CellProperties.GetVerticalAlignment() != null)
                     {
-                        tableVerticalAlignmentValues = class2.NumberingInfo2.GetVerticalAlignment().Value;
+                        tableVerticalAlignmentValues = class2.CellProperties.GetVerticalAlignment().Value;
                     }
 
                     Thickness padding = cell.Padding;
@@ -715,7 +715,7 @@ namespace App.Shapes
                 {
                     @class = ResolvedStyle.MergeStyles(@class, TableCellConverter.BuildConditionalCellStyle(tableStyleProperties.TableStyleConditionalFormattingTableCellProperties, loader), loader);
                 }
-                @class.StyleType2 = StyleValues.Table;
+                @class.StyleType = StyleValues.Table;
                 return @class;
             }
             return null;
@@ -739,7 +739,7 @@ namespace App.Shapes
                         continue;
                     }
 
-                    TableCellProperties tableCellProperties = @class.Element2 as TableCellProperties;
+                    TableCellProperties tableCellProperties = @class.WordStyle as TableCellProperties;
                     if (tableCellProperties == null || tableCellProperties.VerticalMerge == null
                         || tableCellProperties.VerticalMerge.Val == null
                         || tableCellProperties.VerticalMerge.Val.Value != MergedCellValues.Restart)
@@ -768,7 +768,7 @@ namespace App.Shapes
                         {
                             break;
                         }
-                        TableCellProperties tableCellProperties2 = @class.Element2 as TableCellProperties;
+                        TableCellProperties tableCellProperties2 = @class.WordStyle as TableCellProperties;
                         if (tableCellProperties2 == null || tableCellProperties2.VerticalMerge == null
                             || (tableCellProperties2.VerticalMerge.Val != null && tableCellProperties2.VerticalMerge.Val.Value == MergedCellValues.Restart))
                         {
