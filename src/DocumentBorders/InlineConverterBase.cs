@@ -78,12 +78,12 @@ namespace DocumentBorders
                     // the layout to keep it visible.
                     if (canvas.Width == 0.0 || double.IsNaN(canvas.Width))
                     {
-                        canvas.Width = layout.ReadDoubleValue();
+                        canvas.Width = layout.ReadWidth();
                     }
 
                     if (canvas.Height == 0.0 || double.IsNaN(canvas.Height))
                     {
-                        canvas.Height = layout.ReadDoubleAltValue();
+                        canvas.Height = layout.ReadHeight();
                     }
                 }
 
@@ -96,18 +96,18 @@ namespace DocumentBorders
                 ShapeUtilities.ApplyFigurePosition(figure, layout);
                 // Padding is always at least 2 plus the layout's value. With a layout value of 1,
                 // the padding is 3 and a zero-width canvas grows by 30.
-                double padding = 2.0 + layout.ReadDoubleQuaternary();
+                double padding = 2.0 + layout.ReadStrokeWeight();
 
                 if (canvas != null)
                 {
                     if (canvas.Width == 0.0 || double.IsNaN(canvas.Width))
                     {
-                        canvas.Width = layout.ReadDoubleValue() + 10.0 * padding;
+                        canvas.Width = layout.ReadWidth() + 10.0 * padding;
                     }
 
                     if (canvas.Height == 0.0 || double.IsNaN(canvas.Height))
                     {
-                        canvas.Height = layout.ReadDoubleAltValue() + 10.0 * padding;
+                        canvas.Height = layout.ReadHeight() + 10.0 * padding;
                     }
                 }
 
@@ -117,7 +117,7 @@ namespace DocumentBorders
 
             // Records the widest layout width seen so far in the package resolver. This happens
             // for inline and floating elements alike.
-            GetContext().GetPackageResolver().Zoom = Math.Max(GetContext().GetPackageResolver().Zoom, layout.ReadDoubleValue());
+            GetContext().GetPackageResolver().Zoom = Math.Max(GetContext().GetPackageResolver().Zoom, layout.ReadWidth());
         }
 
         public UIElement CreateElement()

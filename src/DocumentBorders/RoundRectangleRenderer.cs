@@ -58,7 +58,7 @@ namespace DocumentBorders
 
          ClippingBorder border = new ClippingBorder ();
          ShapeCoordinateMapper mapper = new ShapeCoordinateMapper (GetContext ().GetPackageResolver (), this.roundRectangle);
-         Size size = mapper.MapSize (new Size (style.ReadDoubleValue (), style.ReadDoubleAltValue ()));
+         Size size = mapper.MapSize (new Size (style.ReadWidth (), style.ReadHeight ()));
 
          if (content != null)
          {
@@ -79,9 +79,9 @@ namespace DocumentBorders
          // The radius is the arc factor times half the shorter side, so a factor of 1 gives fully
          // rounded ends: a 100x40 shape with factor 0.5 gets radius 40 / 2 * 0.5 = 10.
          border.CornerRadius = new CornerRadius (
-            Math.Min (size.Width, size.Height) / 2.0 * style.ReadDoubleWithDefault ());
+            Math.Min (size.Width, size.Height) / 2.0 * style.ReadArcSize ());
 
-         Color fillColor = style.ReadColor () ?? Colors.White;
+         Color fillColor = style.ReadFillColor () ?? Colors.White;
          // A missing Filled attribute counts as filled, so only an explicit false leaves the
          // background empty.
          if (this.roundRectangle.Filled == null || this.roundRectangle.Filled.Value)
@@ -97,8 +97,8 @@ namespace DocumentBorders
             }
          }
 
-         Color? strokeColor = style.ReadAltColor ();
-         double thickness = style.ReadDoubleQuaternary ();
+         Color? strokeColor = style.ReadStrokeColor ();
+         double thickness = style.ReadStrokeWeight ();
          // A stroked shape (again the default when the attribute is absent) never draws thinner
          // than 1; only an explicit Stroked of false skips the border.
          if ((this.roundRectangle.Stroked == null || this.roundRectangle.Stroked.Value) && thickness < 1.0)

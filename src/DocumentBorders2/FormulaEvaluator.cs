@@ -230,27 +230,27 @@ namespace DocumentBorders2
             }
             if (string.Compare(operand, StringDecoder.DecodeString(1420355908), StringComparison.OrdinalIgnoreCase) == 0)
             {
-                Size? size = style.ReadSize();
+                Size? size = style.ReadCoordSize();
                 // With no size available, width and height both fall back to 1000.
                 return size.HasValue ? size.Value.Width : 1000.0;
             }
             if (string.Compare(operand, LookupStrings.GetString(1420355908), StringComparison.OrdinalIgnoreCase) == 0)
             {
-                Size? size = style.ReadSize();
+                Size? size = style.ReadCoordSize();
                 return size.HasValue ? size.Value.Height : 1000.0;
             }
             if (string.Compare(operand, ResourceStrings.GetString(1420355922), StringComparison.OrdinalIgnoreCase) == 0)
             {
-                double value = style.ReadDoubleQuaternary();
+                double value = style.ReadStrokeWeight();
                 // When the style is enabled, a value of zero or less is replaced by 1.
-                if (style.IsEnabled() && value <= 0)
+                if (style.IsStroked() && value <= 0)
                     value = 1;
                 return value;
             }
             if (string.Compare(operand, ResourceStrings.GetString(1420355923), StringComparison.OrdinalIgnoreCase) == 0)
-                return style.ReadDoubleValue();
+                return style.ReadWidth();
             if (string.Compare(operand, StringTable.GetMessage(1420355952), StringComparison.OrdinalIgnoreCase) == 0)
-                return style.ReadDoubleAltValue();
+                return style.ReadHeight();
             // double.TryParse uses the current culture. It runs before the named lookup, so a name
             // that parses as a number is never looked up.
             if (double.TryParse(operand, out number))

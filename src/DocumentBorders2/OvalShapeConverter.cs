@@ -60,7 +60,7 @@ namespace DocumentBorders2
          var mapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), this.oval);
          // Shape coordinates are mapped to display size before the ellipse and the text box are
          // sized from them.
-         var size = mapper.MapSize(new Size(style.ReadDoubleValue(), style.ReadDoubleAltValue()));
+         var size = mapper.MapSize(new Size(style.ReadWidth(), style.ReadHeight()));
 
          ellipse.Width = size.Width;
          ellipse.Height = size.Height;
@@ -87,7 +87,7 @@ namespace DocumentBorders2
          }
 
          // *** Fill ***
-         var fillColor = style.ReadColor();
+         var fillColor = style.ReadFillColor();
          // Falls back to white when the style has no fill colour.
          Color? fill = fillColor.HasValue ? fillColor.GetValueOrDefault() : Colors.White;
 
@@ -98,8 +98,8 @@ namespace DocumentBorders2
          }
 
          // *** Border ***
-         var strokeColor = style.ReadAltColor();
-         var strokeWeight = style.ReadDoubleQuaternary();
+         var strokeColor = style.ReadStrokeColor();
+         var strokeWeight = style.ReadStrokeWeight();
 
          // A stroked oval (Stroked missing or true) always gets a border at least 1 unit thick,
          // and an unstroked one gets none.

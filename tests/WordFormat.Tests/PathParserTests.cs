@@ -24,7 +24,7 @@ namespace WordFormat.Tests
                 else
                 {
                     Assert.Equal(Token.Number, token);
-                    Assert.Equal(item, parser.Number2());
+                    Assert.Equal(item, parser.Number());
                 }
             }
             Assert.Equal(Token.EndOfPath, parser.ParsePath());
@@ -37,9 +37,9 @@ namespace WordFormat.Tests
 
             Assert.Equal(Token.Command, parser.ParsePath());
             Assert.Equal(Token.Number, parser.ParsePath());
-            Assert.Equal(0.0, parser.Number2());
+            Assert.Equal(0.0, parser.Number());
             Assert.Equal(Token.Number, parser.ParsePath());
-            Assert.Equal(5.0, parser.Number2());
+            Assert.Equal(5.0, parser.Number());
             Assert.Equal(Token.UnknownCommand, parser.ParsePath());
         }
     }

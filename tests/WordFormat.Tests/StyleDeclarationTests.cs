@@ -12,15 +12,15 @@ namespace WordFormat.Tests
                 "position:absolute; Margin-Left:36pt;margin-top:1in;width:2.54cm;height:150;rotation:5898240fd;flip:X;left:10px;top:-5");
 
             Assert.Equal(StyleDeclaration.PositionKind.Absolute, style.ReadPositionKind());
-            Assert.Equal(48, style.ReadDoubleSecondary(), 6);
-            Assert.Equal(96, style.ReadDoubleTertiary(), 6);
-            Assert.Equal(96, style.ReadDoubleValue(), 6);
-            Assert.Equal(150, style.ReadDoubleAltValue(), 6);
-            Assert.Equal(90, style.ReadDoubleWithUnit(), 6);
-            Assert.Equal("x", style.NormalizedName);
-            Assert.Equal(10, style.ReadDouble(), 6);
-            Assert.Equal(-5, style.ReadDoubleFallback(), 6);
-            Assert.Equal(0, style.ReadDoubleQuaternary());
+            Assert.Equal(48, style.ReadMarginLeft(), 6);
+            Assert.Equal(96, style.ReadMarginTop(), 6);
+            Assert.Equal(96, style.ReadWidth(), 6);
+            Assert.Equal(150, style.ReadHeight(), 6);
+            Assert.Equal(90, style.ReadRotation(), 6);
+            Assert.Equal("x", style.Flip);
+            Assert.Equal(10, style.ReadLeft(), 6);
+            Assert.Equal(-5, style.ReadTop(), 6);
+            Assert.Equal(0, style.ReadStrokeWeight());
             Assert.Equal(StyleDeclaration.PositionKind.Static, new StyleDeclaration(null).ReadPositionKind());
         }
 
@@ -33,8 +33,8 @@ namespace WordFormat.Tests
             style.GetValues().Add("arcsize", null);
             style.GetValues().Add("arcsize", null);
 
-            Assert.Equal(8, style.ReadDoubleQuaternary(), 6);
-            Assert.Equal(0.2, style.ReadDoubleWithDefault(), 6);
+            Assert.Equal(8, style.ReadStrokeWeight(), 6);
+            Assert.Equal(0.2, style.ReadArcSize(), 6);
         }
 
         [Fact]
@@ -43,10 +43,10 @@ namespace WordFormat.Tests
             Assert.True(new StyleDeclaration("t").ReadFlag());
             Assert.False(new StyleDeclaration("f").ReadFlag());
             Assert.False(new StyleDeclaration("position:absolute").ReadFlag());
-            Assert.True(new StyleDeclaration(null).ReadBoolOrTrue());
-            Assert.False(new StyleDeclaration("filled:f").ReadBoolOrTrue());
-            Assert.True(new StyleDeclaration("visibility:visible").IsDefaultOrMatch());
-            Assert.False(new StyleDeclaration("visibility:hidden").IsDefaultOrMatch());
+            Assert.True(new StyleDeclaration(null).IsFilled());
+            Assert.False(new StyleDeclaration("filled:f").IsFilled());
+            Assert.True(new StyleDeclaration("visibility:visible").IsVisible());
+            Assert.False(new StyleDeclaration("visibility:hidden").IsVisible());
 
             StyleDeclaration style = new StyleDeclaration(null);
             style.StoreNumericList("5400,,-100", "10800,21600,0,7");

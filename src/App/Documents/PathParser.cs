@@ -8,7 +8,7 @@ namespace App.Documents
 {
    /// <summary>
    /// Tokenizes a legacy shape path one token per ParsePath call; callers read Token, then
-   /// Operation or Number2 for the current token.
+   /// Operation or Number for the current token.
    /// </summary>
    internal sealed class PathParser
    {
@@ -83,7 +83,7 @@ namespace App.Documents
          operation = value;
       }
 
-      public double Number2()
+      public double Number()
       {
          return number;
       }

@@ -104,7 +104,7 @@ namespace App.Documents
             ClippingBorder border = new ClippingBorder();
 
             ShapeCoordinateMapper mapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), this.rectVml);
-            Size converetdSize = mapper.MapSize(new Size(prop.ReadDoubleValue(), prop.ReadDoubleAltValue()));
+            Size converetdSize = mapper.MapSize(new Size(prop.ReadWidth(), prop.ReadHeight()));
 
             W.TextBoxContent textBoxContent = GetVmlGroupTextBoxContent();
             // This is null when the shape has no text box or its text box has no paragraphs, and
@@ -132,7 +132,7 @@ namespace App.Documents
             }
 
             // the shape fill color
-            Color? backColor = prop.ReadColor();
+            Color? backColor = prop.ReadFillColor();
 
             if (backColor == null)
             {
@@ -173,12 +173,12 @@ namespace App.Documents
             }
 
             //############### "STROKE" color part
-            Color? borderColor = prop.ReadAltColor();
+            Color? borderColor = prop.ReadStrokeColor();
 
             // A stroke thickness below 1 is raised to 1 unless stroked is explicitly false, so a
             // shape not marked as unstroked always gets a visible edge; an unstroked one gets
             // none.
-            double borderThickness = prop.ReadDoubleQuaternary();
+            double borderThickness = prop.ReadStrokeWeight();
 
             // OpenXml shape is stroked it has array of Stroke properties
             if (this.rectVml.Stroked != null)

@@ -80,8 +80,8 @@ namespace App.FlowLists
 				}
 			}
 			StyleDeclaration declaration = new StyleDeclaration((string)styleValue);
-			System.Windows.Size size = new System.Windows.Size(declaration.ReadDoubleValue(), declaration.ReadDoubleAltValue());
-			System.Windows.Point point = new System.Windows.Point(declaration.ReadDouble(), declaration.ReadDoubleFallback());
+			System.Windows.Size size = new System.Windows.Size(declaration.ReadWidth(), declaration.ReadHeight());
+			System.Windows.Point point = new System.Windows.Point(declaration.ReadLeft(), declaration.ReadTop());
 			// Unless the flag is set, the style values are mapped through the grandparent's
 			// coordinate space, so they are read as being in the group's units.
 			if (!declaration.ReadFlag() && parent.Parent != null)
@@ -125,7 +125,7 @@ namespace App.FlowLists
 				{
 					return null;
 				}
-				array[i] = parser.Number2();
+				array[i] = parser.Number();
 			}
 			return array;
 		}

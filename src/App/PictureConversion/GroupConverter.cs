@@ -108,7 +108,7 @@ namespace App.PictureConversion
                         // its ancestors' coordinate spaces to give the canvas position.
                         ShapeCoordinateMapper rectangleMapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), rectangle);
                         StyleDeclaration rectangleStyle = new StyleDeclaration((String)rectangle.Style);
-                        System.Windows.Point pt = rectangleMapper.MapPoint(new System.Windows.Point(rectangleStyle.ReadDouble(), rectangleStyle.ReadDoubleFallback()));
+                        System.Windows.Point pt = rectangleMapper.MapPoint(new System.Windows.Point(rectangleStyle.ReadLeft(), rectangleStyle.ReadTop()));
 
                         System.Windows.Controls.Canvas.SetLeft(rectangleElement, pt.X);
                         System.Windows.Controls.Canvas.SetTop(rectangleElement, pt.Y);
@@ -129,7 +129,7 @@ namespace App.PictureConversion
 
                             ShapeCoordinateMapper roundRectangleMapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), roundRectangle);
                             StyleDeclaration roundRectangleStyle = new StyleDeclaration((String)roundRectangle.Style);
-                            System.Windows.Point pt = roundRectangleMapper.MapPoint(new System.Windows.Point(roundRectangleStyle.ReadDouble(), roundRectangleStyle.ReadDoubleFallback()));
+                            System.Windows.Point pt = roundRectangleMapper.MapPoint(new System.Windows.Point(roundRectangleStyle.ReadLeft(), roundRectangleStyle.ReadTop()));
 
                             System.Windows.Controls.Canvas.SetLeft(roundRectangleElement, pt.X);
                             System.Windows.Controls.Canvas.SetTop(roundRectangleElement, pt.Y);
@@ -150,7 +150,7 @@ namespace App.PictureConversion
 
                                 ShapeCoordinateMapper ovalMapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), oval);
                                 StyleDeclaration ovalStyle = new StyleDeclaration((String)oval.Style);
-                                System.Windows.Point pt = ovalMapper.MapPoint(new System.Windows.Point(ovalStyle.ReadDouble(), ovalStyle.ReadDoubleFallback()));
+                                System.Windows.Point pt = ovalMapper.MapPoint(new System.Windows.Point(ovalStyle.ReadLeft(), ovalStyle.ReadTop()));
 
                                 System.Windows.Controls.Canvas.SetLeft(ovalElement, pt.X);
                                 System.Windows.Controls.Canvas.SetTop(ovalElement, pt.Y);

@@ -62,8 +62,8 @@ namespace App.PictureConversion
             if ((imagePart != null))
             {
                 Image image = new Image();
-                image.Width = style.ReadDoubleValue();
-                image.Height = style.ReadDoubleAltValue();
+                image.Width = style.ReadWidth();
+                image.Height = style.ReadHeight();
                 BitmapImage bitmap = new BitmapImage();
                 System.IO.Stream stream = imagePart.GetStream();
                 try

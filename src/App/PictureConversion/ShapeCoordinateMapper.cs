@@ -145,10 +145,10 @@ namespace App.PictureConversion
             if (!string.IsNullOrEmpty(str))
             {
                 StyleDeclaration style = new StyleDeclaration(str);
-                double left = style.ReadDouble();
-                double top = style.ReadDoubleFallback();
-                double width = style.ReadDoubleValue();
-                double height = style.ReadDoubleAltValue();
+                double left = style.ReadLeft();
+                double top = style.ReadTop();
+                double width = style.ReadWidth();
+                double height = style.ReadHeight();
 
                 if (width > 0 || height > 0)
                 {
@@ -171,7 +171,7 @@ namespace App.PictureConversion
 
                 style.GetValues().Add(LookupStrings.GetString(1420355944), str);
 
-                return style.ReadPoint();
+                return style.ReadCoordOrigin();
             }
 
             return default;
@@ -187,7 +187,7 @@ namespace App.PictureConversion
                 StyleDeclaration style = new StyleDeclaration(null);
 
                 style.GetValues().Add(StringDecoder.DecodeString(1420355938), str);
-                return style.ReadSize();
+                return style.ReadCoordSize();
             }
 
             return default;

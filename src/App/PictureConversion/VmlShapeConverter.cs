@@ -78,7 +78,7 @@ namespace App.PictureConversion
 		{
 			Path path = null;
 			// When the style does not pass this check, the shape produces no element at all.
-			if (!style.IsDefaultOrMatch())
+			if (!style.IsVisible())
 			{
 				return null;
 			}
@@ -90,8 +90,8 @@ namespace App.PictureConversion
 					path = CreatePath(edgePath, style);
 					if (path != null)
 					{
-						Color? strokeColor = style.ReadAltColor();
-						double strokeWeight = style.ReadDoubleQuaternary();
+						Color? strokeColor = style.ReadStrokeColor();
+						double strokeWeight = style.ReadStrokeWeight();
 						// A stroked outline is never drawn thinner than one unit, so a weight of
 						// 0.25 becomes 1.0. An unstroked shape gets weight zero, which skips the
 						// stroke below.
@@ -112,12 +112,12 @@ namespace App.PictureConversion
 							path.Stroke = new SolidColorBrush(strokeColor.Value);
 							path.StrokeThickness = strokeWeight;
 						}
-						Color? fillColor = style.ReadColor();
+						Color? fillColor = style.ReadFillColor();
 						if (fillColor.HasValue)
 						{
 							path.Fill = new SolidColorBrush(fillColor.Value);
 						}
-						else if (style.ReadBoolOrTrue())
+						else if (style.IsFilled())
 						{
 							PathFigureCollection figures = ((PathGeometry)path.Data).Figures;
 							if (figures != null && figures.Count > 0 && figures[0].IsClosed)
@@ -213,11 +213,11 @@ namespace App.PictureConversion
 						}
 						// Numbers are read in pairs. A lone number keeps Y at 0, and the token
 						// that follows it is held back so the next loop pass handles it.
-						Point point = new Point(parser.Number2(), 0.0);
+						Point point = new Point(parser.Number(), 0.0);
 						token = parser.ParsePath();
 						if (token == PathParser.PathToken.Number)
 						{
-							point.Y = parser.Number2();
+							point.Y = parser.Number();
 						}
 						else
 						{
@@ -333,13 +333,13 @@ namespace App.PictureConversion
 		private static ScaleTransform CreateFlipTransform(StyleDeclaration style, ShapeCoordinateMapper mapper)
 		{
 			ScaleTransform transform = null;
-			string flip = style.NormalizedName;
+			string flip = style.Flip;
 			if (flip == null)
 			{
 				return null;
 			}
-			Point topLeft = new Point(style.ReadDouble(), style.ReadDoubleFallback());
-			Point bottomRight = new Point(topLeft.X + style.ReadDoubleValue(), topLeft.Y + style.ReadDoubleAltValue());
+			Point topLeft = new Point(style.ReadLeft(), style.ReadTop());
+			Point bottomRight = new Point(topLeft.X + style.ReadWidth(), topLeft.Y + style.ReadHeight());
 			topLeft = mapper.MapPoint(topLeft);
 			bottomRight = mapper.MapPoint(bottomRight);
 			Point center = new Point((topLeft.X + bottomRight.X) / 2.0, (topLeft.Y + bottomRight.Y) / 2.0);
@@ -393,7 +393,7 @@ namespace App.PictureConversion
 		/// </summary>
 		private static void RotatePath(Path path, StyleDeclaration style, ShapeCoordinateMapper mapper)
 		{
-			double angle = style.ReadDoubleWithUnit();
+			double angle = style.ReadRotation();
 			if (!(Math.Abs(angle) > 0.1))
 			{
 				return;
@@ -401,8 +401,8 @@ namespace App.PictureConversion
 			PathFigureCollection figures = ((PathGeometry)path.Data).Figures;
 			foreach (PathFigure figure in figures)
 			{
-				Point topLeft = new Point(style.ReadDouble(), style.ReadDoubleFallback());
-				Point bottomRight = new Point(topLeft.X + style.ReadDoubleValue(), topLeft.Y + style.ReadDoubleAltValue());
+				Point topLeft = new Point(style.ReadLeft(), style.ReadTop());
+				Point bottomRight = new Point(topLeft.X + style.ReadWidth(), topLeft.Y + style.ReadHeight());
 				topLeft = mapper.MapPoint(topLeft);
 				bottomRight = mapper.MapPoint(bottomRight);
 				Point center = new Point((topLeft.X + bottomRight.X) / 2.0, (topLeft.Y + bottomRight.Y) / 2.0);
@@ -456,13 +456,13 @@ namespace App.PictureConversion
 		/// </summary>
 		private static void AddRotateTransform(UIElement element, StyleDeclaration style, ShapeCoordinateMapper mapper)
 		{
-			double angle = style.ReadDoubleWithUnit();
+			double angle = style.ReadRotation();
 			if (!(Math.Abs(angle) > 0.1))
 			{
 				return;
 			}
-			Point topLeft = new Point(style.ReadDouble(), style.ReadDoubleFallback());
-			Point bottomRight = new Point(topLeft.X + style.ReadDoubleValue(), topLeft.Y + style.ReadDoubleAltValue());
+			Point topLeft = new Point(style.ReadLeft(), style.ReadTop());
+			Point bottomRight = new Point(topLeft.X + style.ReadWidth(), topLeft.Y + style.ReadHeight());
 			topLeft = mapper.MapPoint(topLeft);
 			bottomRight = mapper.MapPoint(bottomRight);
 			Point center = new Point((topLeft.X + bottomRight.X) / 2.0, (topLeft.Y + bottomRight.Y) / 2.0);

@@ -23,8 +23,8 @@ namespace App.Shapes
                 case StyleDeclaration.PositionKind.Absolute:
                     figure.HorizontalAnchor = System.Windows.FigureHorizontalAnchor.ContentLeft;
                     figure.VerticalAnchor = System.Windows.FigureVerticalAnchor.ParagraphTop;
-                    figure.HorizontalOffset = declaration.ReadDoubleSecondary() > 0 ? declaration.ReadDoubleSecondary() : 0;
-                    figure.VerticalOffset = declaration.ReadDoubleTertiary() > 0 ? declaration.ReadDoubleTertiary() : 0;
+                    figure.HorizontalOffset = declaration.ReadMarginLeft() > 0 ? declaration.ReadMarginLeft() : 0;
+                    figure.VerticalOffset = declaration.ReadMarginTop() > 0 ? declaration.ReadMarginTop() : 0;
                     break;
             }
         }

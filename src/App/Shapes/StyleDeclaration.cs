@@ -63,7 +63,7 @@ namespace App.Shapes
             return values;
         }
 
-        public string NormalizedName
+        public string Flip
         {
             get
             {
@@ -110,37 +110,37 @@ namespace App.Shapes
             }
         }
 
-        public double ReadDouble()
+        public double ReadLeft()
         {
             return ReadLength("left");
         }
 
-        public double ReadDoubleFallback()
+        public double ReadTop()
         {
             return ReadLength("top");
         }
 
-        public double ReadDoubleValue()
+        public double ReadWidth()
         {
             return ReadLength("width");
         }
 
-        public double ReadDoubleAltValue()
+        public double ReadHeight()
         {
             return ReadLength("height");
         }
 
-        public double ReadDoubleSecondary()
+        public double ReadMarginLeft()
         {
             return ReadLength("margin-left");
         }
 
-        public double ReadDoubleTertiary()
+        public double ReadMarginTop()
         {
             return ReadLength("margin-top");
         }
 
-        public double ReadDoubleQuaternary()
+        public double ReadStrokeWeight()
         {
             return ReadLength("strokeweight");
         }
@@ -149,7 +149,7 @@ namespace App.Shapes
         /// The arc size as a fraction of half the shorter side, 0.2 when absent; "f" marks units
         /// of 1/65536.
         /// </summary>
-        public double ReadDoubleWithDefault()
+        public double ReadArcSize()
         {
             return Get("arcsize") == null ? 0.2 : ReadFixed("arcsize", "f");
         }
@@ -157,28 +157,28 @@ namespace App.Shapes
         /// <summary>
         /// The rotation in degrees; "fd" marks units of 1/65536 degree.
         /// </summary>
-        public double ReadDoubleWithUnit()
+        public double ReadRotation()
         {
             return ReadFixed("rotation", "fd");
         }
 
-        public Color? ReadColor()
+        public Color? ReadFillColor()
         {
             return ReadColor("fillcolor");
         }
 
-        public Color? ReadAltColor()
+        public Color? ReadStrokeColor()
         {
             return ReadColor("strokecolor");
         }
 
-        public Point? ReadPoint()
+        public Point? ReadCoordOrigin()
         {
             double[] pair = ReadPair("coordorigin");
             return pair == null ? (Point?)null : new Point(pair[0], pair[1]);
         }
 
-        public Size? ReadSize()
+        public Size? ReadCoordSize()
         {
             double[] pair = ReadPair("coordsize");
             return pair == null ? (Size?)null : new Size(pair[0], pair[1]);
@@ -189,17 +189,17 @@ namespace App.Shapes
             return IsTrue(Get(string.Empty));
         }
 
-        public bool ReadBoolOrTrue()
+        public bool IsFilled()
         {
             return Get("filled") == null || IsTrue(Get("filled"));
         }
 
-        public bool IsDefaultOrMatch()
+        public bool IsVisible()
         {
             return Get("visibility") == null || Get("visibility") == "visible";
         }
 
-        public bool IsEnabled()
+        public bool IsStroked()
         {
             return IsTrue(Get("stroked"));
         }

@@ -19,7 +19,7 @@ namespace ImageGear.Formats.Office
     private System.Windows.Documents.DocumentPage m_documentPage;
     private int m_pageNumber = -1;
     private bool m_bPageAvailable = true;
-    private readonly int FOUR = 96;
+    private readonly int WpfDpi = 96;
 
     // CONSTR ---------------------------------------
     internal ImGearWordPage
@@ -87,8 +87,8 @@ namespace ImageGear.Formats.Office
       // The toolkit lays pages out at 96 pixels per inch, so the requested resolution is scaled
       // against that value. For example, 300 dpi on a 816-pixel-wide page gives (int)(816 * 3.125)
       // = 2550 pixels.
-      double cx = resolutionX / FOUR;
-      double cy = resolutionY / FOUR;
+      double cx = resolutionX / WpfDpi;
+      double cy = resolutionY / WpfDpi;
 
       ImGearSize sizeNew = new ImGearSize();
       sizeNew.cX = ( int )( DIB.Width * cx );
@@ -123,8 +123,8 @@ namespace ImageGear.Formats.Office
           ImGearException.ThrowError( ImGearErrorCodes.INVALID_ARG, StringDecoder.DecodeString( 1420355918 ) );
       }
 
-      double resizeCoeffX = dResolutionX / FOUR;
-      double resizeCoeffY = dResolutionY / FOUR;
+      double resizeCoeffX = dResolutionX / WpfDpi;
+      double resizeCoeffY = dResolutionY / WpfDpi;
 
       // The full page is laid out at the target scale, while the destination rectangle below
       // selects which part of it is rasterized.
@@ -595,9 +595,9 @@ namespace ImageGear.Formats.Office
       // We are always using 96 pixel per inch resolution.
       DIB.ImageResolution.Units = ImGearResolutionUnits.PIXELS_PER_INCH;
 
-      DIB.ImageResolution.XNumerator = FOUR;
+      DIB.ImageResolution.XNumerator = WpfDpi;
       DIB.ImageResolution.XDenominator = 1;
-      DIB.ImageResolution.YNumerator = FOUR;
+      DIB.ImageResolution.YNumerator = WpfDpi;
       DIB.ImageResolution.YDenominator = 1;
     }
     // END METHOD *************************************
