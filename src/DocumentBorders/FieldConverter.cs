@@ -288,7 +288,7 @@ namespace DocumentBorders
             RemoveFieldContent(inlines, null);
 
             // get file size
-            fileSize = loader.GetDocumentReader().Size;
+            fileSize = loader.GetDocumentSize().Size;
 
             // get option set
             format = fieldText;

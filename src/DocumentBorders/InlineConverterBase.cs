@@ -117,7 +117,7 @@ namespace DocumentBorders
 
             // Records the widest layout width seen so far in the package resolver. This happens
             // for inline and floating elements alike.
-            GetContext().GetPackageResolver().Zoom = Math.Max(GetContext().GetPackageResolver().Zoom, layout.ReadWidth());
+            GetContext().GetShapetypeRegistry().Zoom = Math.Max(GetContext().GetShapetypeRegistry().Zoom, layout.ReadWidth());
         }
 
         public UIElement CreateElement()

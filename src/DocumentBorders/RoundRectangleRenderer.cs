@@ -57,7 +57,7 @@ namespace DocumentBorders
          FrameworkElement content = textBox;
 
          ClippingBorder border = new ClippingBorder ();
-         ShapeCoordinateMapper mapper = new ShapeCoordinateMapper (GetContext ().GetPackageResolver (), this.roundRectangle);
+         ShapeCoordinateMapper mapper = new ShapeCoordinateMapper (GetContext ().GetShapetypeRegistry (), this.roundRectangle);
          Size size = mapper.MapSize (new Size (style.ReadWidth (), style.ReadHeight ()));
 
          if (content != null)

@@ -57,7 +57,7 @@ namespace DocumentBorders2
       {
          Canvas canvas = null;
          var ellipse = new Ellipse();
-         var mapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), this.oval);
+         var mapper = new ShapeCoordinateMapper(GetContext().GetShapetypeRegistry(), this.oval);
          // Shape coordinates are mapped to display size before the ellipse and the text box are
          // sized from them.
          var size = mapper.MapSize(new Size(style.ReadWidth(), style.ReadHeight()));

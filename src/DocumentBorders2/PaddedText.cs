@@ -17,7 +17,7 @@ namespace DocumentBorders2
         {
             // A single space is measured first to learn its width in the current style.
             base.Text = base.Text + ' ';
-            var size = document.GetLayoutEngine().MeasureRun(this, null);
+            var size = document.GetTextMeasurer().MeasureRun(this, null);
             // If one space is narrower than the point factor, or the measure returns NaN, the run
             // keeps its single space.
             if (!(size.Width >= ColorHelper.GetPointFactor()))

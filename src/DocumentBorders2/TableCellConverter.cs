@@ -59,7 +59,7 @@ namespace DocumentBorders2
 			// The document's flow direction is the default. A flow direction setter on the cell
 			// style overrides it, so that start and end sides map to the correct left or right
 			// side.
-			FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+			FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
 			ElementSetter setter, paddingSetter;
 			if (cellStyle != null)
 			{
@@ -142,7 +142,7 @@ namespace DocumentBorders2
 		{
 			ResolvedStyle style = new ResolvedStyle(properties);
 
-			FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+			FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
 
 			if (properties.Shading != null)
 			{
@@ -171,7 +171,7 @@ namespace DocumentBorders2
 		{
 			ResolvedStyle style = new ResolvedStyle(properties);
 			style.StyleType = StyleValues.Table;
-			FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+			FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
 
 			if (properties.TextDirection != null)
 			{
@@ -240,7 +240,7 @@ namespace DocumentBorders2
 		{
 			ResolvedStyle style = new ResolvedStyle(properties);
 			style.StyleType = StyleValues.Table;
-			FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+			FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
 
 			if (properties.Shading != null)
 			{

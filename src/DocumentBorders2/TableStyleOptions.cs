@@ -10,15 +10,15 @@ namespace DocumentBorders2
 
     internal sealed class SizeHolder
     {
-        private long _runLength;
+        private long _length;
 
         public SizeHolder(System.IO.Stream stream)
         {
-            _runLength = stream.Length;
+            _length = stream.Length;
         }
 
         public long Size =>
-            _runLength;
+            _length;
     }
 
     /// <summary>

@@ -118,7 +118,7 @@ namespace App.Documents
 
             if (padding != null)
             {
-                System.Windows.Size size = loader.GetLayoutEngine().MeasureRun(run, marker);
+                System.Windows.Size size = loader.GetTextMeasurer().MeasureRun(run, marker);
 
                 if (size.Width > 0)
                 {
@@ -136,7 +136,7 @@ namespace App.Documents
 
                     run.Text = string.Empty;
                     run.Text += ' ';
-                    size = loader.GetLayoutEngine().MeasureRun(run, run.Text);
+                    size = loader.GetTextMeasurer().MeasureRun(run, run.Text);
 
                     if (size.Width > 0)
                     {

@@ -103,7 +103,7 @@ namespace App.Documents
             // present.
             ClippingBorder border = new ClippingBorder();
 
-            ShapeCoordinateMapper mapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), this.rectVml);
+            ShapeCoordinateMapper mapper = new ShapeCoordinateMapper(GetContext().GetShapetypeRegistry(), this.rectVml);
             Size converetdSize = mapper.MapSize(new Size(prop.ReadWidth(), prop.ReadHeight()));
 
             W.TextBoxContent textBoxContent = GetVmlGroupTextBoxContent();

@@ -13,50 +13,48 @@ namespace App.FlowLists
         /// <summary>
         /// This private constructor is required for the ICloneable implementation.
         /// </summary>
-        /// <param name="appliesTo">Value of the IsLocal property</param>
+        /// <param name="toggle">Value of the IsToggle property</param>
         /// <param name="dp">This is the targeted property</param>
         /// <param name="value">This is the value to set</param>
         /// <param name="targetType">This is the target type</param>
         /// <param name="valueType">This is the source type</param>
-        /// <param name="inverse">Value of the IsAnimated property</param>
-        /// <param name="isFinal">Value of the IsShared property</param>
-        private ElementSetter(bool appliesTo, DependencyProperty dp, object value, Type targetType, Type valueType, bool inverse, bool isFinal)
+        /// <param name="inverse">Value of the IsInverse property</param>
+        /// <param name="final">Value of the IsFinal property</param>
+        private ElementSetter(bool toggle, DependencyProperty dp, object value, Type targetType, Type valueType, bool inverse, bool final)
             : base(dp, value)
         {
-            // The flags are stored positionally, so appliesTo backs IsLocal, inverse backs
-            // IsAnimated and isFinal backs IsShared; callers must pass them in that order.
-            this.appliesTo = appliesTo;
+            this.isToggle = toggle;
             this.targetType = targetType;
             this.valueType = valueType;
-            // The parameter named inverse is exposed as IsAnimated, not as an inverse flag, and is
-            // what ToString uses to append a trailing semicolon.
-            this.pInverse = inverse;
-            // The parameter named isFinal is exposed as IsShared; ApplyHangingIndent reads it to
-            // decide whether the list takes over the paragraph padding.
-            this.pIsFinal = isFinal;
+            // IsInverse is what ToString uses to append a trailing semicolon.
+            this.isInverse = inverse;
+            // ApplyHangingIndent reads IsFinal to decide whether the list takes over the
+            // paragraph padding.
+            this.isFinal = final;
         } // ctor
 
         #endregion
 
         #region Private Members
 
-        private bool appliesTo;
+        private bool isToggle;
         private Type targetType;
         private Type valueType;
-        private bool pInverse;
-        private bool pIsFinal;
+        private bool isInverse;
+        private bool isFinal;
 
         #endregion
 
         #region Internal Properties
 
         /// <summary>
-        /// Gets the value passed as appliesTo on creation.
+        /// Gets a value indicating whether the setter is for a toggle property, such as bold,
+        /// that a lower setter of the same inverse state switches off.
         /// </summary>
-        public bool IsLocal
+        public bool IsToggle
         {
-            get { return this.appliesTo; }
-        } // IsLocal
+            get { return this.isToggle; }
+        } // IsToggle
 
         /// <summary>
         /// Gets the target type to which this styling is applied to.
@@ -75,20 +73,20 @@ namespace App.FlowLists
         }  //  ValueType
 
         /// <summary>
-        /// Gets the sixth flag passed on creation.
+        /// Gets a value indicating whether the setter comes from a property turned off (val="false").
         /// </summary>
-        public bool IsAnimated
+        public bool IsInverse
         {
-            get { return this.pInverse; }
-        }  //  IsAnimated
+            get { return this.isInverse; }
+        }  //  IsInverse
 
         /// <summary>
-        /// Gets the last flag passed on creation.
+        /// Gets a value indicating whether the setter is final, so that it is not cancelled in a merge.
         /// </summary>
-        public bool IsShared
+        public bool IsFinal
         {
-            get { return this.pIsFinal; }
-        }  //  IsShared
+            get { return this.isFinal; }
+        }  //  IsFinal
 
         #endregion
 
@@ -111,23 +109,22 @@ namespace App.FlowLists
         /// </summary>
         /// <param name="dp">This is the targeted property</param>
         /// <param name="value">This is the value to set</param>
-        /// <param name="final">Value of the IsAnimated property</param>
-        public static ElementSetter Create(DependencyProperty dp, object value, bool final)
+        /// <param name="inverse">Value of the IsInverse property</param>
+        public static ElementSetter Create(DependencyProperty dp, object value, bool inverse)
         {
-            // The argument named final lands in IsAnimated, not IsShared, despite its name.
-            return new ElementSetter(false, dp, value, typeof(FrameworkContentElement), typeof(DocumentFormat.OpenXml.OpenXmlElement), final, false);
+            return new ElementSetter(false, dp, value, typeof(FrameworkContentElement), typeof(DocumentFormat.OpenXml.OpenXmlElement), inverse, false);
         } //  Setter
 
         /// <summary>
         /// Creates a setter for the specified property and value.
         /// </summary>
-        /// <param name="appliesTo">Value of the IsLocal property</param>
+        /// <param name="toggle">Value of the IsToggle property</param>
         /// <param name="dp">This is the targeted property</param>
         /// <param name="value">This is the value to set</param>
-        /// <param name="final">Value of the IsAnimated property</param>
-        public static ElementSetter Create(bool appliesTo, DependencyProperty dp, object value, bool final)
+        /// <param name="inverse">Value of the IsInverse property</param>
+        public static ElementSetter Create(bool toggle, DependencyProperty dp, object value, bool inverse)
         {
-            return new ElementSetter(appliesTo, dp, value, typeof(FrameworkContentElement), typeof(DocumentFormat.OpenXml.OpenXmlElement), final, false);
+            return new ElementSetter(toggle, dp, value, typeof(FrameworkContentElement), typeof(DocumentFormat.OpenXml.OpenXmlElement), inverse, false);
         } //  Setter
 
         /// <summary>
@@ -135,26 +132,25 @@ namespace App.FlowLists
         /// </summary>
         /// <param name="dp">This is the targeted property</param>
         /// <param name="value">This is the value to set</param>
-        /// <param name="final">Value of the IsAnimated property</param>
-        /// <param name="inverse">Value of the IsShared property</param>
-        public static ElementSetter Create(DependencyProperty dp, object value, bool final, bool inverse)
+        /// <param name="inverse">Value of the IsInverse property</param>
+        /// <param name="final">Value of the IsFinal property</param>
+        public static ElementSetter Create(DependencyProperty dp, object value, bool inverse, bool final)
         {
-            // Here final lands in IsAnimated and inverse in IsShared; swapping them changes
-            // whether a padding setter makes the list absorb the paragraph padding.
-            return new ElementSetter(false, dp, value, typeof(FrameworkContentElement), typeof(DocumentFormat.OpenXml.OpenXmlElement), final, inverse);
+            // A final padding setter makes the list absorb the paragraph padding.
+            return new ElementSetter(false, dp, value, typeof(FrameworkContentElement), typeof(DocumentFormat.OpenXml.OpenXmlElement), inverse, final);
         } //  Setter
 
         /// <summary>
         /// Creates a setter for the specified property and value.
         /// </summary>
-        /// <param name="appliesTo">Value of the IsLocal property</param>
+        /// <param name="toggle">Value of the IsToggle property</param>
         /// <param name="dp">This is the targeted property</param>
         /// <param name="value">This is the value to set</param>
-        /// <param name="final">Value of the IsAnimated property</param>
-        /// <param name="inverse">Value of the IsShared property</param>
-        public static ElementSetter Create(bool appliesTo, DependencyProperty dp, object value, bool final, bool inverse)
+        /// <param name="inverse">Value of the IsInverse property</param>
+        /// <param name="final">Value of the IsFinal property</param>
+        public static ElementSetter Create(bool toggle, DependencyProperty dp, object value, bool inverse, bool final)
         {
-            return new ElementSetter(appliesTo, dp, value, typeof(FrameworkContentElement), typeof(DocumentFormat.OpenXml.OpenXmlElement), final, inverse);
+            return new ElementSetter(toggle, dp, value, typeof(FrameworkContentElement), typeof(DocumentFormat.OpenXml.OpenXmlElement), inverse, final);
         } //  Setter
 
         /// <summary>
@@ -190,7 +186,7 @@ namespace App.FlowLists
         {
             // Property and Value are passed as they stand, so a reference-type Value is shared
             // between the original and the copy.
-            return new ElementSetter(this.IsLocal, this.Property, this.Value, this.TargetType, this.ValueType, this.IsAnimated, this.IsShared);
+            return new ElementSetter(this.IsToggle, this.Property, this.Value, this.TargetType, this.ValueType, this.IsInverse, this.IsFinal);
         } //  Clone
 
         /// <summary>
@@ -232,7 +228,7 @@ namespace App.FlowLists
                     return this;
                 }
 
-                return new ElementSetter(this.IsLocal, this.Property, ix, this.TargetType, this.ValueType, this.IsAnimated, this.IsShared);
+                return new ElementSetter(this.IsToggle, this.Property, ix, this.TargetType, this.ValueType, this.IsInverse, this.IsFinal);
             }
 
             // With inner false the given thickness replaces the current value, using the same
@@ -243,7 +239,7 @@ namespace App.FlowLists
                 return this;
             }
 
-            return new ElementSetter(this.IsLocal, this.Property, t, this.TargetType, this.ValueType, this.IsAnimated, this.IsShared);
+            return new ElementSetter(this.IsToggle, this.Property, t, this.TargetType, this.ValueType, this.IsInverse, this.IsFinal);
         } //  AddThickness
 
         /// <summary>
@@ -252,10 +248,10 @@ namespace App.FlowLists
         /// <returns>A string that represents the current setter.</returns>
         public override string ToString()
         {
-            // The "if ( " prefix marks local setters, and the trailing semicolon appears only when
-            // IsAnimated is set; a null Value is written as the word null.
-            return (this.IsLocal ? "if ( " : String.Empty) + this.TargetType.Name + App.Shapes.ResourceStrings.GetString(1420355926)
-                + this.Property.Name + " = " + (this.Value != null ? this.Value.ToString() : "null") + (this.IsAnimated ? ";" : String.Empty);
+            // The "if ( " prefix marks toggle setters, and the trailing semicolon appears only when
+            // IsInverse is set; a null Value is written as the word null.
+            return (this.IsToggle ? "if ( " : String.Empty) + this.TargetType.Name + App.Shapes.ResourceStrings.GetString(1420355926)
+                + this.Property.Name + " = " + (this.Value != null ? this.Value.ToString() : "null") + (this.IsInverse ? ";" : String.Empty);
         } //  ToString
 
         #endregion

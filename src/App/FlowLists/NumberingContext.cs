@@ -136,9 +136,9 @@ namespace App.FlowLists
                 {
                     Thickness listPadding = list.Padding;
                     ElementSetter s = context.FindSetter(Block.PaddingProperty);
-                    // IsShared on the style's padding setter means the paragraph's own indent
+                    // IsFinal on the style's padding setter means the paragraph's own indent
                     // moves to the list.
-                    if (s != null && s.IsShared)
+                    if (s != null && s.IsFinal)
                     {
                         // The paragraph padding is taken over by the list.
                         if (extraPadding > 0.0 && paragraphPadding.Left >= extraPadding)
@@ -164,7 +164,7 @@ namespace App.FlowLists
                 {
                     Thickness listPadding = list.Padding;
                     ElementSetter s = context.FindSetter(Block.PaddingProperty);
-                    if (s != null && s.IsShared)
+                    if (s != null && s.IsFinal)
                     {
                         // The paragraph padding is taken over by the list.
                         if (extraPadding > 0.0 && paragraphPadding.Right >= extraPadding)
@@ -326,7 +326,7 @@ namespace App.FlowLists
                                     double myTextIndent = -paragraphLeftOffset;
 
                                     // grab based indent at this index level.
-                                    double firstLineLeftIndent = context.GetLayoutEngine().MeasureListIndent(listItemStyle);
+                                    double firstLineLeftIndent = context.GetTextMeasurer().MeasureListIndent(listItemStyle);
                                     if (firstLineLeftIndent != 0.0)
                                     {
                                         // The base indent is subtracted only when smaller, e.g. a

@@ -130,7 +130,7 @@ namespace App.FlowLists
 
             // The document's flow direction is the starting point, and the text direction or
             // bidirectional settings below can switch it to right-to-left.
-            FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+            FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
 
             if (properties.TextDirection != null)
             {
@@ -180,7 +180,7 @@ namespace App.FlowLists
                 // Without a justification, the document alignment is used. Left and Right are
                 // mirrored in right-to-left paragraphs, so Left aligns them to the right and Right
                 // to the left.
-                var defaultAlignment = loader.GetDocumentContext().GetTextAlignment();
+                var defaultAlignment = loader.GetPageSettings().GetTextAlignment();
 
                 switch (defaultAlignment)
                 {
@@ -193,7 +193,7 @@ namespace App.FlowLists
                         break;
 
                     default:
-                        style.Setters.Add(ElementSetter.Create(Block.TextAlignmentProperty, loader.GetDocumentContext().GetTextAlignment()));
+                        style.Setters.Add(ElementSetter.Create(Block.TextAlignmentProperty, loader.GetPageSettings().GetTextAlignment()));
                         break;
                 }
             }
@@ -262,7 +262,7 @@ namespace App.FlowLists
         {
             var style = new ResolvedStyle(properties);
 
-            FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+            FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
 
             // Direct properties are walked in document order, so the direction is only known to
             // the indentation and justification that come after it.
@@ -450,7 +450,7 @@ namespace App.FlowLists
         {
             var style = new ResolvedStyle(properties);
 
-            FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+            FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
 
             if (properties.TextDirection != null)
             {
@@ -555,7 +555,7 @@ namespace App.FlowLists
         {
             var style = new ResolvedStyle(previousProperties);
 
-            FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+            FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
 
             if (previousProperties.TextDirection != null)
             {
@@ -1283,7 +1283,7 @@ namespace App.FlowLists
 
                 if (measuredRun != null)
                 {
-                    var size = loader.GetLayoutEngine().MeasureRun(measuredRun, null);
+                    var size = loader.GetTextMeasurer().MeasureRun(measuredRun, null);
 
                     // Check if the height is the current biggest height
                     if (size.Height > maxHeight)
@@ -1457,7 +1457,7 @@ namespace App.FlowLists
 
             // When the document settings accept the paragraph they are responsible for placing it,
             // so it must not also be added to the blocks here, or it would appear twice.
-            if (loader.GetDocumentSettings().AddParagraph(p, style, blocks, loader))
+            if (loader.GetListBuilder().AddParagraph(p, style, blocks, loader))
             {
                 return p;
             }

@@ -65,7 +65,7 @@ namespace App.FlowLists
 				DocumentFormat.OpenXml.Vml.Path path = FindPath(shapetype);
 				if (path != null)
 				{
-					ShapeCoordinateMapper mapper = new ShapeCoordinateMapper(this.loader.GetPackageResolver(), parent);
+					ShapeCoordinateMapper mapper = new ShapeCoordinateMapper(this.loader.GetShapetypeRegistry(), parent);
 					System.Nullable<System.Windows.Rect> rect = GetTextBoxRectangle(path, mapper);
 					if (rect.HasValue)
 					{
@@ -86,7 +86,7 @@ namespace App.FlowLists
 			// coordinate space, so they are read as being in the group's units.
 			if (!declaration.ReadFlag() && parent.Parent != null)
 			{
-				ShapeCoordinateMapper parentMapper = new ShapeCoordinateMapper(this.loader.GetPackageResolver(), parent.Parent);
+				ShapeCoordinateMapper parentMapper = new ShapeCoordinateMapper(this.loader.GetShapetypeRegistry(), parent.Parent);
 				size = parentMapper.MapSize(size);
 				point = parentMapper.MapPoint(point);
 			}

@@ -27,7 +27,7 @@ namespace App.PictureConversion
    {
       private WordprocessingDocument document;
       private FlowDocument flowDocument;
-      private SizeHolder documentReader;
+      private SizeHolder documentSize;
       private ResourceDictionary styleDictionary;
       private ResourceDictionary listHandlerDictionary;
       private PageSettings pageSettings;
@@ -49,7 +49,7 @@ namespace App.PictureConversion
          this.paragraphConverter = new ParagraphConverter();
          this.listBuilder = new ListBuilder();
          this.tableConverter = new TableConverter();
-         SetPackageResolver(new ShapetypeRegistry());
+         SetShapetypeRegistry(new ShapetypeRegistry());
       }
 
       /// <summary>The currently open wordprocessing document</summary>
@@ -68,20 +68,20 @@ namespace App.PictureConversion
          }
       }
 
-      /// <summary>Holds the opened document stream</summary>
-      public SizeHolder GetDocumentReader()
+      /// <summary>Holds the size of the opened document stream</summary>
+      public SizeHolder GetDocumentSize()
       {
-         return this.documentReader;
+         return this.documentSize;
       }
 
       /// <summary>Page settings</summary>
-      public PageSettings GetDocumentContext()
+      public PageSettings GetPageSettings()
       {
          return this.pageSettings;
       }
 
       /// <summary>Measures text and elements</summary>
-      public TextMeasurer GetLayoutEngine()
+      public TextMeasurer GetTextMeasurer()
       {
          return this.textMeasurer;
       }
@@ -93,7 +93,7 @@ namespace App.PictureConversion
       }
 
       /// <summary>Builds lists</summary>
-      public ListBuilder GetDocumentSettings()
+      public ListBuilder GetListBuilder()
       {
          return this.listBuilder;
       }
@@ -105,14 +105,14 @@ namespace App.PictureConversion
       }
 
       /// <summary>Registry of shape types</summary>
-      public ShapetypeRegistry GetPackageResolver()
+      public ShapetypeRegistry GetShapetypeRegistry()
       {
          return this.shapetypeRegistry;
       }
 
-      private void SetPackageResolver(ShapetypeRegistry Registry)
+      private void SetShapetypeRegistry(ShapetypeRegistry registry)
       {
-         this.shapetypeRegistry = Registry;
+         this.shapetypeRegistry = registry;
       }
 
       /// <summary>Page size without the page margins</summary>
@@ -214,7 +214,7 @@ namespace App.PictureConversion
             this.document = WordprocessingDocument.Open(Data, IsEditable);
             // Open failures for a corrupt or non-package stream return null instead of throwing to
             // the caller.
-            this.documentReader = new SizeHolder(Data);
+            this.documentSize = new SizeHolder(Data);
          }
          catch(OpenXmlPackageException)
          {
@@ -453,8 +453,8 @@ namespace App.PictureConversion
 
             // The registry's zoom value competes with the table extents, so a wider value there
             // can also trigger the margin narrowing below.
-            if(this.GetPackageResolver().Zoom > widestTable)
-               widestTable = this.GetPackageResolver().Zoom;
+            if(this.GetShapetypeRegistry().Zoom > widestTable)
+               widestTable = this.GetShapetypeRegistry().Zoom;
 
             // Narrows the margins so the widest table fits. For example, on a 612 point page with
             // 72 point margins the content width is 468; a 568 point table overruns by 100, so

@@ -86,7 +86,7 @@ namespace App.PictureConversion
             System.Windows.Controls.Canvas canvas = new System.Windows.Controls.Canvas();
             // The group's shape types are registered before any child is converted, because the
             // converters and coordinate mappers below look shape types up by reference.
-            ShapetypeRegistry.RegisterShapetypes(this.VmlGroup, GetContext().GetPackageResolver());
+            ShapetypeRegistry.RegisterShapetypes(this.VmlGroup, GetContext().GetShapetypeRegistry());
 
             // Only direct children are handled, and any other element type is skipped. Each shape
             // is added to the canvas only when its converter returns an element.
@@ -106,7 +106,7 @@ namespace App.PictureConversion
 
                         // The child's left and top from its style are carried through its own and
                         // its ancestors' coordinate spaces to give the canvas position.
-                        ShapeCoordinateMapper rectangleMapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), rectangle);
+                        ShapeCoordinateMapper rectangleMapper = new ShapeCoordinateMapper(GetContext().GetShapetypeRegistry(), rectangle);
                         StyleDeclaration rectangleStyle = new StyleDeclaration((String)rectangle.Style);
                         System.Windows.Point pt = rectangleMapper.MapPoint(new System.Windows.Point(rectangleStyle.ReadLeft(), rectangleStyle.ReadTop()));
 
@@ -127,7 +127,7 @@ namespace App.PictureConversion
                         {
                             canvas.Children.Add(roundRectangleElement);
 
-                            ShapeCoordinateMapper roundRectangleMapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), roundRectangle);
+                            ShapeCoordinateMapper roundRectangleMapper = new ShapeCoordinateMapper(GetContext().GetShapetypeRegistry(), roundRectangle);
                             StyleDeclaration roundRectangleStyle = new StyleDeclaration((String)roundRectangle.Style);
                             System.Windows.Point pt = roundRectangleMapper.MapPoint(new System.Windows.Point(roundRectangleStyle.ReadLeft(), roundRectangleStyle.ReadTop()));
 
@@ -148,7 +148,7 @@ namespace App.PictureConversion
                             {
                                 canvas.Children.Add(ovalElement);
 
-                                ShapeCoordinateMapper ovalMapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), oval);
+                                ShapeCoordinateMapper ovalMapper = new ShapeCoordinateMapper(GetContext().GetShapetypeRegistry(), oval);
                                 StyleDeclaration ovalStyle = new StyleDeclaration((String)oval.Style);
                                 System.Windows.Point pt = ovalMapper.MapPoint(new System.Windows.Point(ovalStyle.ReadLeft(), ovalStyle.ReadTop()));
 

@@ -23,7 +23,7 @@ namespace App.PictureConversion
         {
             // Shapetypes are registered before any child is converted so that shapes referring to
             // them can be resolved.
-            ShapetypeRegistry.RegisterShapetypes(picture, loader.GetPackageResolver());
+            ShapetypeRegistry.RegisterShapetypes(picture, loader.GetShapetypeRegistry());
             foreach (OpenXmlElement element in picture.Elements())
             {
                 Group group = element as Group;

@@ -55,7 +55,7 @@ namespace App.PictureConversion {
             if (instructionType == StringDecoder.DecodeString(1420355964)) {
                 // The file size comes from the loader's document reader, not from the field's
                 // cached result.
-                long value = loader.GetDocumentReader().Size;
+                long value = loader.GetDocumentSize().Size;
                 string format = string.Empty;
                 var match = FieldConverter.FieldResultRegex.Match(instruction);
                 if (match.Success) {

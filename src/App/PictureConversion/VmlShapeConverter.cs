@@ -31,7 +31,7 @@ namespace App.PictureConversion
 		public VmlShapeConverter(Shape shape, InlineCollection inlines, DocxDocumentLoader loader) : base(inlines, loader)
 		{
 			this.shape = shape;
-			shapetype = loader.GetPackageResolver().FindShapetype((string)shape.Type);
+			shapetype = loader.GetShapetypeRegistry().FindShapetype((string)shape.Type);
 		}
 
 		public static void ConvertShape(Shape shape, InlineCollection inlines, DocxDocumentLoader loader)
@@ -133,7 +133,7 @@ namespace App.PictureConversion
 				Canvas canvas = CreateCanvas(path, style);
 				if (canvas != null)
 				{
-					ShapeCoordinateMapper mapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), ((OpenXmlElement)shape).Parent);
+					ShapeCoordinateMapper mapper = new ShapeCoordinateMapper(GetContext().GetShapetypeRegistry(), ((OpenXmlElement)shape).Parent);
 					foreach (UIElement child in canvas.Children)
 					{
 						AddRotateTransform(child, style, mapper);
@@ -144,7 +144,7 @@ namespace App.PictureConversion
 				// CreateCanvas.
 				if (path != null)
 				{
-					ShapeCoordinateMapper pathMapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), ((OpenXmlElement)shape).Parent);
+					ShapeCoordinateMapper pathMapper = new ShapeCoordinateMapper(GetContext().GetShapetypeRegistry(), ((OpenXmlElement)shape).Parent);
 					RotatePath(path, style, pathMapper);
 					ApplyFlip(path, style, pathMapper);
 					if (canvas != null)
@@ -621,7 +621,7 @@ namespace App.PictureConversion
 				}
 			}
 			PathParser parser = new PathParser(edgePath, formulas);
-			ShapeCoordinateMapper mapper = new ShapeCoordinateMapper(GetContext().GetPackageResolver(), shape);
+			ShapeCoordinateMapper mapper = new ShapeCoordinateMapper(GetContext().GetShapetypeRegistry(), shape);
 			return BuildPath(parser, mapper);
 		}
 

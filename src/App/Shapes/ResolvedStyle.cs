@@ -463,14 +463,14 @@ namespace App.Shapes
 							if (!ParagraphSpacing.TryMergeSpacing(wordStyle, wordOtherStyle, style))
 								style.Setters.Add(setter2);
 						}
-						else if (!setter2.IsLocal || setter2.IsShared || setter2.IsAnimated != setter1.IsAnimated)
+						else if (!setter2.IsToggle || setter2.IsFinal || setter2.IsInverse != setter1.IsInverse)
 						{
 							style.Setters.Add(setter2);
 						}
 						else
 						{
-							// A local, unshared setter with the same animated state as the lower
-							// one is parked rather than added. DetachSetters later moves it into
+							// A toggle setter that is not final, with the same inverse state as the
+							// lower one, is parked rather than added. DetachSetters later moves it into
 							// m_FrameworkStyle.
 							style.m_setersRemoved.Add(setter2);
 						}
@@ -527,7 +527,7 @@ namespace App.Shapes
 						{
 							if (setter1.Property.Name == setter2.Property.Name)
 							{
-								if (!setter2.IsLocal || setter2.IsShared || setter2.IsAnimated != setter1.IsAnimated)
+								if (!setter2.IsToggle || setter2.IsFinal || setter2.IsInverse != setter1.IsInverse)
 								{
 									style.ExtraSetters.Add(setter2);
 								}
@@ -643,18 +643,18 @@ namespace App.Shapes
 		}
 
 		/// <summary>
-		/// Removes the animated setters from this instance and, when a target is given, moves the matching
+		/// Removes the inverse setters from this instance and, when a target is given, moves the matching
 		/// setters of the target (and its parents) to the target's own style that is merged beneath it.
 		/// </summary>
 		/// <param name="removed">The ResolvedStyle that receives the removed setters.</param>
 		public void DetachSetters(ResolvedStyle removed)
 		{
-			// Only animated setters are detached; the rest stay in this style.
+			// Only inverse setters are detached; the rest stay in this style.
 			for (int i = 0; i < this.Setters.Count; i++)
 			{
 				ElementSetter setter = this.Setters[i] as ElementSetter;
 
-				if (setter.IsAnimated)
+				if (setter.IsInverse)
 				{
 					if (null != removed)
 					{
@@ -673,7 +673,7 @@ namespace App.Shapes
 				{
 					ElementSetter setter = this.ExtraSetters[i] as ElementSetter;
 
-					if (setter.IsAnimated)
+					if (setter.IsInverse)
 					{
 						if (null != removed)
 						{
@@ -885,12 +885,12 @@ namespace App.Shapes
 				for (index = 0; index < this.Setters.Count; index++)
 				{
 					var setter = this.Setters[index] as ElementSetter;
-					// Matching here is by property name only; target type is ignored. A shared
+					// Matching here is by property name only; target type is ignored. A final
 					// setter is left unchanged but still counts as found, so the trigger is not
 					// added for it.
 					if (setter.Property.Name == trigger.Property.Name)
 					{
-						if (false == setter.IsShared)
+						if (false == setter.IsFinal)
 						{
 							// A sealed Setter throws if its Value is set, so it is replaced in
 							// place with a new one.

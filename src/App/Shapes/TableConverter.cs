@@ -62,7 +62,7 @@ namespace App.Shapes
         public static ResolvedStyle BuildTableStyle(StyleTableProperties properties, DocxDocumentLoader loader)
         {
             ResolvedStyle class2 = new ResolvedStyle(properties);
-            FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+            FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
             if (properties.Shading != null)
             {
                 class2.ApplyShading(properties.Shading, loader);
@@ -94,7 +94,7 @@ namespace App.Shapes
         {
             ResolvedStyle class2 = new ResolvedStyle(properties);
             class2.StyleType = StyleValues.Table;
-            FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+            FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
             look = 0;
             if (properties.Shading != null)
             {
@@ -457,7 +457,7 @@ namespace App.Shapes
 
                 // Measures the row as it is laid out now. The row is padded only when its natural
                 // height is below the fixed row height.
-                ListHelpers.Pair<Rect, Rect> bounds = loader.GetLayoutEngine().GetElementBounds(null, tableRow, false);
+                ListHelpers.Pair<Rect, Rect> bounds = loader.GetTextMeasurer().GetElementBounds(null, tableRow, false);
                 double val = bounds.GetWidth.Height;
                 if (val >= rowStyle.CellProperties.GetRowHeight().Value)
                 {
@@ -473,7 +473,7 @@ namespace App.Shapes
                 // Cells with no vertical alignment of their own fall back to the document-wide
                 // value. That value is cast straight to the Open XML enumeration, so both must
                 // share the same numbering.
-                TableVerticalAlignmentValues defaultAlignment = (TableVerticalAlignmentValues)loader.GetDocumentContext().GetVerticalAlignment();
+                TableVerticalAlignmentValues defaultAlignment = (TableVerticalAlignmentValues)loader.GetPageSettings().GetVerticalAlignment();
 
                 foreach (TableCell cell in tableRow.Cells)
                 {
@@ -681,7 +681,7 @@ namespace App.Shapes
                 if (tableStyleProperties.TableStyleConditionalFormattingTableProperties != null)
                 {
                     TableStyleConditionalFormattingTableProperties tableStyleConditionalFormattingTableProperties = tableStyleProperties.TableStyleConditionalFormattingTableProperties;
-                    FlowDirection flowDirection = loader.GetDocumentContext().GetFlowDirection();
+                    FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
                     if (tableStyleConditionalFormattingTableProperties.Shading != null)
                     {
                         @class.ApplyShading(tableStyleConditionalFormattingTableProperties.Shading, loader);
