@@ -11,7 +11,7 @@ namespace App.Documents
    {
       #region Fields
 
-      private bool? noWrap;
+      private bool? capitals;
 
       //-----------------------------------------------------------------------------------------------------------
 
@@ -23,18 +23,18 @@ namespace App.Documents
 
       //-----------------------------------------------------------------------------------------------------------
 
-      private double? width;
+      private double? rowHeight;
       #endregion
 
       #region Properties
       public bool? GetFontCapitals()
       {
-         return this.noWrap;
+         return this.capitals;
       }
 
       public void SetFontCapitals(bool? value)
       {
-         this.noWrap = value;
+         this.capitals = value;
       }
 
       public bool? GetFontHidden()
@@ -49,12 +49,12 @@ namespace App.Documents
 
       public double? GetRowHeight()
       {
-         return width;
+         return rowHeight;
       }
 
       public void SetRowHeight(double? value)
       {
-         width = value;
+         rowHeight = value;
       }
 
       public EnumValue<TableVerticalAlignmentValues> GetVerticalAlignment()
@@ -98,7 +98,7 @@ namespace App.Documents
             merged.SetFontHidden(second.GetFontHidden() ?? first.GetFontHidden());
          }
 
-         // Width comes from second, and from first when second has none.
+         // The row height comes from second, and from first when second has none.
          merged.SetRowHeight(second.GetRowHeight() ?? first.GetRowHeight());
          // EnumValue is a reference type, so ?? falls back to second only when first has no
          // alignment object.

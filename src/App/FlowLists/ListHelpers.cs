@@ -3,7 +3,7 @@ namespace App.FlowLists
     internal sealed class ListHelpers
     {
         /// <summary>
-        /// GetList is writable but GetWidth is fixed at construction.
+        /// First is writable but Second is fixed at construction.
         /// </summary>
         internal class Pair<TFirst, TSecond>
         {
@@ -16,8 +16,8 @@ namespace App.FlowLists
                 this.second = second;
             }
 
-            public TFirst GetList { get { return this.first; } set { this.first = value; } }
-            public TSecond GetWidth { get { return this.second; } }
+            public TFirst First { get { return this.first; } set { this.first = value; } }
+            public TSecond Second { get { return this.second; } }
         }
 
         internal class Triple<TFirst, TSecond, TThird>

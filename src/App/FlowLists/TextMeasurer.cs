@@ -58,16 +58,14 @@ namespace App.FlowLists
             {
             }
 
-            [System.Runtime.CompilerServices.SpecialName]
-            public new List GetList()
+            public List GetList()
             {
-                return base.GetList;
+                return First;
             }
 
-            [System.Runtime.CompilerServices.SpecialName]
-            public new double GetWidth()
+            public double GetWidth()
             {
-                return base.GetWidth;
+                return Second;
             }
         }
 
@@ -80,16 +78,14 @@ namespace App.FlowLists
             {
             }
 
-            [System.Runtime.CompilerServices.SpecialName]
-            public new Run GetList()
+            public Run GetRun()
             {
-                return base.GetList;
+                return First;
             }
 
-            [System.Runtime.CompilerServices.SpecialName]
-            public new Size GetWidth()
+            public Size GetSize()
             {
-                return base.GetWidth;
+                return Second;
             }
         }
 
@@ -140,11 +136,11 @@ namespace App.FlowLists
             {
                 // A null text matches only a cached sample character with the same font
                 // properties.
-                if (run.FontFamily.Source == measured.GetList().FontFamily.Source && run.FontSize == measured.GetList().FontSize &&
-                    run.FontStretch == measured.GetList().FontStretch && run.FontStyle == measured.GetList().FontStyle && run.FontWeight == measured.GetList().FontWeight &&
-                    (text ?? sampleText) == measured.GetList().Text)
+                if (run.FontFamily.Source == measured.GetRun().FontFamily.Source && run.FontSize == measured.GetRun().FontSize &&
+                    run.FontStretch == measured.GetRun().FontStretch && run.FontStyle == measured.GetRun().FontStyle && run.FontWeight == measured.GetRun().FontWeight &&
+                    (text ?? sampleText) == measured.GetRun().Text)
                 {
-                    return measured.GetWidth();
+                    return measured.GetSize();
                 }
             }
 

@@ -89,8 +89,8 @@ namespace App.PictureConversion
 
             // Centers the circle on the segment's second point, which is the line's endpoint for
             // either end.
-            Canvas.SetLeft (ellipse, segment.GetWidth.X - arrowSize / 2);
-            Canvas.SetTop (ellipse, segment.GetWidth.Y - arrowSize / 2);
+            Canvas.SetLeft (ellipse, segment.Second.X - arrowSize / 2);
+            Canvas.SetTop (ellipse, segment.Second.Y - arrowSize / 2);
             return ellipse;
          }
 
@@ -121,8 +121,8 @@ namespace App.PictureConversion
 
          segment = AdjustSegment (segment);
 
-         double[] start = VectorMath.ToVector (segment.GetList);
-         double[] end = VectorMath.ToVector (segment.GetWidth);
+         double[] start = VectorMath.ToVector (segment.First);
+         double[] end = VectorMath.ToVector (segment.Second);
 
          // U = OA = A - O - vector that represents the line
          double[] direction = VectorMath.Subtract (end, start);
@@ -149,7 +149,7 @@ namespace App.PictureConversion
             {
                VectorMath.ToPoint (leftPoint), // return left point
 
-               segment.GetWidth, // return middle point (arrow top)
+               segment.Second, // return middle point (arrow top)
 
                VectorMath.ToPoint (rightPoint) // return right point
             };
@@ -205,10 +205,10 @@ namespace App.PictureConversion
       ListHelpers.Pair<Point, Point> AdjustSegment (ListHelpers.Pair<Point, Point> segment)
       {
          // O
-         double[] start = VectorMath.ToVector (segment.GetList);
+         double[] start = VectorMath.ToVector (segment.First);
 
          // A
-         double[] end = VectorMath.ToVector (segment.GetWidth);
+         double[] end = VectorMath.ToVector (segment.Second);
 
          // U = OA
          double[] direction = VectorMath.Subtract (end, start);
@@ -221,14 +221,14 @@ namespace App.PictureConversion
          if (length < arrowSize / 2)
          {
             double[] offset = new double[] { 4 * arrowSize, 4 * arrowSize };
-            segment.GetList = VectorMath.ToPoint (VectorMath.Subtract (end, offset));
+            segment.First = VectorMath.ToPoint (VectorMath.Subtract (end, offset));
          }
          else if (length < 2 * arrowSize)
          {
             // Between half and twice the arrow size the start is pushed back along the line by 4 *
             // arrowSize times its own direction, keeping the direction.
             double[] movedStart = VectorMath.Subtract (start, VectorMath.Scale (direction, 4 * arrowSize));
-            segment.GetList = VectorMath.ToPoint (movedStart);
+            segment.First = VectorMath.ToPoint (movedStart);
          }
 
          return segment;

@@ -346,8 +346,8 @@ namespace App.PictureConversion
          // unmapped colour is returned as given.
          for(index = 0; index < this.sectionProperties.GetColorPairs().Count; ++index)
          {
-            if(Value == this.sectionProperties.GetColorPairs()[index].GetList)
-               return this.sectionProperties.GetColorPairs()[index].GetWidth;
+            if(Value == this.sectionProperties.GetColorPairs()[index].First)
+               return this.sectionProperties.GetColorPairs()[index].Second;
          }
 
          return Value;
@@ -442,7 +442,7 @@ namespace App.PictureConversion
                foreach(WpfTable table in this.GetTableConverter().GetTables())
                {
                   ListHelpers.Pair<Rect, Rect> dimensions = this.textMeasurer.GetElementBounds(null, table, false);
-                  double tableRight = table.FlowDirection != FlowDirection.LeftToRight ? dimensions.GetWidth.Left : dimensions.GetWidth.Right;
+                  double tableRight = table.FlowDirection != FlowDirection.LeftToRight ? dimensions.Second.Left : dimensions.Second.Right;
 
                   if(tableRight > widestTable)
                      widestTable = tableRight;
@@ -651,11 +651,11 @@ namespace App.PictureConversion
 
                   if(abstractNum != null)
                   {
-                     if(abstractNum.AbstractNumberId != null && abstractNum.AbstractNumberId.Value == concreteList.GetWidth)
+                     if(abstractNum.AbstractNumberId != null && abstractNum.AbstractNumberId.Value == concreteList.Second)
                      {
                         // A repeated NumberID makes Add throw, as the dictionary rejects duplicate
                         // keys.
-                        this.listHandlerDictionary.Add(concreteList.GetList.NumberID.Value, new NumberingContext(concreteList.GetList, abstractNum));
+                        this.listHandlerDictionary.Add(concreteList.First.NumberID.Value, new NumberingContext(concreteList.First, abstractNum));
                         // Only the first abstract definition with the matching ID is used; an
                         // instance with no match is left out of the dictionary.
                         break;

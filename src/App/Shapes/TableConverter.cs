@@ -458,7 +458,7 @@ namespace App.Shapes
                 // Measures the row as it is laid out now. The row is padded only when its natural
                 // height is below the fixed row height.
                 ListHelpers.Pair<Rect, Rect> bounds = loader.GetTextMeasurer().GetElementBounds(null, tableRow, false);
-                double val = bounds.GetWidth.Height;
+                double val = bounds.Second.Height;
                 if (val >= rowStyle.CellProperties.GetRowHeight().Value)
                 {
                     continue;
@@ -811,7 +811,7 @@ namespace App.Shapes
 
             foreach (ListHelpers.Pair<TableRow, TableCell> pair in list)
             {
-                pair.GetList.Cells.Remove(pair.GetWidth);
+                pair.First.Cells.Remove(pair.Second);
             }
             // Resets the flag after one pass. Each later table must set it again before
             // ConvertTable merges its cells.
