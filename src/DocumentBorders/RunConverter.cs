@@ -275,13 +275,13 @@ namespace DocumentBorders
             if (source.FontSize != null)
             {
                 if (source.FontSize.Val?.HasValue == true)
-                    style.Setters.Add(ElementSetter.Create(Run.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSize.Val.Value)));
+                    style.Setters.Add(ElementSetter.Create(Run.FontSizeProperty, ColorHelper.HalfPointsToPixels(source.FontSize.Val.Value)));
             }
 
             if (source.FontSizeComplexScript != null)
             {
                 if (source.FontSizeComplexScript.Val?.HasValue == true)
-                    style.ExtraSetters.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSizeComplexScript.Val.Value)));
+                    style.ExtraSetters.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPixels(source.FontSizeComplexScript.Val.Value)));
             }
 
             if (source.Italic != null)
@@ -354,13 +354,13 @@ namespace DocumentBorders
             if (source.FontSize != null)
             {
                 if (source.FontSize.Val?.HasValue == true)
-                    style.Setters.Add(ElementSetter.Create(Run.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSize.Val.Value)));
+                    style.Setters.Add(ElementSetter.Create(Run.FontSizeProperty, ColorHelper.HalfPointsToPixels(source.FontSize.Val.Value)));
             }
 
             if (source.FontSizeComplexScript != null)
             {
                 if (source.FontSizeComplexScript.Val?.HasValue == true)
-                    style.ExtraSetters.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSizeComplexScript.Val.Value)));
+                    style.ExtraSetters.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPixels(source.FontSizeComplexScript.Val.Value)));
             }
 
             if (source.Italic != null)
@@ -443,12 +443,12 @@ namespace DocumentBorders
                 else if (item is wp.FontSize fontSize)
                 {
                     if (fontSize.Val?.HasValue == true)
-                        style.Setters.Add(ElementSetter.Create(Run.FontSizeProperty, ColorHelper.HalfPointsToPoints(fontSize.Val.Value), false, true));
+                        style.Setters.Add(ElementSetter.Create(Run.FontSizeProperty, ColorHelper.HalfPointsToPixels(fontSize.Val.Value), false, true));
                 }
                 else if (item is wp.FontSizeComplexScript fontSizeComplexScript)
                 {
                     if (complexScript && fontSizeComplexScript.Val?.HasValue == true)
-                        style.Setters.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPoints(fontSizeComplexScript.Val.Value)));
+                        style.Setters.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPixels(fontSizeComplexScript.Val.Value)));
                 }
                 else if (item is wp.Highlight highlight)
                 {
@@ -553,13 +553,13 @@ namespace DocumentBorders
             if (source.FontSize != null)
             {
                 if (source.FontSize.Val?.HasValue == true)
-                    style.Setters.Add(ElementSetter.Create(Run.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSize.Val.Value)));
+                    style.Setters.Add(ElementSetter.Create(Run.FontSizeProperty, ColorHelper.HalfPointsToPixels(source.FontSize.Val.Value)));
             }
 
             if (source.FontSizeComplexScript != null)
             {
                 if (source.FontSizeComplexScript.Val?.HasValue == true)
-                    style.ExtraSetters.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPoints(source.FontSizeComplexScript.Val.Value)));
+                    style.ExtraSetters.Add(ElementSetter.Create(Inline.FontSizeProperty, ColorHelper.HalfPointsToPixels(source.FontSizeComplexScript.Val.Value)));
             }
 
             if (source.Italic != null)

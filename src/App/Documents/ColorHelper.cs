@@ -19,7 +19,7 @@ namespace App.Documents
         private static double delta = 4.0 / 3.0;
 
         /// <summary>
-        /// Возвращает коэффициент пересчёта пунктов.
+        /// Returns the factor that converts points to device-independent pixels.
         /// </summary>
         /// <returns></returns>
         public static double GetPointFactor()
@@ -30,20 +30,20 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Возвращает конвертированный единичный тип WPF в виде Open XML.
+        /// Converts an Open XML size in half-points to device-independent pixels.
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static double HalfPointsToPoints(string value)
+        public static double HalfPointsToPixels(string value)
         {
             // Size values are in half-points. Example: "24" gives 12 pt, times 4/3, which is 16
             // DIP.
-            var oneTwip = (Convert.ToDouble(value, CultureInfo.InvariantCulture) / 2.0);
-            return oneTwip * GetPointFactor();
+            var points = (Convert.ToDouble(value, CultureInfo.InvariantCulture) / 2.0);
+            return points * GetPointFactor();
         }
 
         /// <summary>
-        /// Возвращает конвертированный языковой тип WPF в виде Open XML.
+        /// Converts an Open XML language tag to a WPF XmlLanguage.
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
@@ -66,7 +66,7 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Возвращает конвертированный число типа WPF в виде Open XML.
+        /// Converts an Open XML number to a double.
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
@@ -78,7 +78,7 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Возвращает конвертированный индекс типа WPF в виде Open XML.
+        /// Converts an Open XML number to an integer.
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
@@ -88,7 +88,7 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Возвращает конвертированный массив RGB типа WPF в виде Open XML.
+        /// Converts an Open XML RGB colour value to a WPF colour.
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
@@ -127,7 +127,7 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Возвращает конвертированый массив RGB типа Open XML в виде WPF.
+        /// Converts a WPF colour to HSL.
         /// </summary>
         /// <param name="color"></param>
         /// <returns></returns>
@@ -185,7 +185,7 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Возвращает конвертированый массив HSL типа Open XML в виде WPF.
+        /// Converts an HSL colour to a WPF colour.
         /// </summary>
         /// <param name="hsl"></param>
         /// <returns></returns>
@@ -223,7 +223,7 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Получение минимального или максимального значения.
+        /// Limits a value to a range.
         /// </summary>
         /// <param name="value1"></param>
         /// <param name="value2"></param>
@@ -247,7 +247,7 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Возвращает конвертированный цвет HUE типа Open XML в вид RGB WPF.
+        /// Returns one RGB channel for a hue.
         /// </summary>
         /// <param name="imin"></param>
         /// <param name="imax"></param>
@@ -287,27 +287,27 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Единый формат типа HSL.
+        /// An HSL colour.
         /// </summary>
         internal struct HslColor
         {
             /// <summary>
-            /// Оттенок.
+            /// Hue.
             /// </summary>
             private double hue;
 
             /// <summary>
-            /// Насыщенность.
+            /// Saturation.
             /// </summary>
             private double saturation;
 
             /// <summary>
-            /// Освещённость.
+            /// Lightness.
             /// </summary>
             private double luminance;
 
             /// <summary>
-            /// Возвращает оттенок.
+            /// Returns the hue.
             /// </summary>
             public double GetHue()
             {
@@ -315,7 +315,7 @@ namespace App.Documents
             }
 
             /// <summary>
-            /// Задаёт оттенок.
+            /// Sets the hue.
             /// </summary>
             public void SetHue(double value)
             {
@@ -323,7 +323,7 @@ namespace App.Documents
             }
 
             /// <summary>
-            /// Возвращает насыщенность.
+            /// Returns the saturation.
             /// </summary>
             public double GetSaturation()
             {
@@ -331,7 +331,7 @@ namespace App.Documents
             }
 
             /// <summary>
-            /// Задаёт насыщенность.
+            /// Sets the saturation.
             /// </summary>
             public void SetSaturation(double value)
             {
@@ -339,7 +339,7 @@ namespace App.Documents
             }
 
             /// <summary>
-            /// Возвращает освещённость.
+            /// Returns the lightness.
             /// </summary>
             public double GetLightness()
             {
@@ -347,7 +347,7 @@ namespace App.Documents
             }
 
             /// <summary>
-            /// Задаёт освещённость.
+            /// Sets the lightness.
             /// </summary>
             public void SetLightness(double value)
             {
@@ -355,7 +355,7 @@ namespace App.Documents
             }
 
             /// <summary>
-            /// Масштабирует значения.
+            /// Scales the values.
             /// </summary>
             public void ScaleChannels(bool doubles)
             {

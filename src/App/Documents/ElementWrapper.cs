@@ -5,7 +5,7 @@ using DocumentFormat.OpenXml.Wordprocessing;
 namespace App.Documents
 {
     /// <summary>
-    /// Обёртка над <see cref="OpenXmlElement"/>.
+    /// Wrapper around an <see cref="OpenXmlElement"/>.
     /// </summary>
     internal sealed class ElementWrapper
     {
@@ -18,12 +18,12 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Элемент Open XML.
+        /// The Open XML element.
         /// </summary>
         private OpenXmlElement element;
 
         /// <summary>
-        /// Возвращает элемент Open XML.
+        /// Gets the Open XML element.
         /// </summary>
         [SuppressMessage("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode", Justification = "Reserved for future.")]
         public OpenXmlElement Element

@@ -14,7 +14,7 @@ namespace App.Documents
     internal static class NumberingConverter
     {
         /// <summary>
-        /// Возвращает вариант <paramref name="value"/> в виде строки.
+        /// Returns <paramref name="value"/> as a string.
         /// </summary>
         /// <param name="value"></param>
         /// <param name="style"></param>
@@ -47,7 +47,7 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Возвращает стиль маркера по данным типа маркера и текста.
+        /// Returns the marker style for a numbering format and level text.
         /// </summary>
         /// <param name="value"></param>
         /// <param name="text"></param>
@@ -164,7 +164,7 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Возвращает вариант <paramref name="value"/> в виде строки в латинском представлении.
+        /// Returns <paramref name="value"/> as a string in Latin letters.
         /// </summary>
         /// <param name="value"></param>
         /// <param name="lower"></param>
@@ -188,7 +188,7 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Возвращает вариант <paramref name="value"/> в виде строки в римском представлении.
+        /// Returns <paramref name="value"/> as a string in Roman numerals.
         /// </summary>
         /// <param name="value"></param>
         /// <param name="lower"></param>
@@ -234,17 +234,17 @@ namespace App.Documents
         }
 
         /// <summary>
-        /// Массив числовых значений.
+        /// Table of numeric values.
         /// </summary>
         private static int[] RomanDigit = new int[] { 1000, 900, 500, 400, 100, 90, 50, 40, 10, 9, 5, 4, 1 };
 
         /// <summary>
-        /// Таблица римских значений.
+        /// Table of Roman numerals.
         /// </summary>
         private static string[] Roman = new string[] { "M", "CM", "D", "CD", "C", "XC", "L", "XL", "X", "IX", "V", "IV", "I" };
 
         /// <summary>
-        /// Таблица латинских значений.
+        /// Table of Latin letters.
         /// </summary>
         private static string Latin = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
     }
