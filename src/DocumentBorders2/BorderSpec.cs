@@ -87,9 +87,8 @@ namespace DocumentBorders2
                 space = (double)border.Space.Value * ColorHelper.GetPointFactor();
             }
 
-            var flag = false;
-            System.Windows.Media.Color default2;
-            default2 = default(System.Windows.Media.Color);
+            var hasColor = false;
+            System.Windows.Media.Color color = default(System.Windows.Media.Color);
             if (border.ThemeColor != null && border.ThemeColor.HasValue)
             {
                 var themePart = document.GetWordDocument().MainDocumentPart.ThemePart;
@@ -112,27 +111,27 @@ namespace DocumentBorders2
                                 break;
                             }
 
-                            flag = true;
-                            default2 = WordStyleConverter.ApplyTintShade(item.RgbColorModelHex.Val, border.ThemeShade, border.ThemeTint);
+                            hasColor = true;
+                            color = WordStyleConverter.ApplyTintShade(item.RgbColorModelHex.Val, border.ThemeShade, border.ThemeTint);
                             break;
                         }
                     }
                 }
             }
 
-            if (!flag && border.Color != null && border.Color.HasValue)
+            if (!hasColor && border.Color != null && border.Color.HasValue)
             {
                 // The default-name value is passed to ParseColor as null, so ParseColor decides
                 // what automatic colour becomes.
-                default2 = string.CompareOrdinal(border.Color.Value, DisplayStrings.DefaultName) != 0
+                color = string.CompareOrdinal(border.Color.Value, DisplayStrings.DefaultName) != 0
                     ? ColorHelper.ParseColor(border.Color.Value)
                     : ColorHelper.ParseColor(null);
-                flag = true;
+                hasColor = true;
             }
 
-            if (flag)
+            if (hasColor)
             {
-                result = new System.Windows.Media.SolidColorBrush(default2);
+                result = new System.Windows.Media.SolidColorBrush(color);
             }
 
             return result;
@@ -161,8 +160,8 @@ namespace DocumentBorders2
 
             double borderWidth;
             double borderSpace;
-            var result2 = BorderSpec.ResolveColorBrush(border, document, out borderWidth, out borderSpace);
-            return new BorderSpec(result2, borderWidth, borderSpace, borderValues);
+            var brush = BorderSpec.ResolveColorBrush(border, document, out borderWidth, out borderSpace);
+            return new BorderSpec(brush, borderWidth, borderSpace, borderValues);
         }
 
         /// <summary>
@@ -192,62 +191,62 @@ namespace DocumentBorders2
                 return 1;
             }
 
-            var solidColorBrush = first.Brush as System.Windows.Media.SolidColorBrush;
-            if (solidColorBrush == null)
+            var firstBrush = first.Brush as System.Windows.Media.SolidColorBrush;
+            if (firstBrush == null)
             {
                 return 1;
             }
 
-            var solidColorBrush2 = second.Brush as System.Windows.Media.SolidColorBrush;
-            if (solidColorBrush2 == null)
+            var secondBrush = second.Brush as System.Windows.Media.SolidColorBrush;
+            if (secondBrush == null)
             {
                 return -1;
             }
 
-            if (solidColorBrush.Color == solidColorBrush2.Color)
+            if (firstBrush.Color == secondBrush.Color)
             {
                 return 0;
             }
 
-            var color3 = solidColorBrush.Color;
+            var firstColor = firstBrush.Color;
             // Green counts twice. For example, red (255,0,0) and blue (0,0,255) both score 255
             // here. The tie then goes to the B+2G step: red gives 0 and blue gives 255, so red
             // ranks lower.
-            var num2 = color3.R + color3.B + 2 * color3.G;
-            var color4 = solidColorBrush2.Color;
-            var num3 = color4.R + color4.B + 2 * color4.G;
-            if (num2 < num3)
+            var firstWeight = firstColor.R + firstColor.B + 2 * firstColor.G;
+            var secondColor = secondBrush.Color;
+            var secondWeight = secondColor.R + secondColor.B + 2 * secondColor.G;
+            if (firstWeight < secondWeight)
             {
                 return -1;
             }
 
-            if (num2 > num3)
+            if (firstWeight > secondWeight)
             {
                 return 1;
             }
 
-            var num4 = color3.B + 2 * color3.G;
-            var num6 = color4.B + 2 * color4.G;
-            if (num4 < num6)
+            var firstBlueGreen = firstColor.B + 2 * firstColor.G;
+            var secondBlueGreen = secondColor.B + 2 * secondColor.G;
+            if (firstBlueGreen < secondBlueGreen)
             {
                 return -1;
             }
 
-            if (num4 > num6)
+            if (firstBlueGreen > secondBlueGreen)
             {
                 return 1;
             }
 
             // If colours differ yet tie on both sums, green alone decides. If green also ties, the
             // result is 0.
-            int g = color3.G;
-            int num5 = color4.G;
-            if (g < num5)
+            int firstGreen = firstColor.G;
+            int secondGreen = secondColor.G;
+            if (firstGreen < secondGreen)
             {
                 return -1;
             }
 
-            if (g > num5)
+            if (firstGreen > secondGreen)
             {
                 return 1;
             }

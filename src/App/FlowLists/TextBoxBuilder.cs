@@ -157,13 +157,13 @@ namespace App.FlowLists
 				System.Windows.Documents.Paragraph paragraph = null;
 				foreach (OpenXmlElement item in ((OpenXmlElement)content).Elements())
 				{
-					DocumentFormat.OpenXml.Wordprocessing.Paragraph paragraph2 = item as DocumentFormat.OpenXml.Wordprocessing.Paragraph;
-					if (paragraph2 != null)
+					DocumentFormat.OpenXml.Wordprocessing.Paragraph wordParagraph = item as DocumentFormat.OpenXml.Wordprocessing.Paragraph;
+					if (wordParagraph != null)
 					{
 						ParagraphConverter converter = new ParagraphConverter();
 						// The previous converted paragraph is passed back in so the converter can
 						// continue from it.
-						paragraph = converter.ConvertParagraph(paragraph2, paragraph, flowDocument.Blocks, null, null, this.loader);
+						paragraph = converter.ConvertParagraph(wordParagraph, paragraph, flowDocument.Blocks, null, null, this.loader);
 					}
 				}
 				if (flowDocument.Blocks.Count > 0)
@@ -197,15 +197,15 @@ namespace App.FlowLists
 			{
 				text = array[1];
 			}
-			double[] array2 = ParseRectangleValues(text, evaluator);
-			if (array2 == null)
+			double[] values = ParseRectangleValues(text, evaluator);
+			if (values == null)
 			{
 				return null;
 			}
 			// The four values are the left, top, right and bottom corners in shape coordinates.
 			// Both corners are mapped separately, and Rect normalises them even if they are
 			// reversed.
-			return new System.Nullable<System.Windows.Rect>(new System.Windows.Rect(mapper.MapPoint(new System.Windows.Point(array2[0], array2[1])), mapper.MapPoint(new System.Windows.Point(array2[2], array2[3]))));
+			return new System.Nullable<System.Windows.Rect>(new System.Windows.Rect(mapper.MapPoint(new System.Windows.Point(values[0], values[1])), mapper.MapPoint(new System.Windows.Point(values[2], values[3]))));
 		}
 	}
 }

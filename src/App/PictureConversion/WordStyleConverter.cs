@@ -115,26 +115,26 @@ namespace App.PictureConversion
                 if ((object)fillThemePart != null && (object)fillThemePart.Theme != null && (object)fillThemePart.Theme.ThemeElements != null && (object)fillThemePart.Theme.ThemeElements.ColorScheme != null)
                 {
                     var themeFill = loader.MapThemeColor(shading.ThemeFill.Value);
-                    foreach (DocumentFormat.OpenXml.Drawing.Color2Type type2 in fillThemePart.Theme.ThemeElements.ColorScheme.Elements<DocumentFormat.OpenXml.Drawing.Color2Type>())
+                    foreach (DocumentFormat.OpenXml.Drawing.Color2Type schemeColor in fillThemePart.Theme.ThemeElements.ColorScheme.Elements<DocumentFormat.OpenXml.Drawing.Color2Type>())
                     {
-                        if (type2 != null && ParseThemeColor(type2.LocalName) == themeFill)
+                        if (schemeColor != null && ParseThemeColor(schemeColor.LocalName) == themeFill)
                         {
-                            if (type2.RgbColorModelHex != null && type2.RgbColorModelHex.Val != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)type2.RgbColorModelHex.Val).HasValue)
+                            if (schemeColor.RgbColorModelHex != null && schemeColor.RgbColorModelHex.Val != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)schemeColor.RgbColorModelHex.Val).HasValue)
                             {
                                 // Theme colors represented with system color are not adjusted using Shade or Tint attributes
                                 hasFill = true;
-                                fillColor = WordStyleConverter.ApplyTintShade(type2.RgbColorModelHex.Val, shading.ThemeFillShade, shading.ThemeFillTint);
+                                fillColor = WordStyleConverter.ApplyTintShade(schemeColor.RgbColorModelHex.Val, shading.ThemeFillShade, shading.ThemeFillTint);
                             }
 
                             // The system colour is remembered even when an RGB value was found. It
                             // is only used below when no fill was set and the Fill attribute is
                             // the default name.
-                            if (type2.SystemColor == null || type2.SystemColor.Val == null)
+                            if (schemeColor.SystemColor == null || schemeColor.SystemColor.Val == null)
                             {
                                 break;
                             }
 
-                            systemColor = type2.SystemColor;
+                            systemColor = schemeColor.SystemColor;
                             break;
                         }
                     }
@@ -171,23 +171,23 @@ namespace App.PictureConversion
                 if ((object)colorThemePart != null && (object)colorThemePart.Theme != null && (object)colorThemePart.Theme.ThemeElements != null && (object)colorThemePart.Theme.ThemeElements.ColorScheme != null)
                 {
                     var themeColor = loader.MapThemeColor(shading.ThemeColor.Value);
-                    foreach (DocumentFormat.OpenXml.Drawing.Color2Type type3 in colorThemePart.Theme.ThemeElements.ColorScheme.Elements<DocumentFormat.OpenXml.Drawing.Color2Type>())
+                    foreach (DocumentFormat.OpenXml.Drawing.Color2Type schemeColor in colorThemePart.Theme.ThemeElements.ColorScheme.Elements<DocumentFormat.OpenXml.Drawing.Color2Type>())
                     {
-                        if (type3 != null && ParseThemeColor(type3.LocalName) == themeColor)
+                        if (schemeColor != null && ParseThemeColor(schemeColor.LocalName) == themeColor)
                         {
-                            if (type3.RgbColorModelHex != null && type3.RgbColorModelHex.Val != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)type3.RgbColorModelHex.Val).HasValue)
+                            if (schemeColor.RgbColorModelHex != null && schemeColor.RgbColorModelHex.Val != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)schemeColor.RgbColorModelHex.Val).HasValue)
                             {
                                 // Theme colors represented with system color are not adjusted using Shade or Tint attributes
                                 hasColor = true;
-                                patternColor = WordStyleConverter.ApplyTintShade(type3.RgbColorModelHex.Val, shading.ThemeShade, shading.ThemeTint);
+                                patternColor = WordStyleConverter.ApplyTintShade(schemeColor.RgbColorModelHex.Val, shading.ThemeShade, shading.ThemeTint);
                             }
 
-                            if (type3.SystemColor == null || type3.SystemColor.Val == null)
+                            if (schemeColor.SystemColor == null || schemeColor.SystemColor.Val == null)
                             {
                                 break;
                             }
 
-                            systemColor = type3.SystemColor;
+                            systemColor = schemeColor.SystemColor;
                             break;
                         }
                     }

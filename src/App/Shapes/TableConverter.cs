@@ -61,64 +61,64 @@ namespace App.Shapes
 
         public static ResolvedStyle BuildTableStyle(StyleTableProperties properties, DocxDocumentLoader loader)
         {
-            ResolvedStyle class2 = new ResolvedStyle(properties);
+            ResolvedStyle tableStyle = new ResolvedStyle(properties);
             FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
             if (properties.Shading != null)
             {
-                class2.ApplyShading(properties.Shading, loader);
+                tableStyle.ApplyShading(properties.Shading, loader);
             }
             if (properties.TableBorders != null)
             {
-                class2.ApplyTableBorders(properties.TableBorders, flowDirection, loader);
+                tableStyle.ApplyTableBorders(properties.TableBorders, flowDirection, loader);
             }
             if (properties.TableCellMarginDefault != null)
             {
-                ApplyCellMargins(class2, properties.TableCellMarginDefault, flowDirection);
+                ApplyCellMargins(tableStyle, properties.TableCellMarginDefault, flowDirection);
             }
             if (properties.TableCellSpacing != null)
             {
-                ApplyCellSpacing(class2, properties.TableCellSpacing);
+                ApplyCellSpacing(tableStyle, properties.TableCellSpacing);
             }
             if (properties.TableIndentation != null)
             {
-                ApplyTableIndentation(class2, properties.TableIndentation, flowDirection);
+                ApplyTableIndentation(tableStyle, properties.TableIndentation, flowDirection);
             }
             if (properties.TableJustification != null)
             {
-                ApplyTableJustification(class2, properties.TableJustification);
+                ApplyTableJustification(tableStyle, properties.TableJustification);
             }
-            return class2;
+            return tableStyle;
         }
 
         public static ResolvedStyle BuildDirectTableStyle(TableProperties properties, out ushort look, DocxDocumentLoader loader)
         {
-            ResolvedStyle class2 = new ResolvedStyle(properties);
-            class2.StyleType = StyleValues.Table;
+            ResolvedStyle tableStyle = new ResolvedStyle(properties);
+            tableStyle.StyleType = StyleValues.Table;
             FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
             look = 0;
             if (properties.Shading != null)
             {
-                class2.ApplyShading(properties.Shading, loader);
+                tableStyle.ApplyShading(properties.Shading, loader);
             }
             if (properties.TableBorders != null)
             {
-                class2.ApplyTableBorders(properties.TableBorders, flowDirection, loader);
+                tableStyle.ApplyTableBorders(properties.TableBorders, flowDirection, loader);
             }
             if (properties.TableCellMarginDefault != null)
             {
-                ApplyCellMargins(class2, properties.TableCellMarginDefault, flowDirection);
+                ApplyCellMargins(tableStyle, properties.TableCellMarginDefault, flowDirection);
             }
             if (properties.TableCellSpacing != null)
             {
-                ApplyCellSpacing(class2, properties.TableCellSpacing);
+                ApplyCellSpacing(tableStyle, properties.TableCellSpacing);
             }
             if (properties.TableIndentation != null)
             {
-                ApplyTableIndentation(class2, properties.TableIndentation, flowDirection);
+                ApplyTableIndentation(tableStyle, properties.TableIndentation, flowDirection);
             }
             if (properties.TableJustification != null)
             {
-                ApplyTableJustification(class2, properties.TableJustification);
+                ApplyTableJustification(tableStyle, properties.TableJustification);
             }
             if (properties.TableLook != null)
             {
@@ -131,12 +131,12 @@ namespace App.Shapes
                 ResolvedStyle baseStyle = loader.GetStyle(properties.TableStyle.Val.Value);
                 if (baseStyle != null)
                 {
-                    class2.StyleId = properties.TableStyle.Val.Value;
-                    class2.StyleType = baseStyle.StyleType;
-                    class2.BasedOn = baseStyle;
+                    tableStyle.StyleId = properties.TableStyle.Val.Value;
+                    tableStyle.StyleType = baseStyle.StyleType;
+                    tableStyle.BasedOn = baseStyle;
                 }
             }
-            return class2;
+            return tableStyle;
         }
 
         [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Impossible to reduce the complexity, this code is easy to understand.")]
@@ -155,108 +155,108 @@ namespace App.Shapes
                 return null;
             }
 
-            ResolvedStyle class2 = null;
+            ResolvedStyle conditionalStyle = null;
             ConditionalFormatFlags flags = new ConditionalFormatFlags(conditionalFormat);
 
             // Overrides are merged in a fixed order: rows, columns, vertical bands, horizontal
             // bands, then corner cells. Corner cells come last so they win over everything else.
             if (flags.HasFirstRow() && options.IsFirstRowApplied)
             {
-                class2 = GetTableStyleOverride(style, TableStyleOverrideValues.FirstRow, loader);
+                conditionalStyle = GetTableStyleOverride(style, TableStyleOverrideValues.FirstRow, loader);
             }
             if (flags.HasLastRow() && options.IsLastRowApplied)
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.LastRow, loader), loader);
+                conditionalStyle = ResolvedStyle.MergeStyles(conditionalStyle, GetTableStyleOverride(style, TableStyleOverrideValues.LastRow, loader), loader);
             }
             if (flags.HasFirstColumn() && options.IsFirstColumnApplied)
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.FirstColumn, loader), loader);
+                conditionalStyle = ResolvedStyle.MergeStyles(conditionalStyle, GetTableStyleOverride(style, TableStyleOverrideValues.FirstColumn, loader), loader);
             }
             if (flags.HasLastColumn() && options.IsLastColumnApplied)
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.LastColumn, loader), loader);
+                conditionalStyle = ResolvedStyle.MergeStyles(conditionalStyle, GetTableStyleOverride(style, TableStyleOverrideValues.LastColumn, loader), loader);
             }
             if (flags.HasOddVerticalBand() && !options.IsColumnBandingSkipped)
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.Band1Vertical, loader), loader);
+                conditionalStyle = ResolvedStyle.MergeStyles(conditionalStyle, GetTableStyleOverride(style, TableStyleOverrideValues.Band1Vertical, loader), loader);
                 // When row banding is off, a column band that carries left or right borders gets
                 // its banding adjusted along the vertical axis. The horizontal-band branches
                 // mirror this, using top and bottom borders when column banding is off.
-                if (class2.CellBorders != null && options.IsRowBandingSkipped
-                    && (class2.CellBorders.GetLeft() != null || class2.CellBorders.GetRight() != null))
+                if (conditionalStyle.CellBorders != null && options.IsRowBandingSkipped
+                    && (conditionalStyle.CellBorders.GetLeft() != null || conditionalStyle.CellBorders.GetRight() != null))
                 {
-                    class2.CellBorders.ApplyBanding(false, class2);
+                    conditionalStyle.CellBorders.ApplyBanding(false, conditionalStyle);
                 }
             }
             if (flags.HasEvenVerticalBand() && !options.IsColumnBandingSkipped)
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.Band2Vertical, loader), loader);
-                if (class2.CellBorders != null && options.IsRowBandingSkipped
-                    && (class2.CellBorders.GetLeft() != null || class2.CellBorders.GetRight() != null))
+                conditionalStyle = ResolvedStyle.MergeStyles(conditionalStyle, GetTableStyleOverride(style, TableStyleOverrideValues.Band2Vertical, loader), loader);
+                if (conditionalStyle.CellBorders != null && options.IsRowBandingSkipped
+                    && (conditionalStyle.CellBorders.GetLeft() != null || conditionalStyle.CellBorders.GetRight() != null))
                 {
-                    class2.CellBorders.ApplyBanding(false, class2);
+                    conditionalStyle.CellBorders.ApplyBanding(false, conditionalStyle);
                 }
             }
             if (flags.HasOddHorizontalBand() && !options.IsRowBandingSkipped)
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.Band1Horizontal, loader), loader);
-                if (class2.CellBorders != null && options.IsColumnBandingSkipped
-                    && (class2.CellBorders.GetTop() != null || class2.CellBorders.GetBottom() != null))
+                conditionalStyle = ResolvedStyle.MergeStyles(conditionalStyle, GetTableStyleOverride(style, TableStyleOverrideValues.Band1Horizontal, loader), loader);
+                if (conditionalStyle.CellBorders != null && options.IsColumnBandingSkipped
+                    && (conditionalStyle.CellBorders.GetTop() != null || conditionalStyle.CellBorders.GetBottom() != null))
                 {
-                    class2.CellBorders.ApplyBanding(true, class2);
+                    conditionalStyle.CellBorders.ApplyBanding(true, conditionalStyle);
                 }
             }
             if (flags.HasEvenHorizontalBand() && !options.IsRowBandingSkipped)
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.Band2Horizontal, loader), loader);
-                if (class2.CellBorders != null && options.IsColumnBandingSkipped
-                    && (class2.CellBorders.GetTop() != null || class2.CellBorders.GetBottom() != null))
+                conditionalStyle = ResolvedStyle.MergeStyles(conditionalStyle, GetTableStyleOverride(style, TableStyleOverrideValues.Band2Horizontal, loader), loader);
+                if (conditionalStyle.CellBorders != null && options.IsColumnBandingSkipped
+                    && (conditionalStyle.CellBorders.GetTop() != null || conditionalStyle.CellBorders.GetBottom() != null))
                 {
-                    class2.CellBorders.ApplyBanding(true, class2);
+                    conditionalStyle.CellBorders.ApplyBanding(true, conditionalStyle);
                 }
             }
             if (flags.HasFirstRowLastColumn())
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.NorthEastCell, loader), loader);
+                conditionalStyle = ResolvedStyle.MergeStyles(conditionalStyle, GetTableStyleOverride(style, TableStyleOverrideValues.NorthEastCell, loader), loader);
             }
             if (flags.HasFirstRowFirstColumn())
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.NorthWestCell, loader), loader);
+                conditionalStyle = ResolvedStyle.MergeStyles(conditionalStyle, GetTableStyleOverride(style, TableStyleOverrideValues.NorthWestCell, loader), loader);
             }
             if (flags.HasLastRowLastColumn())
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.SouthEastCell, loader), loader);
+                conditionalStyle = ResolvedStyle.MergeStyles(conditionalStyle, GetTableStyleOverride(style, TableStyleOverrideValues.SouthEastCell, loader), loader);
             }
             if (flags.HasLastRowFirstColumn())
             {
-                class2 = ResolvedStyle.MergeStyles(class2, GetTableStyleOverride(style, TableStyleOverrideValues.SouthWestCell, loader), loader);
+                conditionalStyle = ResolvedStyle.MergeStyles(conditionalStyle, GetTableStyleOverride(style, TableStyleOverrideValues.SouthWestCell, loader), loader);
             }
 
             // Flags that select no override, or only one the style does not define, give no
             // conditional style.
-            if (class2 == null)
+            if (conditionalStyle == null)
             {
                 return null;
             }
 
             // The table-level first or last row and column flags get the same border banding
             // treatment as the bands. This happens only when one kind of banding is switched off.
-            if (tableFlags != null && class2.CellBorders != null)
+            if (tableFlags != null && conditionalStyle.CellBorders != null)
             {
                 if (options.IsColumnBandingSkipped && (tableFlags.HasFirstRow() || tableFlags.HasLastRow())
-                    && (class2.CellBorders.GetTop() != null || class2.CellBorders.GetBottom() != null))
+                    && (conditionalStyle.CellBorders.GetTop() != null || conditionalStyle.CellBorders.GetBottom() != null))
                 {
-                    class2.CellBorders.ApplyBanding(true, class2);
+                    conditionalStyle.CellBorders.ApplyBanding(true, conditionalStyle);
                 }
                 if (options.IsRowBandingSkipped && (tableFlags.HasFirstColumn() || tableFlags.HasLastColumn())
-                    && (class2.CellBorders.GetLeft() != null || class2.CellBorders.GetRight() != null))
+                    && (conditionalStyle.CellBorders.GetLeft() != null || conditionalStyle.CellBorders.GetRight() != null))
                 {
-                    class2.CellBorders.ApplyBanding(false, class2);
+                    conditionalStyle.CellBorders.ApplyBanding(false, conditionalStyle);
                 }
             }
 
-            class2.ConditionalFormat = flags;
-            return class2;
+            conditionalStyle.ConditionalFormat = flags;
+            return conditionalStyle;
         }
 
         public static void ApplyCellSpacing(ResolvedStyle style, TableCellSpacing spacing)
@@ -282,7 +282,7 @@ namespace App.Shapes
         [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "Impossible to reduce the complexity, this code is easy to understand.")]
         public static void ApplyCellMargins(ResolvedStyle style, TableCellMarginDefault margins, FlowDirection flowDirection)
         {
-            int num = 0;
+            int sidesRead = 0;
             Thickness margin = new Thickness(0);
 
             TableCellLeftMargin leftMargin = margins.TableCellLeftMargin;
@@ -292,7 +292,7 @@ namespace App.Shapes
                 // Both the left and right margins pass through a short cast and a division by
                 // 20, so 115 dxa gives 5.75 points.
                 margin.Left = (short)leftMargin.Width / 20.0 * ColorHelper.GetPointFactor();
-                num++;
+                sidesRead++;
             }
 
             // Start and end margins depend on direction. In right-to-left flow, start maps to the
@@ -311,7 +311,7 @@ namespace App.Shapes
                 {
                     margin.Left = width;
                 }
-                num++;
+                sidesRead++;
             }
 
             TopMargin topMargin = margins.TopMargin;
@@ -319,7 +319,7 @@ namespace App.Shapes
                 && (topMargin.Type == null || topMargin.Type.Value == TableWidthUnitValues.Dxa))
             {
                 margin.Top = ColorHelper.ParseDouble((string)topMargin.Width) / 20.0 * ColorHelper.GetPointFactor();
-                num++;
+                sidesRead++;
             }
 
             TableCellRightMargin rightMargin = margins.TableCellRightMargin;
@@ -327,7 +327,7 @@ namespace App.Shapes
                 && (rightMargin.Type == null || rightMargin.Type.Value == TableWidthValues.Dxa))
             {
                 margin.Right = (short)rightMargin.Width / 20.0 * ColorHelper.GetPointFactor();
-                num++;
+                sidesRead++;
             }
 
             EndMargin endMargin = margins.EndMargin;
@@ -343,7 +343,7 @@ namespace App.Shapes
                 {
                     margin.Right = width;
                 }
-                num++;
+                sidesRead++;
             }
 
             BottomMargin bottomMargin = margins.BottomMargin;
@@ -351,12 +351,12 @@ namespace App.Shapes
                 && (bottomMargin.Type == null || bottomMargin.Type.Value == TableWidthUnitValues.Dxa))
             {
                 margin.Bottom = ColorHelper.ParseDouble((string)bottomMargin.Width) / 20.0 * ColorHelper.GetPointFactor();
-                num++;
+                sidesRead++;
             }
 
             // The setter is added only if at least one side was read. Otherwise the cell keeps its
             // inherited margin and does not get a zero margin.
-            if (num != 0)
+            if (sidesRead != 0)
             {
                 style.Setters.Add(ElementSetter.Create<TableCell, TableCellMarginDefault>(Block.MarginProperty, margin));
             }
@@ -469,7 +469,7 @@ namespace App.Shapes
                 // the content, bottom alignment adds 12 above it, and centre adds 6 on each side.
                 // Border thicknesses are also added so that the borders do not eat into the gap.
                 val = rowStyle.CellProperties.GetRowHeight().Value - val;
-                double num = val / 2.0;
+                double halfGap = val / 2.0;
                 // Cells with no vertical alignment of their own fall back to the document-wide
                 // value. That value is cast straight to the Open XML enumeration, so both must
                 // share the same numbering.
@@ -478,10 +478,10 @@ namespace App.Shapes
                 foreach (TableCell cell in tableRow.Cells)
                 {
                     TableVerticalAlignmentValues tableVerticalAlignmentValues = defaultAlignment;
-                    ResolvedStyle class2 = cell.Style as ResolvedStyle;
-                    if (class2 != null && class2.CellProperties.GetVerticalAlignment() != null)
+                    ResolvedStyle cellStyle = cell.Style as ResolvedStyle;
+                    if (cellStyle != null && cellStyle.CellProperties.GetVerticalAlignment() != null)
                     {
-                        tableVerticalAlignmentValues = class2.CellProperties.GetVerticalAlignment().Value;
+                        tableVerticalAlignmentValues = cellStyle.CellProperties.GetVerticalAlignment().Value;
                     }
 
                     Thickness padding = cell.Padding;
@@ -497,7 +497,7 @@ namespace App.Shapes
                             break;
 
                         default:
-                            cell.Padding = new Thickness(padding.Left, padding.Top + num + borderThickness.Top, padding.Right, padding.Bottom + num + borderThickness.Bottom);
+                            cell.Padding = new Thickness(padding.Left, padding.Top + halfGap + borderThickness.Top, padding.Right, padding.Bottom + halfGap + borderThickness.Bottom);
                             break;
                     }
                 }
@@ -512,12 +512,12 @@ namespace App.Shapes
         /// </summary>
         public static ushort ParseTableLook(TableLook tableLook)
         {
-            ushort num = 0;
-            if (tableLook.Val != null && ((OpenXmlSimpleType)tableLook.Val).HasValue)
+            ushort look = 0;
+            if (tableLook.Val != null && tableLook.Val.HasValue)
             {
                 try
                 {
-                    num = Convert.ToUInt16(tableLook.Val.Value, 16);
+                    look = Convert.ToUInt16(tableLook.Val.Value, 16);
                 }
                 catch (ArgumentException)
                 {
@@ -533,30 +533,30 @@ namespace App.Shapes
             {
                 if (tableLook.FirstRow != null && tableLook.FirstRow.Value)
                 {
-                    num |= 32;
+                    look |= TableStyleOptions.ApplyFirstRow;
                 }
                 if (tableLook.LastRow != null && tableLook.LastRow.Value)
                 {
-                    num |= 64;
+                    look |= TableStyleOptions.ApplyLastRow;
                 }
                 if (tableLook.FirstColumn != null && tableLook.FirstColumn.Value)
                 {
-                    num |= 128;
+                    look |= TableStyleOptions.ApplyFirstColumn;
                 }
                 if (tableLook.LastColumn != null && tableLook.LastColumn.Value)
                 {
-                    num |= 256;
+                    look |= TableStyleOptions.ApplyLastColumn;
                 }
                 if (tableLook.NoHorizontalBand != null && tableLook.NoHorizontalBand.Value)
                 {
-                    num |= 512;
+                    look |= TableStyleOptions.DoNotApplyRowBanding;
                 }
                 if (tableLook.NoVerticalBand != null && tableLook.NoVerticalBand.Value)
                 {
-                    num |= 1024;
+                    look |= TableStyleOptions.DoNotApplyColumnBanding;
                 }
             }
-            return num;
+            return look;
         }
 
         public void ResetState()
@@ -601,12 +601,12 @@ namespace App.Shapes
                     continue;
                 }
 
-                WordTableRow tableRow2 = openXmlElement as WordTableRow;
-                if (tableRow2 != null)
+                WordTableRow wordRow = openXmlElement as WordTableRow;
+                if (wordRow != null)
                 {
                     // The previous converted row is passed in so that the row converter can link
                     // consecutive rows.
-                    tableRow = TableRowConverter.ConvertRow(tableRow2, tableRow, table.RowGroups[0].Rows, (context != null) ? context.FindAncestorOfType<Table>(true) : null, context, options, loader);
+                    tableRow = TableRowConverter.ConvertRow(wordRow, tableRow, table.RowGroups[0].Rows, (context != null) ? context.FindAncestorOfType<Table>(true) : null, context, options, loader);
                 }
             }
 
@@ -669,14 +669,14 @@ namespace App.Shapes
                     continue;
                 }
 
-                ResolvedStyle @class = new ResolvedStyle(tableStyleProperties);
+                ResolvedStyle overrideStyle = new ResolvedStyle(tableStyleProperties);
                 if (tableStyleProperties.StyleParagraphProperties != null)
                 {
-                    @class = ResolvedStyle.MergeStyles(@class, ParagraphConverter.BuildStyleFromStyleProperties(tableStyleProperties.StyleParagraphProperties, loader), loader);
+                    overrideStyle = ResolvedStyle.MergeStyles(overrideStyle, ParagraphConverter.BuildStyleFromStyleProperties(tableStyleProperties.StyleParagraphProperties, loader), loader);
                 }
                 if (tableStyleProperties.RunPropertiesBaseStyle != null)
                 {
-                    @class = ResolvedStyle.MergeStyles(@class, RunConverter.CreateDefaultRunStyle(tableStyleProperties.RunPropertiesBaseStyle, loader), loader);
+                    overrideStyle = ResolvedStyle.MergeStyles(overrideStyle, RunConverter.CreateDefaultRunStyle(tableStyleProperties.RunPropertiesBaseStyle, loader), loader);
                 }
                 if (tableStyleProperties.TableStyleConditionalFormattingTableProperties != null)
                 {
@@ -684,39 +684,39 @@ namespace App.Shapes
                     FlowDirection flowDirection = loader.GetPageSettings().GetFlowDirection();
                     if (tableStyleConditionalFormattingTableProperties.Shading != null)
                     {
-                        @class.ApplyShading(tableStyleConditionalFormattingTableProperties.Shading, loader);
+                        overrideStyle.ApplyShading(tableStyleConditionalFormattingTableProperties.Shading, loader);
                     }
                     if (tableStyleConditionalFormattingTableProperties.TableBorders != null)
                     {
-                        @class.ApplyTableBorders(tableStyleConditionalFormattingTableProperties.TableBorders, flowDirection, loader);
+                        overrideStyle.ApplyTableBorders(tableStyleConditionalFormattingTableProperties.TableBorders, flowDirection, loader);
                     }
                     if (tableStyleConditionalFormattingTableProperties.TableCellMarginDefault != null)
                     {
-                        ApplyCellMargins(@class, tableStyleConditionalFormattingTableProperties.TableCellMarginDefault, flowDirection);
+                        ApplyCellMargins(overrideStyle, tableStyleConditionalFormattingTableProperties.TableCellMarginDefault, flowDirection);
                     }
                     if (tableStyleConditionalFormattingTableProperties.TableCellSpacing != null)
                     {
-                        ApplyCellSpacing(@class, tableStyleConditionalFormattingTableProperties.TableCellSpacing);
+                        ApplyCellSpacing(overrideStyle, tableStyleConditionalFormattingTableProperties.TableCellSpacing);
                     }
                     if (tableStyleConditionalFormattingTableProperties.TableIndentation != null)
                     {
-                        ApplyTableIndentation(@class, tableStyleConditionalFormattingTableProperties.TableIndentation, flowDirection);
+                        ApplyTableIndentation(overrideStyle, tableStyleConditionalFormattingTableProperties.TableIndentation, flowDirection);
                     }
                     if (tableStyleConditionalFormattingTableProperties.TableJustification != null)
                     {
-                        ApplyTableJustification(@class, tableStyleConditionalFormattingTableProperties.TableJustification);
+                        ApplyTableJustification(overrideStyle, tableStyleConditionalFormattingTableProperties.TableJustification);
                     }
                 }
                 if (tableStyleProperties.TableStyleConditionalFormattingTableRowProperties != null)
                 {
-                    @class = ResolvedStyle.MergeStyles(@class, TableRowConverter.BuildConditionalRowStyle(tableStyleProperties.TableStyleConditionalFormattingTableRowProperties), loader);
+                    overrideStyle = ResolvedStyle.MergeStyles(overrideStyle, TableRowConverter.BuildConditionalRowStyle(tableStyleProperties.TableStyleConditionalFormattingTableRowProperties), loader);
                 }
                 if (tableStyleProperties.TableStyleConditionalFormattingTableCellProperties != null)
                 {
-                    @class = ResolvedStyle.MergeStyles(@class, TableCellConverter.BuildConditionalCellStyle(tableStyleProperties.TableStyleConditionalFormattingTableCellProperties, loader), loader);
+                    overrideStyle = ResolvedStyle.MergeStyles(overrideStyle, TableCellConverter.BuildConditionalCellStyle(tableStyleProperties.TableStyleConditionalFormattingTableCellProperties, loader), loader);
                 }
-                @class.StyleType = StyleValues.Table;
-                return @class;
+                overrideStyle.StyleType = StyleValues.Table;
+                return overrideStyle;
             }
             return null;
         }
@@ -730,16 +730,16 @@ namespace App.Shapes
             for (int i = 0; i < table.RowGroups[0].Rows.Count; i++)
             {
                 TableRow tableRow = table.RowGroups[0].Rows[i];
-                for (int num = 0; num < tableRow.Cells.Count; num++)
+                for (int column = 0; column < tableRow.Cells.Count; column++)
                 {
-                    TableCell tableCell = tableRow.Cells[num];
-                    ResolvedStyle @class = tableCell.Style as ResolvedStyle;
-                    if (@class == null)
+                    TableCell tableCell = tableRow.Cells[column];
+                    ResolvedStyle cellStyle = tableCell.Style as ResolvedStyle;
+                    if (cellStyle == null)
                     {
                         continue;
                     }
 
-                    TableCellProperties tableCellProperties = @class.WordStyle as TableCellProperties;
+                    TableCellProperties tableCellProperties = cellStyle.WordStyle as TableCellProperties;
                     if (tableCellProperties == null || tableCellProperties.VerticalMerge == null
                         || tableCellProperties.VerticalMerge.Val == null
                         || tableCellProperties.VerticalMerge.Val.Value != MergedCellValues.Restart)
@@ -757,26 +757,26 @@ namespace App.Shapes
                     // A mark with no value counts as a continuation.
                     for (; nextRow < table.RowGroups[0].Rows.Count; nextRow++)
                     {
-                        TableRow tableRow2 = table.RowGroups[0].Rows[nextRow];
-                        if (num >= tableRow2.Cells.Count)
+                        TableRow nextTableRow = table.RowGroups[0].Rows[nextRow];
+                        if (column >= nextTableRow.Cells.Count)
                         {
                             break;
                         }
-                        TableCell tableCell3 = tableRow2.Cells[num];
-                        @class = tableCell3.Style as ResolvedStyle;
-                        if (@class == null)
+                        TableCell nextCell = nextTableRow.Cells[column];
+                        cellStyle = nextCell.Style as ResolvedStyle;
+                        if (cellStyle == null)
                         {
                             break;
                         }
-                        TableCellProperties tableCellProperties2 = @class.WordStyle as TableCellProperties;
-                        if (tableCellProperties2 == null || tableCellProperties2.VerticalMerge == null
-                            || (tableCellProperties2.VerticalMerge.Val != null && tableCellProperties2.VerticalMerge.Val.Value == MergedCellValues.Restart))
+                        TableCellProperties nextCellProperties = cellStyle.WordStyle as TableCellProperties;
+                        if (nextCellProperties == null || nextCellProperties.VerticalMerge == null
+                            || (nextCellProperties.VerticalMerge.Val != null && nextCellProperties.VerticalMerge.Val.Value == MergedCellValues.Restart))
                         {
                             break;
                         }
                         span++;
-                        lastMergedCell = tableCell3;
-                        list.Add(new ListHelpers.Pair<TableRow, TableCell>(tableRow2, tableCell3));
+                        lastMergedCell = nextCell;
+                        list.Add(new ListHelpers.Pair<TableRow, TableCell>(nextTableRow, nextCell));
                     }
 
                     if (span > 0)
@@ -802,8 +802,8 @@ namespace App.Shapes
                             && firstCell.BorderThickness.Bottom == 0.0
                             && lastMergedCell.BorderThickness.Bottom != 0.0)
                         {
-                            Thickness borderThickness4 = firstCell.BorderThickness;
-                            firstCell.BorderThickness = new Thickness(borderThickness4.Left, borderThickness4.Top, borderThickness4.Right, lastMergedCell.BorderThickness.Bottom);
+                            Thickness firstBorderThickness = firstCell.BorderThickness;
+                            firstCell.BorderThickness = new Thickness(firstBorderThickness.Left, firstBorderThickness.Top, firstBorderThickness.Right, lastMergedCell.BorderThickness.Bottom);
                         }
                     }
                 }
