@@ -243,12 +243,12 @@ namespace App.Documents
 
          if (index == null || index.Value < 0)
          {
-            return new int?();
+            return null;
          }
 
          // The evaluator result is cast to int, which drops the fraction toward zero, e.g. 12.7
          // gives 12 and -3.9 gives -3.
-         return new int?((int)formulaEvaluator.EvaluateCell(index.Value));
+         return (int)formulaEvaluator.EvaluateCell(index.Value);
       }
 
       /// <summary>
@@ -260,7 +260,7 @@ namespace App.Documents
          //  end of input reached?
          if (position >= path.Length)
          {
-            return new int?();
+            return null;
          }
 
          //  Setup substring
@@ -288,10 +288,10 @@ namespace App.Documents
             // before it reads.
             position += size - 1;
 
-            return new int?(value);
+            return value;
          }
 
-         return new int?();
+         return null;
       }
 
       /// <summary>
@@ -316,13 +316,13 @@ namespace App.Documents
             //  ignore white spaces
             if (!char.IsWhiteSpace(current))
             {
-               return new char?(current);
+               return current;
             }
 
             index--;
          }
 
-         return new char?();
+         return null;
       }
 
       /// <summary>
@@ -333,7 +333,7 @@ namespace App.Documents
       {
          if (position >= path.Length)
          {
-            return new char?('\0');
+            return '\0';
          }
 
          //	increment current position
@@ -348,14 +348,14 @@ namespace App.Documents
             //  whitespace?
             if (!char.IsWhiteSpace(current))
             {
-               return new char?(current);
+               return current;
             }
 
             //  go to next char
             position++;
          }
 
-         return new char?('\0');
+         return '\0';
       }
       #endregion
    }

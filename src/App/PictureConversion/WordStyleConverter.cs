@@ -30,7 +30,7 @@ namespace App.PictureConversion
             System.Windows.Media.Brush brush = null;
             System.Windows.Media.Color mediaColor = new System.Windows.Media.Color();
             // if value is auto, replace the foreground setter with a local one
-            if ((object)color.Val != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)color.Val).HasValue && string.CompareOrdinal(color.Val.Value, DisplayStrings.DefaultName) == 0)
+            if ((object)color.Val != null && color.Val.HasValue && string.CompareOrdinal(color.Val.Value, DisplayStrings.DefaultName) == 0)
             {
                 style.RemoveSetter(
                     style.FindSetter(System.Windows.Documents.TextElement.ForegroundProperty),
@@ -49,7 +49,7 @@ namespace App.PictureConversion
             bool isThemeColor = false;
             // Only the first scheme entry whose name maps to the requested theme colour is used.
             // If it has no RGB value, the search stops and the literal Val below is used instead.
-            if ((object)color.ThemeColor != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)color.ThemeColor).HasValue)
+            if ((object)color.ThemeColor != null && color.ThemeColor.HasValue)
             {
                 var themePart = loader.GetWordDocument().MainDocumentPart.ThemePart;
                 if ((object)themePart != null && (object)themePart.Theme != null && (object)themePart.Theme.ThemeElements != null && (object)themePart.Theme.ThemeElements.ColorScheme != null)
@@ -61,7 +61,7 @@ namespace App.PictureConversion
                     {
                         if (type != null && ParseThemeColor(type.LocalName) == themeColor)
                         {
-                            if (type.RgbColorModelHex == null || type.RgbColorModelHex.Val == null || !((DocumentFormat.OpenXml.OpenXmlSimpleType)type.RgbColorModelHex.Val).HasValue)
+                            if (type.RgbColorModelHex == null || type.RgbColorModelHex.Val == null || !type.RgbColorModelHex.Val.HasValue)
                             {
                                 break;
                             }
@@ -80,7 +80,7 @@ namespace App.PictureConversion
             // the style is left unchanged; no setter is added.
             if (!isThemeColor)
             {
-                if ((object)color.Val == null || !((DocumentFormat.OpenXml.OpenXmlSimpleType)color.Val).HasValue)
+                if ((object)color.Val == null || !color.Val.HasValue)
                 {
                     return new System.Windows.Media.SolidColorBrush(mediaColor);
                 }
@@ -109,7 +109,7 @@ namespace App.PictureConversion
             DocumentFormat.OpenXml.Drawing.SystemColor systemColor = null;
             System.Windows.Media.Color fillColor = new System.Windows.Media.Color();
 
-            if ((object)shading.ThemeFill != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)shading.ThemeFill).HasValue)
+            if ((object)shading.ThemeFill != null && shading.ThemeFill.HasValue)
             {
                 var fillThemePart = loader.GetWordDocument().MainDocumentPart.ThemePart;
                 if ((object)fillThemePart != null && (object)fillThemePart.Theme != null && (object)fillThemePart.Theme.ThemeElements != null && (object)fillThemePart.Theme.ThemeElements.ColorScheme != null)
@@ -119,7 +119,7 @@ namespace App.PictureConversion
                     {
                         if (schemeColor != null && ParseThemeColor(schemeColor.LocalName) == themeFill)
                         {
-                            if (schemeColor.RgbColorModelHex != null && schemeColor.RgbColorModelHex.Val != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)schemeColor.RgbColorModelHex.Val).HasValue)
+                            if (schemeColor.RgbColorModelHex != null && schemeColor.RgbColorModelHex.Val != null && schemeColor.RgbColorModelHex.Val.HasValue)
                             {
                                 // Theme colors represented with system color are not adjusted using Shade or Tint attributes
                                 hasFill = true;
@@ -143,7 +143,7 @@ namespace App.PictureConversion
 
             // A theme fill with an RGB value takes precedence over the Fill attribute. The
             // attribute is only read when the theme gave nothing.
-            if (!hasFill && (object)shading.Fill != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)shading.Fill).HasValue)
+            if (!hasFill && (object)shading.Fill != null && shading.Fill.HasValue)
             {
                 // A literal colour is parsed directly. The default name falls back to the theme's
                 // system colour, and if there is none, no fill is set.
@@ -165,7 +165,7 @@ namespace App.PictureConversion
             systemColor = null;
             bool hasColor = false;
             System.Windows.Media.Color patternColor = new System.Windows.Media.Color();
-            if ((object)shading.ThemeColor != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)shading.ThemeColor).HasValue)
+            if ((object)shading.ThemeColor != null && shading.ThemeColor.HasValue)
             {
                 var colorThemePart = loader.GetWordDocument().MainDocumentPart.ThemePart;
                 if ((object)colorThemePart != null && (object)colorThemePart.Theme != null && (object)colorThemePart.Theme.ThemeElements != null && (object)colorThemePart.Theme.ThemeElements.ColorScheme != null)
@@ -175,7 +175,7 @@ namespace App.PictureConversion
                     {
                         if (schemeColor != null && ParseThemeColor(schemeColor.LocalName) == themeColor)
                         {
-                            if (schemeColor.RgbColorModelHex != null && schemeColor.RgbColorModelHex.Val != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)schemeColor.RgbColorModelHex.Val).HasValue)
+                            if (schemeColor.RgbColorModelHex != null && schemeColor.RgbColorModelHex.Val != null && schemeColor.RgbColorModelHex.Val.HasValue)
                             {
                                 // Theme colors represented with system color are not adjusted using Shade or Tint attributes
                                 hasColor = true;
@@ -194,7 +194,7 @@ namespace App.PictureConversion
                 }
             }
 
-            if (!hasColor && (object)shading.Color != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)shading.Color).HasValue)
+            if (!hasColor && (object)shading.Color != null && shading.Color.HasValue)
             {
                 if (string.CompareOrdinal(shading.Color.Value, DisplayStrings.DefaultName) != 0)
                 {
@@ -210,7 +210,7 @@ namespace App.PictureConversion
             // With an explicit pattern, only Clear/Nil (the fill) and Solid (the pattern colour)
             // produce a brush. All striped, cross and percentage patterns add no background at
             // all.
-            if ((object)shading.Val != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)shading.Val).HasValue)
+            if ((object)shading.Val != null && shading.Val.HasValue)
             {
                 System.Windows.Media.Brush brush = null;
                 switch (shading.Val.Value)
@@ -293,7 +293,7 @@ namespace App.PictureConversion
 
             // Setting alpha to 255 here is overwritten by every named case. For None or an
             // unlisted value, hasColor stays false and the style is not touched.
-            if (highlight.Val != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)highlight.Val).HasValue)
+            if (highlight.Val != null && highlight.Val.HasValue)
             {
                 color.A = 255;
                 switch (highlight.Val.Value)
@@ -442,7 +442,7 @@ namespace App.PictureConversion
                     {
                         if (type != null && ParseThemeColor(type.LocalName) == themeColor.Value)
                         {
-                            if (type.RgbColorModelHex == null || type.RgbColorModelHex.Val == null || !((DocumentFormat.OpenXml.OpenXmlSimpleType)type.RgbColorModelHex.Val).HasValue)
+                            if (type.RgbColorModelHex == null || type.RgbColorModelHex.Val == null || !type.RgbColorModelHex.Val.HasValue)
                             {
                                 break;
                             }
@@ -488,7 +488,7 @@ namespace App.PictureConversion
         {
             System.Windows.Media.Color result = ColorHelper.ParseColor(rgb.Value);
 
-            if ((object)shade != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)shade).HasValue)
+            if ((object)shade != null && shade.HasValue)
             {
                 // The shade is a hex byte scaled to 0..1. For example "BF" is 191, so the factor
                 // is 191 / 255 ≈ 0.749, and a lightness of 0.6 becomes about 0.45. Text that is
@@ -500,7 +500,7 @@ namespace App.PictureConversion
                 result = ColorHelper.FromHsl(shadeHsl);
             }
 
-            if ((object)tint != null && ((DocumentFormat.OpenXml.OpenXmlSimpleType)tint).HasValue)
+            if ((object)tint != null && tint.HasValue)
             {
                 // The tint uses the same byte scaling as the shade, but it moves lightness toward
                 // 1. For example "99" is 153, giving a factor of 0.6, so a lightness of 0.5

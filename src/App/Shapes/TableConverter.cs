@@ -646,7 +646,7 @@ namespace App.Shapes
                 }
 
                 TableColumn tableColumn = new TableColumn();
-                if (gridColumn.Width != null && ((OpenXmlSimpleType)gridColumn.Width).HasValue)
+                if (gridColumn.Width != null && gridColumn.Width.HasValue)
                 {
                     tableColumn.Width = new GridLength(ColorHelper.ParseDouble(gridColumn.Width.Value) / 20.0 * ColorHelper.GetPointFactor());
                 }
