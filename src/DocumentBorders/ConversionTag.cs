@@ -29,10 +29,10 @@ namespace DocumentBorders
         public static void AttachPayload(FrameworkContentElement control, object context)
         {
             // An existing tag is reused, and only its payload is replaced.
-            ConversionTag li = control.Tag as ConversionTag;
-            if (li != null)
+            ConversionTag existing = control.Tag as ConversionTag;
+            if (existing != null)
             {
-                li.SetPayload(context);
+                existing.SetPayload(context);
             }
             else
             {
@@ -45,14 +45,14 @@ namespace DocumentBorders
 
         public static object ReadPayload(FrameworkContentElement control)
         {
-            ConversionTag li = control.Tag as ConversionTag;
+            ConversionTag existing = control.Tag as ConversionTag;
             // Returns null both when no tag was attached and when the stored payload is null.
-            if (li == null)
+            if (existing == null)
             {
                 return null;
             }
 
-            return li.GetPayload();
+            return existing.GetPayload();
         }
     }
     #endregion

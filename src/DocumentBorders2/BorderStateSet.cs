@@ -26,8 +26,8 @@ namespace DocumentBorders2
         private BorderSpec previousRight;
         private BorderSpec bottom;
         private BorderSpec previousBottom;
-        private BorderSpec source;
-        private BorderSpec extra;
+        private BorderSpec insideHorizontal;
+        private BorderSpec insideVertical;
         public BorderStateSet()
 		{
         }
@@ -100,19 +100,19 @@ namespace DocumentBorders2
         /// <summary>
         /// Holds the inside horizontal border; only ApplyTableBorders sets it.
         /// </summary>
-        public BorderSpec Source
+        public BorderSpec InsideHorizontal
 		{
-            get { return source; }
-            private set { source = value; }
+            get { return insideHorizontal; }
+            private set { insideHorizontal = value; }
         }
          
         /// <summary>
         /// Holds the inside vertical border; only ApplyTableBorders sets it.
         /// </summary>
-        public BorderSpec Extra
+        public BorderSpec InsideVertical
 		{
-            get { return this.extra; }
-            private set { this.extra = value; }
+            get { return this.insideVertical; }
+            private set { this.insideVertical = value; }
         }
 
 		/// <summary>
@@ -183,12 +183,12 @@ namespace DocumentBorders2
             // The inside borders are stored without touching thickness, padding or brush.
             if (tableBorders.InsideHorizontalBorder != null)
             {
-                state.Source = BorderSpec.Parse(tableBorders.InsideHorizontalBorder, loader);
+                state.InsideHorizontal = BorderSpec.Parse(tableBorders.InsideHorizontalBorder, loader);
             }
 
             if (tableBorders.InsideVerticalBorder != null)
             {
-                state.Extra = BorderSpec.Parse(tableBorders.InsideVerticalBorder, loader);
+                state.InsideVertical = BorderSpec.Parse(tableBorders.InsideVerticalBorder, loader);
             }
 
             if (tableBorders.StartBorder != null)
@@ -349,8 +349,8 @@ namespace DocumentBorders2
             result.previousRight = this.previousRight;
             result.bottom = this.bottom;
             result.previousBottom = this.previousBottom;
-            result.source = source;
-            result.extra = this.extra;
+            result.insideHorizontal = insideHorizontal;
+            result.insideVertical = this.insideVertical;
 			return result;
 		}
 

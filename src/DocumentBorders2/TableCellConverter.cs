@@ -432,11 +432,11 @@ namespace DocumentBorders2
 							brush = borders.PreviousLeft.Brush;
 						}
 
-						if (cellSpacing != null && !BorderSpec.IsAbsentOrVisible(borders.Extra))
+						if (cellSpacing != null && !BorderSpec.IsAbsentOrVisible(borders.InsideVertical))
 						{
-							thickness.Right = borders.Extra.Width;
+							thickness.Right = borders.InsideVertical.Width;
 							if (brush == null)
-								brush = borders.Extra.Brush;
+								brush = borders.InsideVertical.Brush;
 						}
 					}
 					else if (isLastCell)
@@ -450,22 +450,22 @@ namespace DocumentBorders2
 						// The last cell takes the inner vertical border on its near side only when
 						// spacing is set or the previous cell drew no right edge. This avoids a
 						// doubled line.
-						if ((cellSpacing != null || previousCell.BorderThickness.Right == 0.0) && !BorderSpec.IsAbsentOrVisible(borders.Extra))
+						if ((cellSpacing != null || previousCell.BorderThickness.Right == 0.0) && !BorderSpec.IsAbsentOrVisible(borders.InsideVertical))
 						{
-							thickness.Left = borders.Extra.Width;
+							thickness.Left = borders.InsideVertical.Width;
 							if (brush == null)
-								brush = borders.Extra.Brush;
+								brush = borders.InsideVertical.Brush;
 						}
 					}
 					else
 					{
-						if (!BorderSpec.IsAbsentOrVisible(borders.Extra))
+						if (!BorderSpec.IsAbsentOrVisible(borders.InsideVertical))
 						{
-							thickness.Left = borders.Extra.Width;
-							brush = borders.Extra.Brush;
+							thickness.Left = borders.InsideVertical.Width;
+							brush = borders.InsideVertical.Brush;
 
 							if (cellSpacing != null)
-								thickness.Right = borders.Extra.Width;
+								thickness.Right = borders.InsideVertical.Width;
 						}
 					}
 				}
@@ -479,11 +479,11 @@ namespace DocumentBorders2
 							brush = borders.PreviousRight.Brush;
 						}
 
-						if (cellSpacing != null && !BorderSpec.IsAbsentOrVisible(borders.Extra))
+						if (cellSpacing != null && !BorderSpec.IsAbsentOrVisible(borders.InsideVertical))
 						{
-							thickness.Left = borders.Extra.Width;
+							thickness.Left = borders.InsideVertical.Width;
 							if (brush == null)
-								brush = borders.Extra.Brush;
+								brush = borders.InsideVertical.Brush;
 						}
 					}
 					else if (isLastCell)
@@ -494,22 +494,22 @@ namespace DocumentBorders2
 							brush = borders.PreviousLeft.Brush;
 						}
 
-						if ((cellSpacing != null || previousCell.BorderThickness.Left == 0.0) && !BorderSpec.IsAbsentOrVisible(borders.Extra))
+						if ((cellSpacing != null || previousCell.BorderThickness.Left == 0.0) && !BorderSpec.IsAbsentOrVisible(borders.InsideVertical))
 						{
-							thickness.Right = borders.Extra.Width;
+							thickness.Right = borders.InsideVertical.Width;
 							if (brush == null)
-								brush = borders.Extra.Brush;
+								brush = borders.InsideVertical.Brush;
 						}
 					}
 					else
 					{
-						if (!BorderSpec.IsAbsentOrVisible(borders.Extra))
+						if (!BorderSpec.IsAbsentOrVisible(borders.InsideVertical))
 						{
-							thickness.Right = borders.Extra.Width;
-							brush = borders.Extra.Brush;
+							thickness.Right = borders.InsideVertical.Width;
+							brush = borders.InsideVertical.Brush;
 
 							if (cellSpacing != null)
-								thickness.Left = borders.Extra.Width;
+								thickness.Left = borders.InsideVertical.Width;
 						}
 					}
 				}
@@ -524,11 +524,11 @@ namespace DocumentBorders2
 						brush = borders.PreviousTop.Brush;
 					}
 
-					if (cellSpacing != null && !BorderSpec.IsAbsentOrVisible(borders.Source))
+					if (cellSpacing != null && !BorderSpec.IsAbsentOrVisible(borders.InsideHorizontal))
 					{
-						thickness.Bottom = borders.Source.Width;
+						thickness.Bottom = borders.InsideHorizontal.Width;
 						if (brush == null)
-							brush = borders.Source.Brush;
+							brush = borders.InsideHorizontal.Brush;
 					}
 
 					// A table of one row takes the outer bottom border here too.
@@ -551,10 +551,10 @@ namespace DocumentBorders2
 					}
 					else
 					{
-						if (!BorderSpec.IsAbsentOrVisible(borders.Source))
+						if (!BorderSpec.IsAbsentOrVisible(borders.InsideHorizontal))
 						{
-							thickness.Bottom = borders.Source.Width;
-							brush = borders.Source.Brush;
+							thickness.Bottom = borders.InsideHorizontal.Width;
+							brush = borders.InsideHorizontal.Brush;
 						}
 					}
 
@@ -563,11 +563,11 @@ namespace DocumentBorders2
 					// The inner horizontal border is drawn on top only when spacing is set or the
 					// cell above drew no bottom edge. If no cell is found above, no top border is
 					// drawn unless spacing is set.
-					if ((cellSpacing != null || (cellAbove != null && cellAbove.BorderThickness.Bottom == 0.0)) && !BorderSpec.IsAbsentOrVisible(borders.Source))
+					if ((cellSpacing != null || (cellAbove != null && cellAbove.BorderThickness.Bottom == 0.0)) && !BorderSpec.IsAbsentOrVisible(borders.InsideHorizontal))
 					{
-						thickness.Top = borders.Source.Width;
+						thickness.Top = borders.InsideHorizontal.Width;
 						if (brush == null)
-							brush = borders.Source.Brush;
+							brush = borders.InsideHorizontal.Brush;
 					}
 				}
 
@@ -683,15 +683,15 @@ namespace DocumentBorders2
 							}
 						}
 					}
-					else if (tableBorders != null && ownBorder == null && BorderSpec.IsAbsentOrVisible(neighbourBorder) && !BorderSpec.IsAbsentOrVisible(tableBorders.Extra))
+					else if (tableBorders != null && ownBorder == null && BorderSpec.IsAbsentOrVisible(neighbourBorder) && !BorderSpec.IsAbsentOrVisible(tableBorders.InsideVertical))
 					{
 						if (flowDirection == FlowDirection.LeftToRight)
 						{
-							cellBorders.SetLeft(tableBorders.Extra);
+							cellBorders.SetLeft(tableBorders.InsideVertical);
 						}
 						else
 						{
-							cellBorders.SetRight(tableBorders.Extra);
+							cellBorders.SetRight(tableBorders.InsideVertical);
 						}
 
 						cellBorders.AddBorderSetters(cellStyle);
@@ -770,7 +770,7 @@ namespace DocumentBorders2
 								cellBorders.SetTop(null);
 								cellBorders.AddBorderSetters(cellStyle);
 
-								if (tableBorders != null && !BorderSpec.IsAbsentOrVisible(tableBorders.Source))
+								if (tableBorders != null && !BorderSpec.IsAbsentOrVisible(tableBorders.InsideHorizontal))
 								{
 									// When this cell drops its top edge and spans several columns,
 									// the table's inner horizontal border is pushed onto the
@@ -779,9 +779,9 @@ namespace DocumentBorders2
 								}
 							}
 						}
-						else if (cellBorders.GetTop() == null && BorderSpec.IsAbsentOrVisible(neighbourStyle.CellBorders.GetBottom()) && tableBorders != null && !BorderSpec.IsAbsentOrVisible(tableBorders.Source))
+						else if (cellBorders.GetTop() == null && BorderSpec.IsAbsentOrVisible(neighbourStyle.CellBorders.GetBottom()) && tableBorders != null && !BorderSpec.IsAbsentOrVisible(tableBorders.InsideHorizontal))
 						{
-							cellBorders.SetTop(tableBorders.Source);
+							cellBorders.SetTop(tableBorders.InsideHorizontal);
 							cellBorders.AddBorderSetters(cellStyle);
 						}
 					}
@@ -859,12 +859,12 @@ namespace DocumentBorders2
 				if (cellStyle == null || cellStyle.CellBorders == null || cellStyle.CellBorders.GetBottom() != null)
 					continue;
 
-				cell.BorderThickness = new Thickness(cell.BorderThickness.Left, cell.BorderThickness.Top, cell.BorderThickness.Right, borders.Source.Width);
+				cell.BorderThickness = new Thickness(cell.BorderThickness.Left, cell.BorderThickness.Top, cell.BorderThickness.Right, borders.InsideHorizontal.Width);
 				// An existing brush on the cell is kept. Only a missing brush is filled from the
 				// table's inner border.
 				if (cell.BorderBrush == null)
 				{
-					cell.BorderBrush = borders.Source.Brush;
+					cell.BorderBrush = borders.InsideHorizontal.Brush;
 				}
 			}
 		}
