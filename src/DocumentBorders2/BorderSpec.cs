@@ -123,7 +123,7 @@ namespace DocumentBorders2
             {
                 // The default-name value is passed to ParseColor as null, so ParseColor decides
                 // what automatic colour becomes.
-                color = string.CompareOrdinal(border.Color.Value, DisplayStrings.DefaultName) != 0
+                color = string.CompareOrdinal(border.Color.Value, DisplayStrings.AutoColor) != 0
                     ? ColorHelper.ParseColor(border.Color.Value)
                     : ColorHelper.ParseColor(null);
                 hasColor = true;

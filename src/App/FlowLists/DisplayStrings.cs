@@ -5,6 +5,6 @@ namespace App.FlowLists
         /// <summary>
         /// Word's automatic colour value.
         /// </summary>
-        public static string DefaultName { get { return "auto"; } }
+        public static string AutoColor { get { return "auto"; } }
     } // DisplayStrings
 }  //  App.FlowLists

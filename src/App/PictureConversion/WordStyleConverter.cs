@@ -30,7 +30,7 @@ namespace App.PictureConversion
             System.Windows.Media.Brush brush = null;
             System.Windows.Media.Color mediaColor = new System.Windows.Media.Color();
             // if value is auto, replace the foreground setter with a local one
-            if ((object)color.Val != null && color.Val.HasValue && string.CompareOrdinal(color.Val.Value, DisplayStrings.DefaultName) == 0)
+            if ((object)color.Val != null && color.Val.HasValue && string.CompareOrdinal(color.Val.Value, DisplayStrings.AutoColor) == 0)
             {
                 style.RemoveSetter(
                     style.FindSetter(System.Windows.Documents.TextElement.ForegroundProperty),
@@ -147,7 +147,7 @@ namespace App.PictureConversion
             {
                 // A literal colour is parsed directly. The default name falls back to the theme's
                 // system colour, and if there is none, no fill is set.
-                if (string.CompareOrdinal(shading.Fill.Value, DisplayStrings.DefaultName) != 0)
+                if (string.CompareOrdinal(shading.Fill.Value, DisplayStrings.AutoColor) != 0)
                 {
                     fillColor = ColorHelper.ParseColor(shading.Fill.Value);
                     hasFill = true;
@@ -196,7 +196,7 @@ namespace App.PictureConversion
 
             if (!hasColor && (object)shading.Color != null && shading.Color.HasValue)
             {
-                if (string.CompareOrdinal(shading.Color.Value, DisplayStrings.DefaultName) != 0)
+                if (string.CompareOrdinal(shading.Color.Value, DisplayStrings.AutoColor) != 0)
                 {
                     patternColor = ColorHelper.ParseColor(shading.Color.Value);
                     hasColor = true;
@@ -414,7 +414,7 @@ namespace App.PictureConversion
             // The default colour name ignores any theme colour and returns an opaque copy of the
             // default brush's RGB value. FromRgb forces alpha to 255, and black is used when no
             // default brush is given.
-            if ((object)color != null && string.CompareOrdinal(color, DisplayStrings.DefaultName) == 0)
+            if ((object)color != null && string.CompareOrdinal(color, DisplayStrings.AutoColor) == 0)
             {
                 if ((object)defaultBrush != null)
                 {

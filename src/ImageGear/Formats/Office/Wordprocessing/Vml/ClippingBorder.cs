@@ -60,7 +60,7 @@ namespace ImageGear.Formats.Office.Wordprocessing.Vml
             base.OnRender(dc);
         }
 
-        protected void ApplyClip()
+        private void ApplyClip()
         {
             if (Child != null)
             {
