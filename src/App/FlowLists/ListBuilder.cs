@@ -15,9 +15,9 @@ namespace App.FlowLists
     {
         /// <summary>
         /// Static, so the style name set here is shared by every ListBuilder instance and survives
-        /// until Reset or SetItemText changes it.
+        /// until Reset or SetListParagraphStyleId changes it.
         /// </summary>
-        private static string itemText;
+        private static string listParagraphStyleId;
 
         /// <summary>
         /// Holds the parent list of paragraphs in case of multiple level list across multiple paragraphs.
@@ -54,22 +54,18 @@ namespace App.FlowLists
             private List list;
             private double width;
 
-            [System.Runtime.CompilerServices.SpecialName]
             public List GetList() {
                 return this.list;
             }
 
-            [System.Runtime.CompilerServices.SpecialName]
             public void SetList(List list) {
                 this.list = list;
             }
 
-            [System.Runtime.CompilerServices.SpecialName]
             public double GetWidth() {
                 return width;
             }
 
-            [System.Runtime.CompilerServices.SpecialName]
             public void SetWidth(double value) {
                 width = value;
             }
@@ -81,24 +77,22 @@ namespace App.FlowLists
         /// <summary>
         /// Gets the name of the style merged into the style of every list paragraph.
         /// </summary>
-        [System.Runtime.CompilerServices.SpecialName]
-        public static string GetItemText() {
-            return itemText;
+        public static string GetListParagraphStyleId() {
+            return listParagraphStyleId;
         }
 
         /// <summary>
         /// Sets the name of the style merged into the style of every list paragraph.
         /// </summary>
-        [System.Runtime.CompilerServices.SpecialName]
-        public static void SetItemText(string value) {
-            ListBuilder.itemText = value;
+        public static void SetListParagraphStyleId(string value) {
+            ListBuilder.listParagraphStyleId = value;
         }
 
         /// <summary>
         /// Clears the list structure.
         /// </summary>
         public void Reset() {
-            SetItemText(null);
+            SetListParagraphStyleId(null);
             listsByNumbering.Clear();
             markerLayout.Reset();
             currentNumberId = -1;
@@ -145,9 +139,9 @@ namespace App.FlowLists
             ResolvedStyle listStyle = style;
             // When a list paragraph style name is set, it is merged first so that the level style
             // merged later takes precedence over it.
-            if (GetItemText() != null)
+            if (GetListParagraphStyleId() != null)
             {
-                listStyle = ResolvedStyle.MergeStyles(listStyle, loader.GetStyle(GetItemText()), loader);
+                listStyle = ResolvedStyle.MergeStyles(listStyle, loader.GetStyle(GetListParagraphStyleId()), loader);
             }
 
             if (listsByNumbering.ContainsKey(style.Numbering.NumberId) == false)

@@ -108,7 +108,6 @@ namespace App.FlowLists
         /// <summary>
         /// Sets the size of the area where the document will be presented.
         /// </summary>
-        [System.Runtime.CompilerServices.SpecialName]
         public void SetViewport(Size size)
         {
             // An empty size is ignored so the last valid viewport stays in use.

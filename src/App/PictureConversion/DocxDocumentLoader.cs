@@ -545,7 +545,7 @@ namespace App.PictureConversion
                            TableConverter.SetCurrentStyleName(style.StyleId.Value);
                            break;
                         case StyleValues.Numbering:
-                           ListBuilder.SetItemText(style.StyleId.Value);
+                           ListBuilder.SetListParagraphStyleId(style.StyleId.Value);
                            break;
                         case StyleValues.Character:
                            RunConverter.SetCurrentStyleId(style.StyleId.Value);

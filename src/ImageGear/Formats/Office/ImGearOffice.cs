@@ -46,7 +46,7 @@ namespace ImageGear.Formats.Office
                             Thread.Sleep(1);
                         }
                         Dispatcher dispatcher = Dispatcher.FromThread(_thread);
-					    bool isInitialized = false;
+					    bool keepWaiting = false;
 					    int iCount = 0;
 					    // Post a no-op through the dispatcher and wait for it to answer true,
 					    // which shows its message loop is pumping. The loop gives up after 100
@@ -55,10 +55,10 @@ namespace ImageGear.Formats.Office
 					    {
 						    bool? result = dispatcher.Invoke(DispatcherPriority.Normal, new Func<bool?>(() => true)) as bool?;
 						    iCount++;
-						    isInitialized = result != true && iCount < 100;
-						    if (isInitialized)
+						    keepWaiting = result != true && iCount < 100;
+						    if (keepWaiting)
 							    System.Threading.Thread.Sleep(1);
-					    } while (isInitialized);
+					    } while (keepWaiting);
                     }
                 }
 	        }
