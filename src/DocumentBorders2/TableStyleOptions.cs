@@ -44,21 +44,21 @@ namespace DocumentBorders2
         }
 
         public bool IsFirstRowApplied =>
-            ((_mask & 0x20) == 0x20);
+            ((_mask & ApplyFirstRow) == ApplyFirstRow);
 
         public bool IsLastRowApplied =>
-            ((_mask & 0x40) == 0x40);
+            ((_mask & ApplyLastRow) == ApplyLastRow);
 
         public bool IsFirstColumnApplied =>
-            ((_mask & 0x80) == 0x80);
+            ((_mask & ApplyFirstColumn) == ApplyFirstColumn);
 
         public bool IsLastColumnApplied =>
-            ((_mask & 0x100) == 0x100);
+            ((_mask & ApplyLastColumn) == ApplyLastColumn);
 
         public bool IsRowBandingSkipped =>
-            ((_mask & 0x200) == 0x200);
+            ((_mask & DoNotApplyRowBanding) == DoNotApplyRowBanding);
 
         public bool IsColumnBandingSkipped =>
-            ((_mask & 0x400) == 0x400);
+            ((_mask & DoNotApplyColumnBanding) == DoNotApplyColumnBanding);
     }
 }
